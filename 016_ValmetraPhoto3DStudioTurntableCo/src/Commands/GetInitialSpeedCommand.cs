@@ -1,0 +1,48 @@
+using System;
+
+using Valmetra.Photo3DStudio.TurntableControl.Exceptions;
+using Valmetra.Photo3DStudio.TurntableControl.Extensions;
+
+namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin.Commands
+{
+    /// <summary>
+    /// Asks the device for the initial speed, in steps per second.
+    /// </summary>
+    public sealed class GetInitialSpeedCommand : LantelinCommandBase
+    {
+        private int _maxAllowedSpeed;
+
+        public GetInitialSpeedCommand()
+            : base("GetInitialSpeed")
+        {
+        }
+
+        public int InitialStepsPerSecond
+        {
+            get
+            {
+                // The stored value is only readable after a successful finish, so a failed or
+                // pending command throws here.
+                this.ThrowIfNotFinishedSuccessfully();
+                return _maxAllowedSpeed;
+            }
+            private set
+            {
+                _maxAllowedSpeed = value;
+            }
+        }
+
+        protected override void HandleCustomMessage(string message)
+        {
+            try
+            {
+                // A reply that is not a plain int is turned into InvalidDataReceivedException.
+                InitialStepsPerSecond = int.Parse(message);
+            }
+            catch (Exception)
+            {
+                throw new InvalidDataReceivedException("Cannot parse value from message.");
+            }
+        }
+    }
+}
