@@ -1,0 +1,9 @@
+namespace Valmetra.Photo3DStudio.Services
+{
+    public enum FileNamesParsingStatus
+    {
+        Success,
+        FilenamesNumbersCountDiffers,
+        RowsLengthDiffers,
+    }
+}

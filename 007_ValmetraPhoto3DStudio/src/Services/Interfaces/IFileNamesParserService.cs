@@ -1,0 +1,7 @@
+namespace Valmetra.Photo3DStudio.Services.Interfaces
+{
+    public interface IFileNamesParserService
+    {
+        FileNamesParsingResult GetNamesArray(string[] filePaths);
+    }
+}

@@ -1,0 +1,12 @@
+namespace Valmetra.Photo3DStudio.Services.Interfaces
+{
+    public enum LicenseStatus
+    {
+        Missing,
+        Invalid,
+        ConversionFailed,
+        Legacy,
+        Valid,
+        Expired,
+    }
+}

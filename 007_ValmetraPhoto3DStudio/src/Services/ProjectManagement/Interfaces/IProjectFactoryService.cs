@@ -1,0 +1,17 @@
+using System;
+using System.Threading.Tasks;
+using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
+
+namespace Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces
+{
+    public interface IProjectFactoryService
+    {
+        Task<Project> InitializeNewEmptyPhotoSetProjectAsync(string? title = null);
+
+        Task<Project> InitializeNewEmptyVideoProjectAsync(string? title = null);
+
+        Task<Project> InitializeNewEmptyPhotoSetProjectWithSettingsAsync(ProjectSettingsProfile settings, string? title = null);
+
+        ProjectSettingsProfile CreateDefaultProjectSettingsProfile(Type projectContentType);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces
+{
+    public interface IProjectsSavePointService
+    {
+        Task SaveAllProjects();
+    }
+}
