@@ -231,20 +231,20 @@ namespace Valmetra.Photo3DStudio.Activation.ViewModels
                 switch (responseContent)
                 {
                     // A pending validation is not an error, but the brush stays busy orange.
-                    case RegistrationStatus.PendingValidationActive:
+                    case RegistrationStatus.EmailAlreadySent:
                         LocalizedRegistrationStatus = LanguageService.GetString("Verification email already sent, please check your email inbox");
                         break;
-                    case RegistrationStatus.EmailAlreadyUsed:
+                    case RegistrationStatus.ErrorAlreadyUsed:
                         SetRedFlagOfRegistrationStatus(LanguageService.GetString("Email already in use"));
                         break;
-                    case RegistrationStatus.EmailWrongFormat:
+                    case RegistrationStatus.ErrorParsingEmail:
                         SetRedFlagOfRegistrationStatus(LanguageService.GetString("Email has wrong format"));
                         break;
                     case RegistrationStatus.Registered:
                         // Registered is shown with the generic error text.
                         SetRedFlagOfRegistrationStatus();
                         break;
-                    case RegistrationStatus.PhotoStudioRegistrationSucceeded:
+                    case RegistrationStatus.EmailSent:
                         RegistrationStatusBrush = OkBrush;
 
                         LocalizedRegistrationStatus = LanguageService.GetString("Verification email sent");
@@ -309,12 +309,12 @@ namespace Valmetra.Photo3DStudio.Activation.ViewModels
                     PropertyNamingPolicy = JsonNamingPolicy.CamelCase
                 });
 
-                if (response.Status == RegistrationStatus.PhotoStudioRegistrationInvalidVerificationCode)
+                if (response.Status == RegistrationStatus.ErrorInvalidCode)
                 {
                     SetRedFlagOfVerificationCodeStatus(LanguageService.GetString("Invalid verification code"));
                     return;
                 }
-                if (response.Status == RegistrationStatus.PhotoStudioRegistrationAlreadyActivated)
+                if (response.Status == RegistrationStatus.ErrorMachineAlreadyBound)
                 {
                     SetRedFlagOfVerificationCodeStatus(LanguageService.GetString("Photo3D Studio 2 already activated on this machine by another user"));
                     return;
@@ -389,12 +389,12 @@ namespace Valmetra.Photo3DStudio.Activation.ViewModels
                     PropertyNamingPolicy = JsonNamingPolicy.CamelCase
                 });
                 // This status is reported to the user as a wrong e-mail or password.
-                if (response.Status == RegistrationStatus.KlcNotFound)
+                if (response.Status == RegistrationStatus.ErrorUserNotFound)
                 {
                     OnActivationFailed(LanguageService.GetString("Invalid email/password"));
                     return;
                 }
-                if (response.Status == RegistrationStatus.PhotoStudioRegistrationAlreadyActivated)
+                if (response.Status == RegistrationStatus.ErrorMachineAlreadyBound)
                 {
                     OnActivationFailed(LanguageService.GetString("Photo3D Studio already activated on this machine"));
                     return;
