@@ -109,7 +109,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin
 				components.Add(_wiFiSettingsProvider);
 			}
 
-			if (versionInfo.Model == TurntableModel.MediPround)
+			if (versionInfo.Model == TurntableModel.SX60)
 			{
 				components.Add(_lightControlProvider);
 			}

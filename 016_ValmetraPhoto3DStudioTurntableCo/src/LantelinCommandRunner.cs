@@ -161,6 +161,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin
 					if (command.RunningTimeStopwatch.Elapsed > CommandResponseTimeout)
 					{
 						Dispose();
+						return;
 					}
 				}
 			}

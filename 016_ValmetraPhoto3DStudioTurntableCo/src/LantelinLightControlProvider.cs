@@ -5,7 +5,7 @@ using Valmetra.Photo3DStudio.TurntableControl.Lantelin.Commands;
 namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin
 {
 	/// <summary>
-	/// Registered only for the MediPround model. The lamp count is cached after the first query.
+	/// Registered only for the SX60 model. The lamp count is cached after the first query.
 	/// </summary>
 	internal sealed class LantelinLightControlProvider
 		: LantelinApiComponentBase, ILightControlProvider

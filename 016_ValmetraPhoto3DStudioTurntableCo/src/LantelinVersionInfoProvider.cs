@@ -20,12 +20,12 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin
         {
             return turntableModelString switch
             {
-                "LANTELIN"      => TurntableModel.LANTELIN,
-                "LANTELIN100"   => TurntableModel.LANTELIN100,
+                "LANTELIN"      => TurntableModel.Lantelin,
+                "LANTELIN100"   => TurntableModel.Lantelin100,
                 "LowTable" => TurntableModel.LowTable,
                 "RD120"    => TurntableModel.RD120,
                 "SX60"     => TurntableModel.SX60,
-                _          => TurntableModel.Other
+                _          => TurntableModel.Unknown
             };
         }
 
@@ -41,7 +41,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin
             // being split.
             if (command.VersionString == "MFTv1")
             {
-                _cachedVersionInfo = new TurntableVersionInfo("MFTv1", "MFTv1", TurntableModel.LANTELIN, new string[0]);
+                _cachedVersionInfo = new TurntableVersionInfo("MFTv1", "MFTv1", TurntableModel.Lantelin, new string[0]);
             }
             else
             {

@@ -22,10 +22,10 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin.Commands
             get
             {
                 // Unlike the other value commands, this check does not require success: any status
-                // other than Created, InProgress or Aborted lets the value through, even if no
+                // other than NotRun, Processing or Aborted lets the value through, even if no
                 // number arrived and it is still zero.
-                if (Status == Interfaces.TurntableCommandStatus.Created
-                    || Status == Interfaces.TurntableCommandStatus.InProgress
+                if (Status == Interfaces.TurntableCommandStatus.NotRun
+                    || Status == Interfaces.TurntableCommandStatus.Processing
                     || Status == Interfaces.TurntableCommandStatus.Aborted)
                 {
                     throw new TurntableCommandDataAccessException("Unable to access rotation steps count because value was not received.");
