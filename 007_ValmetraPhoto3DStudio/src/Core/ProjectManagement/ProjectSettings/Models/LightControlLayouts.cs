@@ -19,7 +19,7 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.Models
 
             switch (turntableModel)
             {
-            case TurntableModel.MDX2M:
+            case TurntableModel.SX60:
             {
                 for (var i = 0; i < 3; i++)
                 {
@@ -33,7 +33,7 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.Models
                 break;
             }
             default:
-                // Only MDX2M has a layout. Any other model throws.
+                // Only SX60 has a layout. Any other model throws.
                 throw new ArgumentOutOfRangeException(nameof(turntableModel), turntableModel, null);
             }
 
