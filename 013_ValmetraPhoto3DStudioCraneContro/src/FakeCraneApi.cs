@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Valmetra.Photo3DStudio.Common;
 using Valmetra.Photo3DStudio.CraneControl.Interfaces;
+using Valmetra.Photo3DStudio.TurntableControl.Interfaces;
 
 namespace Valmetra.Photo3DStudio.CraneControl.FakeImplementation
 {

@@ -152,12 +152,12 @@ namespace Valmetra.Photo3DStudio.CraneControl.StandardCrane
                 // Matches on the exact command string, so for a move the echo must carry the same
                 // target number.
                 var command = _processingCommands.Find(cmd => cmd.CommandString.Equals(commandBody));
-                command?.SetStatus(commandStatus.Equals("SUCCESS")
-                    ? TurntableCommandStatus.FinishedSuccessfully
-                    : TurntableCommandStatus.FinishedWithError);
 
                 // If no command matched, Remove(null) leaves the list unchanged.
                 _processingCommands.Remove(command);
+                command?.SetStatus(commandStatus.Equals("SUCCESS")
+                    ? TurntableCommandStatus.Success
+                    : TurntableCommandStatus.Failed);
             }
             else if (currentPositionMatch.Success)
             {
@@ -166,11 +166,10 @@ namespace Valmetra.Photo3DStudio.CraneControl.StandardCrane
 
                 var command = _processingCommands.OfType<GetCurrentPositionCommand>().Single();
                 command?.HandleCustomMessage(position);
-                command?.SetStatus(commandStatus.Equals("SUCCESS")
-                    ? TurntableCommandStatus.FinishedSuccessfully
-                    : TurntableCommandStatus.FinishedWithError);
-
                 _processingCommands.Remove(command);
+                command?.SetStatus(commandStatus.Equals("SUCCESS")
+                    ? TurntableCommandStatus.Success
+                    : TurntableCommandStatus.Failed);
             }
             else
             {

@@ -41,7 +41,7 @@ namespace Valmetra.Photo3DStudio.CraneControl.StandardCrane
             var result = CommandRunner.RunCommand(new MoveCommand(targetPosition));
             // Returned marked Executing without waiting, so the caller observes completion through
             // the command.
-            result.SetStatus(TurntableCommandStatus.Executing);
+            result.SetStatus(TurntableCommandStatus.Processing);
 
             return result;
         }

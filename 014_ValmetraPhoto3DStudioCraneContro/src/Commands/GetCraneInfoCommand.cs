@@ -65,7 +65,7 @@ namespace Valmetra.Photo3DStudio.CraneControl.StandardCrane.Commands
         public void HandleVersion(string message)
         {
             _version = message;
-            Status = TurntableCommandStatus.Executing;
+            Status = TurntableCommandStatus.Processing;
         }
 
         public override void HandleCustomMessage(string message)
