@@ -25,7 +25,7 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
     /// <summary>
     /// Implementation of devices management service.
     /// </summary>
-    public sealed class ValmetraDevicesManagerService : IValmetraDevicesManagerService
+    public sealed class ValmetraDevicesManagerService : IValmetraDevicesManagerService, IDisposable
     {
         #region Fields
 
@@ -121,8 +121,7 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
         /// <inheritdoc />
         public void Dispose()
         {
-            // Cancelling stops both background loops. The UDP loop exits only after its pending
-            // receive returns.
+            // Cancelling stops both background loops and the pending UDP receive.
             _cancellationTokenSource.Cancel();
             _turnTableApi?.Dispose();
             _craneApi?.Dispose();
@@ -153,7 +152,7 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
                         {
                             while (!_cancellationTokenSource.IsCancellationRequested)
                             {
-                                var remoteEndpoint = await udpClient.ReceiveAsync();
+                                var remoteEndpoint = await udpClient.ReceiveAsync(_cancellationTokenSource.Token);
                                 var announcement = Encoding.ASCII.GetString(remoteEndpoint.Buffer);
                                 // Datagrams whose payload is not exactly this ASCII text are
                                 // ignored, so other broadcast traffic on the port is skipped.
