@@ -5,7 +5,7 @@ using Valmetra.Photo3DStudio.TurntableControl.Interfaces;
 using Valmetra.Photo3DStudio.TurntableControl.RD300.Base;
 using Valmetra.Photo3DStudio.TurntableControl.RD300.Commands;
 using Valmetra.Photo3DStudio.TurntableControl.RD300.Interfaces;
-using Valmetra.Photo3DStudio.TurntableControl.RD300.Registers;
+using static Valmetra.Photo3DStudio.TurntableControl.RD300.Registers;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -113,11 +113,17 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300
             Log.Information("Running command {Command}", command);
 
             // OnRun may finish the command at once, in which case it is never tracked and nothing
-            // waits for a register change.
-            command.OnRun(this);
+            // waits for a register change. A failed OnRun (a Modbus error) aborts the command, so
+            // its waiters are released with the error.
+            command.OnRun(this).ContinueWith(task =>
+                {
+                    Log.Warning(task.Exception, "Command {Command} failed", command);
+                    command.Abort();
+                }, TaskContinuationOptions.OnlyOnFaulted);
 
-            if (!command.IsFinished())
-                _processingCommands.Add(command);
+            lock (_processingCommands)
+                if (!command.IsFinished())
+                    _processingCommands.Add(command);
             return command;
         }
 
@@ -133,6 +139,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300
             // Finished commands are collected first and removed after the loop, because removing
             // from the list while enumerating it would throw.
             List<ModbusCommandBase> commandsToBeRemoved = new List<ModbusCommandBase>();
+            lock (_processingCommands)
             foreach (ModbusCommandBase command in _processingCommands)
             {
                 // Both flags are passed so a rotate command can tell a normal stop from one caused
@@ -144,8 +151,9 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300
                     commandsToBeRemoved.Add(command);
             }
 
-            foreach (ModbusCommandBase commandBase in commandsToBeRemoved)
-                _processingCommands.Remove(commandBase);
+            lock (_processingCommands)
+                foreach (ModbusCommandBase commandBase in commandsToBeRemoved)
+                    _processingCommands.Remove(commandBase);
         }
 
         private void OnIsCancellationRequestedRegisterValueChanged(
@@ -153,6 +161,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300
             RegisterValueChangedEventArgs e)
         {
             List<ModbusCommandBase> commandsToBeRemoved = new List<ModbusCommandBase>();
+            lock (_processingCommands)
             foreach (ModbusCommandBase command in _processingCommands)
             {
                 if (command is CancelRotationCommand rotateStepsCommand)
@@ -162,8 +171,9 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300
                     commandsToBeRemoved.Add(command);
             }
 
-            foreach (ModbusCommandBase commandBase in commandsToBeRemoved)
-                _processingCommands.Remove(commandBase);
+            lock (_processingCommands)
+                foreach (ModbusCommandBase commandBase in commandsToBeRemoved)
+                    _processingCommands.Remove(commandBase);
         }
 
         #region public
@@ -183,8 +193,11 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300
 
             // Pending commands are aborted before the listener is disposed, so their waiters are
             // released instead of hanging on register updates that will never come.
-            _processingCommands.ForEach(command => { command.Abort(); });
-            _processingCommands.Clear();
+            lock (_processingCommands)
+            {
+                _processingCommands.ForEach(command => { command.Abort(); });
+                _processingCommands.Clear();
+            }
             ModbusListener?.Dispose();
 
             Log.Information("Disposed commands runner {CommandRunner}", this);

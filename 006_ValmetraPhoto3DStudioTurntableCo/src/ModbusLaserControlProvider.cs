@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using Valmetra.Photo3DStudio.TurntableControl.Interfaces;
 using Valmetra.Photo3DStudio.TurntableControl.RD300.Base;
 using Valmetra.Photo3DStudio.TurntableControl.RD300.Commands;
-using Valmetra.Photo3DStudio.TurntableControl.RD300.Registers;
+using static Valmetra.Photo3DStudio.TurntableControl.RD300.Registers;
 using static Valmetra.Photo3DStudio.TurntableControl.RD300.Registers.LasersEnabledRegister;
 
 namespace Valmetra.Photo3DStudio.TurntableControl.RD300

@@ -20,7 +20,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
 
             // Stays active until the device clears the cancellation register;
             // OnIsCancellationRequestedChanged completes it then.
-            Status = TurntableCommandStatus.Active;
+            Status = TurntableCommandStatus.Processing;
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
         {
             if (!isCancellationRequested)
             {
-                Status = TurntableCommandStatus.Completed;
+                Status = TurntableCommandStatus.Success;
             }
         }
     }

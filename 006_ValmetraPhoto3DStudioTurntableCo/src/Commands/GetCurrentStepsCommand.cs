@@ -35,7 +35,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
 
             CurrentSteps = BitConverter.ToUInt32(bytes, 0);
 
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
 
             return Task.FromResult(0);
         }

@@ -28,7 +28,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
             // Raw device units; ModbusRotationProvider converts them to degrees per second.
             InitialSpeed = commandRunner.InitialSpeedRegister.Value;
 
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
 
             return Task.FromResult(0);
         }

@@ -28,7 +28,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
             // Comes from the cached register value; no Modbus request is made.
             IsCancellationRequested = commandRunner.IsCancellationRequestedRegister.IsTrue;
 
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
 
             return Task.FromResult(0);
         }

@@ -27,7 +27,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
             // Comes from the cached register value, so it can trail the device by one poll.
             IsRotating = commandRunner.IsRotatingRegister.IsTrue;
 
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
 
             return Task.FromResult(0);
         }

@@ -31,7 +31,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
             // Each laser flag is decoded from its own bit of the single register value.
             LasersInfo = BitFieldsHelper.CreateBitField<BitInfo>(lasersRegisterValue);
 
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
 
             return Task.FromResult(0);
         }

@@ -28,7 +28,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
             // Raw speed units, converted by the caller.
             MaxAllowedSpeed = commandRunner.MaxAllowedSpeedRegister.Value;
 
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
 
             return Task.FromResult(0);
         }

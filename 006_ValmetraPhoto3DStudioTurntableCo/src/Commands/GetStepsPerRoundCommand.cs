@@ -28,7 +28,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
             // The result is read without any check for zero.
             StepsPerRound = commandRunner.StepsPerRoundRegister.Value;
 
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
 
             return Task.FromResult(0);
         }

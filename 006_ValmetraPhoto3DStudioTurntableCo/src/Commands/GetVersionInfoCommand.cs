@@ -27,7 +27,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
             // The raw register value is only formatted into the version string.
             VersionInfo = commandRunner.VersionInfoRegister.Value;
 
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
 
             return Task.FromResult(0);
         }

@@ -46,20 +46,20 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
                 )
                 .ConfigureAwait(false);
 
-            Status = TurntableCommandStatus.Active;
+            Status = TurntableCommandStatus.Processing;
         }
 
         /// <summary>
         /// Only the falling edge finishes the command; a pending cancel turns the outcome into
-        /// Cancelled.
+        /// Canceled.
         /// </summary>
         internal void OnIsRotatingChanged(bool isRotating, bool isCancellationRequested)
         {
             if (!isRotating)
             {
                 Status = isCancellationRequested
-                    ? TurntableCommandStatus.Cancelled
-                    : TurntableCommandStatus.Completed;
+                    ? TurntableCommandStatus.Canceled
+                    : TurntableCommandStatus.Success;
             }
         }
     }

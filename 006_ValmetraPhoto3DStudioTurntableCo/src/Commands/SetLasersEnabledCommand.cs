@@ -21,7 +21,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
             await commandRunner.WriteRegistersAsync((commandRunner.LasersEnabledRegister, _registerValue)).ConfigureAwait(false);
 
             // Completes as soon as the write returns; the register is not read back.
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
             await commandRunner.WriteRegistersAsync((commandRunner.TargetSpeedRegister, _targetSpeed)).ConfigureAwait(false);
 
             // Completes once the write returns, without reading the register back.
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
         }
     }
 }
