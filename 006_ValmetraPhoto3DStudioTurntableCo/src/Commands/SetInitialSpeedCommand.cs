@@ -23,7 +23,8 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
                 return;
             }
 
-            await commandRunner.WriteRegistersAsync((commandRunner.InitialSpeedRegister, _initialSpeed)).ConfigureAwait(false);
+            // The initial speed is written to the acceleration register.
+            await commandRunner.WriteRegistersAsync((commandRunner.AccelerationRegister, _initialSpeed)).ConfigureAwait(false);
 
             Status = TurntableCommandStatus.Success;
         }
