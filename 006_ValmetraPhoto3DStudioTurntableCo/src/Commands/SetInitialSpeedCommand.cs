@@ -26,7 +26,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
             // The initial speed is written to the acceleration register.
             await commandRunner.WriteRegistersAsync((commandRunner.AccelerationRegister, _initialSpeed)).ConfigureAwait(false);
 
-            Status = TurntableCommandStatus.Completed;
+            Status = TurntableCommandStatus.Success;
         }
     }
 }
