@@ -172,7 +172,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
                     throw new InvalidOperationException($"Command {command.CommandString} should have been in NotRun status when received message {message}");
                 }
 
-                command.SetStatus(TurntableCommandStatus.Running);
+                command.SetStatus(TurntableCommandStatus.Processing);
             }
 
             if (extractionMatch.Success)
@@ -237,18 +237,18 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
             switch (commandStatus)
             {
                 case @"Success":
-                    cancelCommand.SetStatus(TurntableCommandStatus.Running);
+                    cancelCommand.SetStatus(TurntableCommandStatus.Processing);
                     if (IsArduino)
                     {
                         // Arduino sends no separate completion after a cancel, so completion is
                         // assumed after a fixed two-second delay; this blocks the thread
                         // delivering messages.
                         Thread.Sleep(2000);
-                        cancelCommand.SetStatus(TurntableCommandStatus.CompletedSuccess);
+                        cancelCommand.SetStatus(TurntableCommandStatus.Success);
                     }
                     break;
                 case @"Failed":
-                    cancelCommand.SetStatus(TurntableCommandStatus.CompletedFailure);
+                    cancelCommand.SetStatus(TurntableCommandStatus.Failed);
                     break;
                 default:
                     throw new InvalidDataReceivedException("Received unexpected command status.");
@@ -279,10 +279,10 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
                     // A successful rotation also completes a pending cancel, which otherwise might
                     // never receive its own reply.
                     FinishPendingCancellationCommand();
-                    rotateCommand.SetStatus(TurntableCommandStatus.CompletedSuccess);
+                    rotateCommand.SetStatus(TurntableCommandStatus.Success);
                     break;
                 case @"Failed":
-                    rotateCommand.SetStatus(TurntableCommandStatus.CompletedFailure);
+                    rotateCommand.SetStatus(TurntableCommandStatus.Failed);
                     break;
                 default:
                     throw new InvalidDataReceivedException("Received unexpected command status.");
@@ -308,19 +308,19 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
                 case @"Success":
                     // Infinite rotation gets two Success replies: the first marks it as started
                     // and the second as finished.
-                    if (rotateInfiniteCommand.Status == TurntableCommandStatus.Running)
+                    if (rotateInfiniteCommand.Status == TurntableCommandStatus.Processing)
                     {
                         FinishPendingCancellationCommand();
-                        rotateInfiniteCommand.SetStatus(TurntableCommandStatus.CompletedSuccess);
+                        rotateInfiniteCommand.SetStatus(TurntableCommandStatus.Success);
                     }
                     else
                     {
-                        rotateInfiniteCommand.SetStatus(TurntableCommandStatus.Running);
+                        rotateInfiniteCommand.SetStatus(TurntableCommandStatus.Processing);
                     }
 
                     break;
                 case @"Failed":
-                    rotateInfiniteCommand.SetStatus(TurntableCommandStatus.CompletedFailure);
+                    rotateInfiniteCommand.SetStatus(TurntableCommandStatus.Failed);
                     break;
                 default:
                     throw new InvalidDataReceivedException("Received unexpected command status.");
@@ -348,10 +348,10 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
             switch (commandStatus)
             {
                 case @"Success":
-                    command.SetStatus(TurntableCommandStatus.CompletedSuccess);
+                    command.SetStatus(TurntableCommandStatus.Success);
                     break;
                 case @"Failed":
-                    command.SetStatus(TurntableCommandStatus.CompletedFailure);
+                    command.SetStatus(TurntableCommandStatus.Failed);
                     break;
                 default:
                     throw new InvalidDataReceivedException("Received unexpected command status.");
@@ -371,7 +371,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
                 return;
             }
 
-            cancelCommand.SetStatus(TurntableCommandStatus.CompletedSuccess);
+            cancelCommand.SetStatus(TurntableCommandStatus.Success);
             _processingCommands.Remove(cancelCommand);
         }
 

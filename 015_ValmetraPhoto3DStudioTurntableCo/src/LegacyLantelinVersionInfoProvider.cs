@@ -30,7 +30,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
                 // The numeric reply is prefixed with "v", so version 4 becomes "v4", the string
                 // checked during turntable type detection.
                 TurntableVersionInfo newVersionInfo =
-                    new TurntableVersionInfo($"v{command.VersionNumber}", "Old LANTELIN", TurntableModel.Lantelin3, new string[]{});
+                    new TurntableVersionInfo($"v{command.VersionNumber}", "Old LANTELIN", TurntableModel.LantelinLegacy, new string[]{});
                 _cachedVersionInfo = newVersionInfo;
 
                 return newVersionInfo;

@@ -25,7 +25,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.FakeImplementation.Commands
         public FakeTurntableCommand(int time)
         {
             this._waitTime = time;
-            this._status = TurntableCommandStatus.Waiting;
+            this._status = TurntableCommandStatus.NotRun;
             this._enteringProcessingEvent = new ManualResetEventSlim(false);
             this._finishEvent = new ManualResetEventSlim(false);
         }
@@ -85,7 +85,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.FakeImplementation.Commands
             {
                 await Task.Delay(10).ConfigureAwait(false);
             }
-            this.Status = TurntableCommandStatus.Finished;
+            this.Status = TurntableCommandStatus.Success;
         }
 
         private readonly ManualResetEventSlim _enteringProcessingEvent;
