@@ -392,8 +392,9 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
             }
 
             IsDisposed = true;
-            // Pending commands are aborted so that their awaiters complete instead of hanging.
-            _processingCommands.ForEach(command => command.Abort());
+            // Pending commands are aborted so that their awaiters complete instead of hanging. A copy
+            // is walked: the receive thread may still be removing the command that just finished.
+            _processingCommands.ToList().ForEach(command => command.Abort());
             _processingCommands.Clear();
             // The runner owns the transport; disposing it raises OnTransportDisposed, which
             // returns at once because IsDisposed is already set.
