@@ -64,10 +64,10 @@ namespace Stubs
         private bool IsMoving => _infinite || _segments.Count > 0;
         private bool IsRotating => IsMoving || (ManualRotationMode && ManualSpeed != 0);
 
-        /// <summary>Listens on 127.0.0.1 at a free port, serving one connection at a time; returns the port.</summary>
-        public int ListenTcp()
+        /// <summary>Listens on 127.0.0.1 at the given port (0: a free one), serving one connection at a time; returns the port.</summary>
+        public int ListenTcp(int port = 0)
         {
-            _listener = new TcpListener(IPAddress.Loopback, 0);
+            _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
             Run(() =>
             {
