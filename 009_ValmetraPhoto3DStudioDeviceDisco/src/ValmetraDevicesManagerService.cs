@@ -31,6 +31,7 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
 
         private readonly CancellationTokenSource _cancellationTokenSource;
         private readonly TimeSpan _rd300Timeout;
+        private readonly TimeSpan _probeTimeout;
         private readonly int[] _baudRates;
 
         private ITurntableApi _turnTableApi;
@@ -51,6 +52,8 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
         {
             _cancellationTokenSource = new CancellationTokenSource();
             _rd300Timeout = TimeSpan.FromMilliseconds(5000);
+            // A device that opens but never answers fails its probe after this time.
+            _probeTimeout = TimeSpan.FromMilliseconds(10000);
             // These rates are tried in order for legacy LANTELIN turntables only. Other serial devices
             // use fixed rates.
             _baudRates = new[] { 57600, 9600 };
@@ -243,15 +246,15 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
 
         private async Task<bool> TryToConnectAvailableTurnTableAsync(Func<ITurntableApi> apiFactoryMethod)
         {
+            ITurntableApi api = null;
             try
             {
-                ITurntableApi api;
                 // Logging is suppressed while probing, because most candidate ports fail and would
                 // otherwise flood the log.
                 using (SerilogExtensions.SuppressLogging())
                 {
                     api = apiFactoryMethod();
-                    await ((IComponentBasedDeviceApi)api).Initialize().ConfigureAwait(false);
+                    await ((IComponentBasedDeviceApi)api).Initialize().WaitAsync(_probeTimeout).ConfigureAwait(false);
                 }
 
                 // Initialize may end with the API already disposed instead of throwing, for
@@ -267,6 +270,8 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
             }
             catch (Exception)
             {
+                // A failed probe releases the port for the next candidate.
+                api?.Dispose();
                 return false;
             }
         }
@@ -360,13 +365,13 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
 
         private async Task<bool> TryToConnectAvailableCraneAsync(Func<ICraneApi> apiFactoryMethod)
         {
+            ICraneApi api = null;
             try
             {
-                ICraneApi api;
                 using (SerilogExtensions.SuppressLogging())
                 {
                     api = apiFactoryMethod();
-                    await ((IComponentBasedDeviceApi)api).Initialize().ConfigureAwait(false);
+                    await ((IComponentBasedDeviceApi)api).Initialize().WaitAsync(_probeTimeout).ConfigureAwait(false);
                 }
 
                 if (api.IsDisposed)
@@ -379,6 +384,8 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
             }
             catch (Exception)
             {
+                // A failed probe releases the port for the next candidate.
+                api?.Dispose();
                 return false;
             }
         }
