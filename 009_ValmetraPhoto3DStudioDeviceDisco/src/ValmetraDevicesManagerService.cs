@@ -31,7 +31,6 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
 
         private readonly CancellationTokenSource _cancellationTokenSource;
         private readonly TimeSpan _rd300Timeout;
-        private readonly TimeSpan _probeTimeout;
         private readonly int[] _baudRates;
 
         private ITurntableApi _turnTableApi;
@@ -52,8 +51,6 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
         {
             _cancellationTokenSource = new CancellationTokenSource();
             _rd300Timeout = TimeSpan.FromMilliseconds(5000);
-            // A device that opens but never answers fails its probe after this time.
-            _probeTimeout = TimeSpan.FromMilliseconds(10000);
             // These rates are tried in order for legacy LANTELIN turntables only. Other serial devices
             // use fixed rates.
             _baudRates = new[] { 57600, 9600 };
@@ -254,7 +251,7 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
                 using (SerilogExtensions.SuppressLogging())
                 {
                     api = apiFactoryMethod();
-                    await ((IComponentBasedDeviceApi)api).Initialize().WaitAsync(_probeTimeout).ConfigureAwait(false);
+                    await ((IComponentBasedDeviceApi)api).Initialize().ConfigureAwait(false);
                 }
 
                 // Initialize may end with the API already disposed instead of throwing, for
@@ -371,7 +368,7 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
                 using (SerilogExtensions.SuppressLogging())
                 {
                     api = apiFactoryMethod();
-                    await ((IComponentBasedDeviceApi)api).Initialize().WaitAsync(_probeTimeout).ConfigureAwait(false);
+                    await ((IComponentBasedDeviceApi)api).Initialize().ConfigureAwait(false);
                 }
 
                 if (api.IsDisposed)
