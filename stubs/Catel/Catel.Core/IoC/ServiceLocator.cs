@@ -6,7 +6,6 @@ namespace Catel.IoC
     using System.Collections.Generic;
     using System.Linq;
     using System.Reflection;
-    using System.Runtime.CompilerServices;
 
     public enum RegistrationType
     {
@@ -42,7 +41,6 @@ namespace Catel.IoC
 
         private readonly object _lock = new object();
         private readonly Dictionary<(Type, object), Registration> _registrations = new Dictionary<(Type, object), Registration>();
-        private readonly HashSet<Type> _resolving = new HashSet<Type>();
 
         public ServiceLocator()
         {
@@ -144,7 +142,6 @@ namespace Catel.IoC
             try
             {
                 var wpf = Assembly.Load("Catel.MVVM.Wpf");
-                RuntimeHelpers.RunModuleConstructor(wpf.ManifestModule.ModuleHandle);
                 wpf.GetType("Catel.CatelWpfRegistrations")?.GetMethod("Register")?.Invoke(null, new object[] { serviceLocator });
             }
             catch (Exception)
