@@ -34,6 +34,23 @@ namespace Catel
         }
     }
 
+    public static class PropertyChangedExtensions
+    {
+        /// <summary>
+        /// Calls the handler whenever the given property of the source changes.
+        /// </summary>
+        public static void SubscribeToPropertyChanged(this System.ComponentModel.INotifyPropertyChanged source, string propertyName, EventHandler<System.ComponentModel.PropertyChangedEventArgs> handler)
+        {
+            source.PropertyChanged += (sender, e) =>
+            {
+                if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == propertyName)
+                {
+                    handler(sender, e);
+                }
+            };
+        }
+    }
+
     public static class UniqueIdentifierHelper
     {
         private static readonly Dictionary<Type, int> LastIds = new Dictionary<Type, int>();
@@ -95,6 +112,8 @@ namespace Catel.IO
 
     public static class Path
     {
+        public static string Combine(params string[] paths) => System.IO.Path.Combine(paths);
+
         /// <summary>
         /// [application data]\[company]\[product] of the entry assembly (created if missing).
         /// </summary>

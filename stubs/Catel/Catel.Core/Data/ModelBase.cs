@@ -108,6 +108,11 @@ namespace Catel.Data
 
         protected bool SuspendValidation { get; set; }
 
+        /// <summary>
+        /// When set, the DataAnnotations attributes of the properties are validated too.
+        /// </summary>
+        protected bool ValidateUsingDataAnnotations { get; set; } = true;
+
         string IDataErrorInfo.Error => string.Join(Environment.NewLine, _businessRuleErrors);
 
         string IDataErrorInfo.this[string columnName] => _fieldErrors.TryGetValue(columnName ?? string.Empty, out var error) ? error : string.Empty;
@@ -128,7 +133,7 @@ namespace Catel.Data
             return new PropertyData(name, typeof(TValue), createDefaultValue is null ? null : () => createDefaultValue(), propertyChangedEventHandler, includeInSerialization);
         }
 
-        public static PropertyData RegisterProperty<TValue>(string name, Type type, Func<TValue> createDefaultValue = null, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null, bool includeInSerialization = true, bool includeInBackup = true)
+        public static PropertyData RegisterProperty<TValue>(string name, Type type, Func<TValue> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null, bool includeInSerialization = true, bool includeInBackup = true)
         {
             return new PropertyData(name, type, createDefaultValue is null ? null : () => createDefaultValue(), propertyChangedEventHandler, includeInSerialization);
         }
@@ -181,7 +186,11 @@ namespace Catel.Data
 
         protected void SetValue<TValue>(PropertyData property, TValue value) => SetValue(property.Name, value);
 
-        protected internal void SetValue(string propertyName, object value)
+        protected void SetValue<TValue>(PropertyData property, TValue value, bool notifyOnChange) => SetValue(property.Name, value, notifyOnChange);
+
+        protected void SetValue(PropertyData property, object value, bool notifyOnChange) => SetValue(property.Name, value, notifyOnChange);
+
+        protected internal void SetValue(string propertyName, object value, bool notifyOnChange = true)
         {
             _values.TryGetValue(propertyName, out var oldValue);
             if (Equals(oldValue, value))
@@ -197,7 +206,11 @@ namespace Catel.Data
             var args = new AdvancedPropertyChangedEventArgs(this, propertyName, oldValue, value);
             IsDirty = true;
             property.PropertyChangedEventHandler?.Invoke(this, args);
-            RaisePropertyChanged(this, args);
+            if (notifyOnChange)
+            {
+                RaisePropertyChanged(this, args);
+            }
+
             if (!DeferValidationUntilFirstSaveCall || _validatedOnce)
             {
                 Validate();
@@ -255,6 +268,18 @@ namespace Catel.Data
             var businessResults = new List<IBusinessRuleValidationResult>();
             ValidateFields(fieldResults);
             ValidateBusinessRules(businessResults);
+            if (ValidateUsingDataAnnotations)
+            {
+                foreach (var property in GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public).Where(p => p.GetIndexParameters().Length == 0 && p.IsDefined(typeof(System.ComponentModel.DataAnnotations.ValidationAttribute), true)))
+                {
+                    var results = new List<System.ComponentModel.DataAnnotations.ValidationResult>();
+                    var context = new System.ComponentModel.DataAnnotations.ValidationContext(this) { MemberName = property.Name };
+                    if (!System.ComponentModel.DataAnnotations.Validator.TryValidateProperty(property.GetValue(this), context, results))
+                    {
+                        fieldResults.AddRange(results.Select(r => FieldValidationResult.CreateError(property.Name, r.ErrorMessage)));
+                    }
+                }
+            }
 
             _fieldErrors.Clear();
             foreach (var result in fieldResults.Where(r => r.ValidationResultType == ValidationResultType.Error))

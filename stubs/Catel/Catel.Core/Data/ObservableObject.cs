@@ -48,6 +48,11 @@ namespace Catel.Data
             RaisePropertyChanged(this, new AdvancedPropertyChangedEventArgs(this, propertyName));
         }
 
+        /// <summary>
+        /// Tells bindings that every property may have changed (an empty property name).
+        /// </summary>
+        public void RaiseAllPropertiesChanged() => RaisePropertyChanged(string.Empty);
+
         protected void RaisePropertyChanged(string propertyName, object oldValue, object newValue)
         {
             RaisePropertyChanged(this, new AdvancedPropertyChangedEventArgs(this, propertyName, oldValue, newValue));

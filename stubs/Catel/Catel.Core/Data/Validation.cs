@@ -50,6 +50,9 @@ namespace Catel.Data
         public static FieldValidationResult CreateError(string propertyName, string message, params object[] args) =>
             new FieldValidationResult(propertyName, ValidationResultType.Error, args.Length == 0 ? message : string.Format(message, args));
 
+        public static FieldValidationResult CreateError<TProperty>(System.Linq.Expressions.Expression<System.Func<TProperty>> propertyExpression, string message, params object[] args) =>
+            CreateError(((System.Linq.Expressions.MemberExpression)propertyExpression.Body).Member.Name, message, args);
+
         public static FieldValidationResult CreateError(PropertyData property, string message, params object[] args) => CreateError(property.Name, message, args);
 
         public static FieldValidationResult CreateWarning(string propertyName, string message, params object[] args) =>

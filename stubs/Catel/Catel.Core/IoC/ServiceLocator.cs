@@ -33,6 +33,12 @@ namespace Catel.IoC
         object CreateInstance(Type typeToConstruct);
         object CreateInstanceWithParameters(Type typeToConstruct, params object[] parameters);
         object CreateInstanceWithParametersAndAutoCompletion(Type typeToConstruct, params object[] parameters);
+
+        T CreateInstance<T>() => (T)CreateInstance(typeof(T));
+
+        T CreateInstanceWithParameters<T>(params object[] parameters) => (T)CreateInstanceWithParameters(typeof(T), parameters);
+
+        T CreateInstanceWithParametersAndAutoCompletion<T>(params object[] parameters) => (T)CreateInstanceWithParametersAndAutoCompletion(typeof(T), parameters);
     }
 
     public class ServiceLocator : IServiceLocator
@@ -320,16 +326,7 @@ namespace Catel.IoC
         public static IServiceLocator GetServiceLocator(this object obj) => ServiceLocator.Default;
 
         public static ITypeFactory GetTypeFactory(this object obj) => ServiceLocator.Default.ResolveType<ITypeFactory>();
-    }
 
-    public static class TypeFactoryExtensions
-    {
-        public static T CreateInstance<T>(this ITypeFactory typeFactory) => (T)typeFactory.CreateInstance(typeof(T));
-
-        public static T CreateInstanceWithParameters<T>(this ITypeFactory typeFactory, params object[] parameters) =>
-            (T)typeFactory.CreateInstanceWithParameters(typeof(T), parameters);
-
-        public static T CreateInstanceWithParametersAndAutoCompletion<T>(this ITypeFactory typeFactory, params object[] parameters) =>
-            (T)typeFactory.CreateInstanceWithParametersAndAutoCompletion(typeof(T), parameters);
+        public static T Resolve<T>(this object obj, object tag = null) => (T)ServiceLocator.Default.ResolveType(typeof(T), tag);
     }
 }

@@ -42,7 +42,6 @@ namespace Catel.MVVM
     using System.Threading.Tasks;
     using System.Windows.Input;
     using Catel.IoC;
-    using Catel.Logging;
     using Catel.Windows.Input;
 
     public interface ICatelCommand : ICommand
@@ -413,8 +412,6 @@ namespace Catel.MVVM
         public string CommandName { get; }
 
         public ICatelCommand Command { get; }
-
-        protected static ILog Log { get; } = LogManager.GetLogger(typeof(CommandContainerBase<TParameter>));
 
         protected virtual bool CanExecute(TParameter parameter) => true;
 

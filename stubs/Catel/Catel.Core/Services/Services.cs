@@ -101,7 +101,7 @@ namespace Catel.Services
         public string Filter { get; set; }
         public string InitialDirectory { get; set; }
         public string Title { get; set; }
-        public bool IsMultiSelect { get; set; }
+        public bool AllowMultiSelect { get; set; }
         public bool CheckFileExists { get; set; } = true;
     }
 

@@ -157,7 +157,7 @@ namespace Catel.Services
                     Filter = context.Filter ?? string.Empty,
                     InitialDirectory = context.InitialDirectory ?? string.Empty,
                     Title = context.Title ?? string.Empty,
-                    Multiselect = context.IsMultiSelect,
+                    Multiselect = context.AllowMultiSelect,
                     CheckFileExists = context.CheckFileExists,
                 };
                 var ok = dialog.ShowDialog() == true;
