@@ -44,6 +44,25 @@ namespace Catel.Data
         }
     }
 
+    /// <summary>
+    /// The registered properties of model types.
+    /// </summary>
+    public class PropertyDataManager
+    {
+        public static PropertyDataManager Default { get; } = new PropertyDataManager();
+
+        public CatelTypeInfo GetCatelTypeInfo(Type type) => new CatelTypeInfo(type);
+    }
+
+    public class CatelTypeInfo
+    {
+        public CatelTypeInfo(Type type) => Type = type;
+
+        public Type Type { get; }
+
+        public Dictionary<string, PropertyData> GetCatelProperties() => new Dictionary<string, PropertyData>(ModelBase.GetRegisteredProperties(Type));
+    }
+
     public abstract class ModelBase : ObservableObject, IEditableObject, IDataErrorInfo
     {
         private static readonly ConcurrentDictionary<Type, Dictionary<string, PropertyData>> PropertiesPerType = new ConcurrentDictionary<Type, Dictionary<string, PropertyData>>();
