@@ -341,7 +341,14 @@ namespace Catel.Runtime.Serialization.Xml
                     var list = (IList)ReadCollection(element, typeof(List<>).MakeGenericType(type.GetElementType()), null);
                     var array = Array.CreateInstance(type.GetElementType(), list.Count);
                     list.CopyTo(array, 0);
-                    return array;
+                    return Remember(id, array);
+                }
+
+                if (typeof(IEnumerable).IsAssignableFrom(type) && !typeof(IDictionary).IsAssignableFrom(type) && (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) is null))
+                {
+                    // An interface such as IReadOnlyList<T>, or a collection made from its items: read the items into a list.
+                    var list = ReadCollection(element, typeof(List<>).MakeGenericType(GetItemType(type)), null);
+                    return Remember(id, type.IsInstanceOfType(list) ? list : Activator.CreateInstance(type, list));
                 }
 
                 var value = Activator.CreateInstance(type, nonPublic: true);
@@ -362,6 +369,16 @@ namespace Catel.Runtime.Serialization.Xml
                     {
                         member.Set(value, ReadValue(child, member.Type));
                     }
+                }
+
+                return value;
+            }
+
+            private object Remember(int? id, object value)
+            {
+                if (id.HasValue)
+                {
+                    _objects[id.Value] = value;
                 }
 
                 return value;
