@@ -4,17 +4,8 @@
 namespace Catel.Runtime.Serialization
 {
     using System;
-    using System.Collections;
-    using System.Collections.Concurrent;
-    using System.Collections.Generic;
-    using System.ComponentModel;
     using System.Globalization;
     using System.IO;
-    using System.Linq;
-    using System.Reflection;
-    using System.Xml;
-    using System.Xml.Linq;
-    using Catel.Data;
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public class ExcludeFromSerializationAttribute : Attribute
