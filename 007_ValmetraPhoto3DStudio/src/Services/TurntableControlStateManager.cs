@@ -4,7 +4,6 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 using Catel.Data;
-using Extensions;
 using Interfaces;
 using Orc.ProjectManagement;
 using Valmetra.Photo3DStudio.Common;

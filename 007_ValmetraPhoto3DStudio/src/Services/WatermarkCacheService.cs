@@ -1,4 +1,3 @@
-using Valmetra.Photo3DStudio.ImageProcessing.Filters.Views;
 using Valmetra.Photo3DStudio.Services.Interfaces;
 using System;
 using System.Collections.Concurrent;

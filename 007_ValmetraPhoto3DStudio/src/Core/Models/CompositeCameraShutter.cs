@@ -17,7 +17,6 @@ using Valmetra.Photo3DStudio.CameraControl.Interfaces;
 using Valmetra.Photo3DStudio.CameraControl.Models;
 using Valmetra.Photo3DStudio.CameraControl.Services.Interfaces;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.Models;
-using Valmetra.Photo3DStudio.Core.Services;
 
 namespace Valmetra.Photo3DStudio.Core.Models;
 

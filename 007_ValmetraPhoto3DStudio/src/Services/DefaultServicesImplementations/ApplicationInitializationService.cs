@@ -14,7 +14,7 @@ using Valmetra.Photo3DStudio.Activation.ViewModels;
 using Valmetra.Photo3DStudio.CameraControl.Services;
 using Valmetra.Photo3DStudio.CameraControl.Services.Interfaces;
 using Valmetra.Photo3DStudio.Common;
-using Valmetra.Photo3DStudio.Core.Commands.Commands;
+using static Valmetra.Photo3DStudio.Core.Commands.Commands;
 using Valmetra.Photo3DStudio.Core.Models;
 using Valmetra.Photo3DStudio.DeviceDiscovery.Services;
 using Valmetra.Photo3DStudio.DeviceDiscovery.Services.Interfaces;

@@ -13,7 +13,6 @@ using Valmetra.Photo3DStudio.Utility;
 using Catel.Services;
 using Orc.ProjectManagement;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.ViewModels;
-using Valmetra.Photo3DStudio.Export.Profiles.Services;
 using Valmetra.Photo3DStudio.Services.Interfaces;
 
 namespace Valmetra.Photo3DStudio.Export.Profiles.ViewModels

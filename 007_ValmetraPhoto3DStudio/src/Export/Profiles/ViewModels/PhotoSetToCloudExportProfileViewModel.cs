@@ -6,7 +6,6 @@ using Orc.ProjectManagement;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.ViewModels;
 using Valmetra.Photo3DStudio.Export.Profiles.Models;
-using Valmetra.Photo3DStudio.Export.Profiles.Services;
 using Valmetra.Photo3DStudio.Services.Export.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;
 using System;

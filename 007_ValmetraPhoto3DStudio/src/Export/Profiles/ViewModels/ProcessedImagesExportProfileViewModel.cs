@@ -15,7 +15,6 @@ using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
 using Valmetra.Photo3DStudio.Export.Profiles;
 using Valmetra.Photo3DStudio.Export.Profiles.Models;
 using Valmetra.Photo3DStudio.Localization.ViewModels;
-using Valmetra.Photo3DStudio.Localization.ViewModels.Specialized;
 using Valmetra.Photo3DStudio.Services.Export.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;
 using Valmetra.Photo3DStudio.Utility;

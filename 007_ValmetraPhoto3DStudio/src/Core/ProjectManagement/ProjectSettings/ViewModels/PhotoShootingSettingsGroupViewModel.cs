@@ -8,7 +8,6 @@ using Catel.Services;
 using Orc.ProjectManagement;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.Models;
-using Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.Resources;
 using Valmetra.Photo3DStudio.DeviceDiscovery.Services.Interfaces;
 using Valmetra.Photo3DStudio.Utility;
 using PCS = System.ComponentModel;

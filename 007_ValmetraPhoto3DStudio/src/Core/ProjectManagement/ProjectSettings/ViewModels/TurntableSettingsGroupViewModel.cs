@@ -9,7 +9,6 @@ using Valmetra.Photo3DStudio.Common.Extensions;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.Models;
 using Valmetra.Photo3DStudio.DeviceDiscovery.Services.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;
-using Valmetra.Photo3DStudio.Services.Interfaces.Models.Application;
 using Valmetra.Photo3DStudio.TurntableControl.Interfaces;
 
 namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.ViewModels

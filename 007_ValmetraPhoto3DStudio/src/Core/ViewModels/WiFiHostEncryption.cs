@@ -1,4 +1,4 @@
-namespace Valmetra.Photo3DStudio.Services.Interfaces
+namespace Valmetra.Photo3DStudio.Core.ViewModels
 {
     /// <summary>
     /// Encryption of the turntable's own Wi-Fi access point; the value is the AT+CWSAP encryption code.
