@@ -197,6 +197,7 @@ namespace Valmetra.Photo3DStudio.Services.DefaultServicesImplementations
             _commandManager.CreateCommandWithGesture(typeof(ApplicationCommands), nameof(ApplicationCommands.Exit));
             _commandManager.CreateCommandWithGesture(typeof(ApplicationCommands), nameof(ApplicationCommands.ImportProject));
             _commandManager.CreateCommandWithGesture(typeof(ApplicationCommands), nameof(ApplicationCommands.NewPhotoSetProject));
+            _commandManager.CreateCommandWithGesture(typeof(ApplicationCommands), nameof(ApplicationCommands.NewVideoProject));
             _commandManager.CreateCommandWithGesture(typeof(ApplicationCommands), nameof(ApplicationCommands.CloseProject));
             _commandManager.CreateCommandWithGesture(typeof(ApplicationCommands), nameof(ApplicationCommands.OpenSettings));
 

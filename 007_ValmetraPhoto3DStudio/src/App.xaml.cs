@@ -1,0 +1,38 @@
+using System.IO;
+using System.Windows;
+using Catel.IoC;
+using Catel.Logging;
+using Orchestra.Services;
+using Orchestra.Views;
+using Serilog;
+using Valmetra.Photo3DStudio.Services.DefaultServicesImplementations;
+
+namespace Valmetra.Photo3DStudio
+{
+    /// <summary>
+    /// The program's entry point: sets up logging, then lets Orchestra's shell service run the
+    /// start-up hooks, the splash screen and the shell.
+    /// </summary>
+    public partial class App : Application
+    {
+        protected override async void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            Log.Logger = new LoggerConfiguration()
+                .MinimumLevel.Debug()
+                .WriteTo.File(Path.Combine(Catel.IO.Path.GetApplicationDataDirectory(), "Logs", "log.txt"), rollingInterval: RollingInterval.Day)
+                .CreateLogger();
+            LogManager.AddListener(new SerilogListener());
+
+            await ServiceLocator.Default.ResolveType<IShellService>().CreateAsync<ShellWindow>();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            Log.CloseAndFlush();
+
+            base.OnExit(e);
+        }
+    }
+}
