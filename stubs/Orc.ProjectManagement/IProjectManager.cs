@@ -1,7 +1,6 @@
 // Stand-in for Orc.ProjectManagement's IProjectManager (the package is not served).
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Catel;
 
 namespace Orc.ProjectManagement
 {
