@@ -15,8 +15,6 @@ namespace Orchestra
 
         public virtual Task InitializeBeforeCreatingShellAsync() => Task.CompletedTask;
 
-        public virtual Task InitializeAfterCreatingShellAsync() => Task.CompletedTask;
-
         public virtual Task InitializeAfterShowingShellAsync() => Task.CompletedTask;
 
         /// <summary>Sets up logging; this stand-in has no logging of its own to set up.</summary>

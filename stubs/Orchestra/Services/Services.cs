@@ -33,8 +33,6 @@ namespace Orchestra.Services
 
         Task InitializeBeforeCreatingShellAsync();
 
-        Task InitializeAfterCreatingShellAsync();
-
         Task InitializeAfterShowingShellAsync();
     }
 }

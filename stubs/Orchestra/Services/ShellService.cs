@@ -50,7 +50,6 @@ namespace Orchestra.Services
                 }
 
                 Shell = shell;
-                await initializationService.InitializeAfterCreatingShellAsync();
 
                 if (Application.Current != null)
                 {
