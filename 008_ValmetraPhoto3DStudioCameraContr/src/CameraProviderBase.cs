@@ -36,7 +36,7 @@ namespace Valmetra.Photo3DStudio.CameraControl
                     _dllDirectory
                 );
             }
-            while (FreeLibrary(_nativeLibraryHandle));
+            while (_nativeLibraryHandle != IntPtr.Zero && FreeLibrary(_nativeLibraryHandle));
 
             Log.Information("Disposed camera provider {CameraProviderBase}", this);
         }
@@ -61,9 +61,10 @@ namespace Valmetra.Photo3DStudio.CameraControl
             // during this window see the SDK folder instead.
             Directory.SetCurrentDirectory(Path.Combine(prevDir, _dllDirectory));
 
-            // A failed load is not checked here; the handle is then zero and FreeLibrary fails at
-            // once on disposal.
-            _nativeLibraryHandle = LoadLibrary(_dllName);
+            // A failed load is not checked here; the handle is then zero and nothing is freed on
+            // disposal. kernel32 is Windows' own: elsewhere nothing is loaded (the SDK stand-ins
+            // under stubs/ are managed code).
+            _nativeLibraryHandle = OperatingSystem.IsWindows() ? LoadLibrary(_dllName) : IntPtr.Zero;
 
             // Not restored if SetCurrentDirectory or LoadLibrary throws.
             Directory.SetCurrentDirectory(prevDir);

@@ -442,11 +442,13 @@ namespace Valmetra.Photo3DStudio.CameraControl.EDSDK.Wrapper
                         // The worker runs while this flag is true. A later event with a non-PC
                         // device clears it, which ends the loop.
                         _keepLiveViewAlive = true;
+                        IsLiveViewOn = true;
                         _liveViewTask = Task.Run(LiveViewWorker);
                     }
                     else
                     {
                         _keepLiveViewAlive = false;
+                        IsLiveViewOn = false;
                     }
                 }
                 await PropertyChanged.InvokeAsync(this, propId);

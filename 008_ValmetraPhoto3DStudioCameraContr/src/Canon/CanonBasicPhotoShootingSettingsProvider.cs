@@ -39,9 +39,9 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
         public async Task InitializeAvailableValues()
         {
             var availableShutterSpeedValues =
-                await Camera.GetSettingsList(CanonNativeEnums.PropertyType.ShutterSpeed).ConfigureAwait(false);
-            var availableApertureValues = await Camera.GetSettingsList(CanonNativeEnums.PropertyType.Aperture).ConfigureAwait(false);
-            var availableIsoValues = await Camera.GetSettingsList(CanonNativeEnums.PropertyType.Iso).ConfigureAwait(false);
+                await Camera.GetSettingsList(CanonNativeEnums.PropertyType.Tv).ConfigureAwait(false);
+            var availableApertureValues = await Camera.GetSettingsList(CanonNativeEnums.PropertyType.Av).ConfigureAwait(false);
+            var availableIsoValues = await Camera.GetSettingsList(CanonNativeEnums.PropertyType.IsoSpeed).ConfigureAwait(false);
 
             // The camera reports raw indexes; values whose text maps to "unknown" are dropped, so
             // a list can be shorter than what the camera offered, or empty.
@@ -58,7 +58,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
         {
             if (shutterSpeed is CanonCameraPropertyValueBase value)
             {
-                return Camera.SetSetting(CanonNativeEnums.PropertyType.ShutterSpeed, value.Value);
+                return Camera.SetSetting(CanonNativeEnums.PropertyType.Tv, value.Value);
             }
 
             throw new InvalidCameraPropertyValueException($"Format should be of type \"{nameof(CanonCameraImageSetFormat)}\"");
@@ -68,7 +68,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
         {
             if (aperture is CanonCameraPropertyValueBase value)
             {
-                return Camera.SetSetting(CanonNativeEnums.PropertyType.Aperture, value.Value);
+                return Camera.SetSetting(CanonNativeEnums.PropertyType.Av, value.Value);
             }
 
             throw new InvalidCameraPropertyValueException($"Format should be of type \"{nameof(CanonCameraImageSetFormat)}\"");
@@ -78,7 +78,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
         {
             if (iso is CanonCameraPropertyValueBase value)
             {
-                return Camera.SetSetting(CanonNativeEnums.PropertyType.Iso, value.Value);
+                return Camera.SetSetting(CanonNativeEnums.PropertyType.IsoSpeed, value.Value);
             }
 
             throw new InvalidCameraPropertyValueException($"Format should be of type \"{nameof(CanonCameraImageSetFormat)}\"");
@@ -90,19 +90,19 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
         /// </summary>
         public async Task<ICameraPropertyValue> GetShutterSpeed()
         {
-            var shutterSpeedIndex = await Camera.GetUInt32Setting(CanonNativeEnums.PropertyType.ShutterSpeed).ConfigureAwait(false);
+            var shutterSpeedIndex = await Camera.GetUInt32Setting(CanonNativeEnums.PropertyType.Tv).ConfigureAwait(false);
             return CanonShutterSpeedCameraPropertyValue.GetCameraPropertyValue(shutterSpeedIndex);
         }
 
         public async Task<ICameraPropertyValue> GetAperture()
         {
-            var apertureIndex = await Camera.GetUInt32Setting(CanonNativeEnums.PropertyType.Aperture).ConfigureAwait(false);
+            var apertureIndex = await Camera.GetUInt32Setting(CanonNativeEnums.PropertyType.Av).ConfigureAwait(false);
             return CanonApertureCameraPropertyValue.GetCameraPropertyValue(apertureIndex);
         }
 
         public async Task<ICameraPropertyValue> GetIso()
         {
-            var isoIndex = await Camera.GetUInt32Setting(CanonNativeEnums.PropertyType.Iso).ConfigureAwait(false);
+            var isoIndex = await Camera.GetUInt32Setting(CanonNativeEnums.PropertyType.IsoSpeed).ConfigureAwait(false);
             return CanonIsoCameraPropertyValue.GetCameraPropertyValue(isoIndex);
         }
 
@@ -119,15 +119,15 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
         {
             switch (propertyType)
             {
-                case CanonNativeEnums.PropertyType.ShutterSpeed:
+                case CanonNativeEnums.PropertyType.Tv:
                     var shutterSpeedPropertyValue = await GetShutterSpeed().ConfigureAwait(false);
                     ShutterSpeedChanged?.Invoke(this, shutterSpeedPropertyValue);
                     break;
-                case CanonNativeEnums.PropertyType.Aperture:
+                case CanonNativeEnums.PropertyType.Av:
                     var aperturePropertyValue = await GetAperture().ConfigureAwait(false);
                     ApertureChanged?.Invoke(this, aperturePropertyValue);
                     break;
-                case CanonNativeEnums.PropertyType.Iso:
+                case CanonNativeEnums.PropertyType.IsoSpeed:
                     var isoPropertyValue = await GetIso().ConfigureAwait(false);
                     IsoChanged?.Invoke(this, isoPropertyValue);
                     break;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Valmetra.Photo3DStudio.CameraControl.EDSDK.Wrapper.CanonNative;
+using static Valmetra.Photo3DStudio.CameraControl.EDSDK.Wrapper.CanonNative;
 using Valmetra.Photo3DStudio.CameraControl.Interfaces;
 
 namespace Valmetra.Photo3DStudio.CameraControl.Canon

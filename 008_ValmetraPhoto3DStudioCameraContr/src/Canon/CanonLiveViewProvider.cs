@@ -33,8 +33,8 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
 
         public Task StopLiveView()
         {
-            // Unlike a silent stop, a failure to stop live view is raised to the caller.
-            return Camera.StopLiveView(throwIfFails: true);
+            // Switches live view output off on the camera as well.
+            return Camera.StopLiveView(disableOnCamera: true);
         }
     }
 }

@@ -28,33 +28,33 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
             // plus JPEG pair.
             _availableImageSetFormats = new ICameraImageSetFormat[]
             {
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.Large_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.Large_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.Medium_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.Med_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.Small_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.Small_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.LRaw),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRaw),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRaw),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.LRaw_Large_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.LRaw_Large_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.LRaw_Medium_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.LRaw_Med_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.LRaw_Small_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.LRaw_Small_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRaw_Large_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRaw_Large_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRaw_Medium_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRaw_Med_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRaw_Small_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRaw_Small_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRaw_Large_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRaw_Large_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRaw_Medium_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRaw_Med_Normal_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRaw_Small_Fine_Jpeg),
-                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRaw_Small_Normal_Jpeg)
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.LJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.LJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.RAW),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRAW),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRAW),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.RAWLJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.RAWLJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.RAWMJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.RAWMJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.RAWSJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.RAWSJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRAWLJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRAWLJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRAWMJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRAWMJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRAWSJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.MRAWSJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRAWLJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRAWLJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRAWMJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRAWMJNormal),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRAWSJFine),
+                CanonCameraImageSetFormat.GetFormat(CanonNative.ImageQuality.SRAWSJNormal)
             };
             camera.DownloadReady += CameraOnDownloadReady;
             camera.PropertyChanged += CameraOnPropertyChanged;
@@ -233,7 +233,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
 
                 // An image type outside these four throws and goes to the catch below, which
                 // disposes the camera.
-                var format = info.Type switch
+                IImageFormat format = info.Type switch
                 {
                     ImageType.Jpg => GeneralImageFormat.Jpeg,
                     ImageType.Crw => RawImageFormat.CanonCRW,

@@ -11,8 +11,8 @@ namespace Valmetra.Photo3DStudio.CameraControl.Fake
     /// </summary>
     public class FakeBasicPhotoShootingSettingsProvider : IBasicPhotoShootingSettingsProvider
     {
-        private readonly ICameraPropertyValue _currentShutterSpeed;
-        private readonly ICameraPropertyValue _currentAperture;
+        private ICameraPropertyValue _currentShutterSpeed;
+        private ICameraPropertyValue _currentAperture;
         private ICameraPropertyValue _currentIso;
 
         public FakeBasicPhotoShootingSettingsProvider()
@@ -42,27 +42,20 @@ namespace Valmetra.Photo3DStudio.CameraControl.Fake
         public IEnumerable<ICameraPropertyValue> AvailableApertureValues { get; }
         public IEnumerable<ICameraPropertyValue> AvailableIsoValues { get; }
 
-        /// <summary>
-        /// Only raises the event; GetShutterSpeed keeps returning the first value.
-        /// </summary>
         public Task SetShutterSpeed(ICameraPropertyValue shutterSpeed)
         {
+            _currentShutterSpeed = shutterSpeed;
             ShutterSpeedChanged?.Invoke(this, shutterSpeed);
             return Task.CompletedTask;
         }
         
-        /// <summary>
-        /// Only raises the event; GetAperture keeps returning the first value.
-        /// </summary>
         public Task SetAperture(ICameraPropertyValue aperture)
         {
+            _currentAperture = aperture;
             ApertureChanged?.Invoke(this, aperture);
             return Task.CompletedTask;
         }
         
-        /// <summary>
-        /// ISO is the only setting whose getter reflects the value set here.
-        /// </summary>
         public Task SetIso(ICameraPropertyValue iso)
         {
             _currentIso = iso;

@@ -56,7 +56,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Fake
 
                         // Frames are published on the worker thread, so subscribers must marshal
                         // to the UI themselves.
-                        CameraImage image = new CameraImage(mat.ToMemoryStream(), GeneralImageFormat.Jpeg);
+                        CameraImage image = new CameraImage(mat.ToMemoryStream(".jpg"), GeneralImageFormat.Jpeg);
                         _liveViewSubject.OnNext(image);
                     }
                 }

@@ -63,7 +63,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Fake
 
                 // The image is encoded into a stream before the Mat is disposed at the end of the
                 // using block.
-                CameraImage image = new CameraImage(mat.ToMemoryStream(), GeneralImageFormat.Jpeg);
+                CameraImage image = new CameraImage(mat.ToMemoryStream(".jpg"), GeneralImageFormat.Jpeg);
                 var images = new List<CameraImage> { image };
                 var imageSet = new CameraImageSet(images, _currentFormat, baseFilename);
                 return Task.FromResult(imageSet);
@@ -89,7 +89,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Fake
                 mat.PutText($"Table pos: {turntablePos}", new Point(200, 1900), HersheyFonts.HersheySimplex, 6, Scalar.Black, 7);
                 mat.PutText($"Crane pos: {cranePos}", new Point(200, 2100), HersheyFonts.HersheySimplex, 6, Scalar.Black, 7);
 
-                CameraImage image = new CameraImage(mat.ToMemoryStream(), GeneralImageFormat.Jpeg);
+                CameraImage image = new CameraImage(mat.ToMemoryStream(".jpg"), GeneralImageFormat.Jpeg);
                 ShootPhotosCommand command = new ShootPhotosCommand(_currentFormat);
                 command.AddCameraImage(image);
                 return Task.FromResult<IShootPhotosCommand>(command);
@@ -118,7 +118,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Fake
                 mat.PutText($"ISO: {_settingsProvider.GetIso().Result.ValueName}", new Point(200, 1500), HersheyFonts.HersheySimplex, 6, Scalar.Black, 7);
                 mat.PutText($"Quality: {_currentFormat.ValueName}", new Point(200, 1700), HersheyFonts.HersheySimplex, 6, Scalar.Black, 7);
 
-                CameraImage image = new CameraImage(mat.ToMemoryStream(), GeneralImageFormat.Jpeg);
+                CameraImage image = new CameraImage(mat.ToMemoryStream(".jpg"), GeneralImageFormat.Jpeg);
                 var images = new List<CameraImage> { image };
                 var imageSet = new CameraImageSet(images, _currentFormat, baseFilename);
                 return Task.FromResult(imageSet);
@@ -142,7 +142,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Fake
                 mat.PutText($"ISO: {_settingsProvider.GetIso().Result.ValueName}", new Point(200, 1500), HersheyFonts.HersheySimplex, 6, Scalar.Black, 7);
                 mat.PutText($"Quality: {_currentFormat.ValueName}", new Point(200, 1700), HersheyFonts.HersheySimplex, 6, Scalar.Black, 7);
 
-                CameraImage image = new CameraImage(mat.ToMemoryStream(), GeneralImageFormat.Jpeg);
+                CameraImage image = new CameraImage(mat.ToMemoryStream(".jpg"), GeneralImageFormat.Jpeg);
                 ShootPhotosCommand command = new ShootPhotosCommand(_currentFormat);
                 command.AddCameraImage(image);
                 return Task.FromResult<IShootPhotosCommand>(command);

@@ -8,7 +8,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Interfaces
     /// <summary>
     /// For camera models: DSLM/DSLR
     /// </summary>
-    public interface IPhotoShootingProvider : ICameraApiComponent
+    public interface IPhotoShootingProvider : ICameraApiComponent, System.IDisposable
     {
         /// <summary>
         /// Raised when the camera reports a change of image quality, including a change made on the

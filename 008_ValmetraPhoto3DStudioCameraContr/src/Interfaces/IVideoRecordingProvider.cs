@@ -8,7 +8,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Interfaces
     /// <summary>
     /// For camera models: DSLM/DSLR
     /// </summary>
-    public interface IVideoRecordingProvider : ICameraApiComponent
+    public interface IVideoRecordingProvider : ICameraApiComponent, System.IDisposable
     {
         /// <summary>
         /// Raised whenever the camera's movie status changes, with the status read again

@@ -4,6 +4,7 @@ using Valmetra.Photo3DStudio.CameraControl.EDSDK.LegacyWrapper.API.Base;
 using Valmetra.Photo3DStudio.CameraControl.EDSDK.LegacyWrapper.API.Helper;
 using Valmetra.Photo3DStudio.CameraControl.EDSDK.LegacyWrapper.SDK;
 using Valmetra.Photo3DStudio.CameraControl.Interfaces;
+using Valmetra.Photo3DStudio.CameraControl.LegacyCanon.Components;
 using Valmetra.Photo3DStudio.Common;
 using Valmetra.Photo3DStudio.Common.Interfaces;
 using Serilog;

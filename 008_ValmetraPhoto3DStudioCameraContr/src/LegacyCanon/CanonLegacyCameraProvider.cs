@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using FluentAssertions;
-using Valmetra.Photo3DStudio.CameraControl.LegacyCanon.Adapters;
 using Valmetra.Photo3DStudio.CameraControl.EDSDK.LegacyWrapper.API.Base;
 using Valmetra.Photo3DStudio.CameraControl.EDSDK.LegacyWrapper.API.Helper;
 using Valmetra.Photo3DStudio.CameraControl.EDSDK.LegacyWrapper.SDK;

@@ -29,33 +29,33 @@ internal class CanonLegacyPhotoShootingProvider : CanonLegacyCameraApiComponentB
     {
         _availableImageSetFormats = new[]
         {
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.LargeFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.LargeNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MediumFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MediumNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SmallFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SmallNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.Large),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.Middle),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.Small),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.LargeRawLargeFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.LargeRawLargeNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.LargeRawMediumFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.LargeRawMediumNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.LargeRawSmallFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.LargeRawSmallNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MiddleRawLargeFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MiddleRawLargeNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MiddleRawMediumFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MiddleRawMediumNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MiddleRawSmallFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MiddleRawSmallNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SmallRawLargeFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SmallRawLargeNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SmallRawMediumFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SmallRawMediumNormal),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SmallRawSmallFine),
-            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SmallRawSmallNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.LargeJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.LargeJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MiddleJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MiddleJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SmallJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SmallJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.CRaw),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MRaw),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SCaw),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.CRAW_LargeJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.CRAW_LargeJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.CRAW_MiddleJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.CRAW_MiddleJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.CRAW_SmallJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.CRAW_SmallJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MRaw_LargeJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MRaw_LargeJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MRaw_MiddleJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MRaw_MiddleJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MRaw_SmallJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.MRaw_SmallJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SCAW_LargeJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SCAW_LargeJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SCAW_MiddleJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SCAW_MiddleJpegNormal),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SCAW_SmallJpegFine),
+            CanonLegacyCameraImageSetFormat.GetFormat(ImageQuality.SCAW_SmallJpegNormal),
         };
         
         // Both handlers are unsubscribed in Dispose. They run on whatever thread raises the camera
@@ -213,7 +213,7 @@ internal class CanonLegacyPhotoShootingProvider : CanonLegacyCameraApiComponentB
 
         // RAW files are tagged as Canon CR2 and everything else as JPEG. A RAW+JPEG quality raises
         // this handler once per file.
-        var format = info.IsRAW ? RawImageFormat.CanonCR2 : GeneralImageFormat.Jpeg;
+        IImageFormat format = info.IsRAW ? RawImageFormat.CanonCR2 : GeneralImageFormat.Jpeg;
         _activeCommand.ImageNameFromCamera = info.FileName;
         _activeCommand.AddCameraImage(new CameraImage(stream, format));
     }

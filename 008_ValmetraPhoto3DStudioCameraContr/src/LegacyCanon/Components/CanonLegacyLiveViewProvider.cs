@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
-using Valmetra.Photo3DStudio.CameraControl.LegacyCanon.Adapters;
 using Valmetra.Photo3DStudio.CameraControl.EDSDK.LegacyWrapper.API.Base;
 using Valmetra.Photo3DStudio.CameraControl.EDSDK.LegacyWrapper.API.Helper;
 using Valmetra.Photo3DStudio.CameraControl.Interfaces;
