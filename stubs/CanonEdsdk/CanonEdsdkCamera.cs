@@ -92,7 +92,7 @@ namespace Stubs
                 var choices = ChoicesOf(property);
                 var quality = ((CanonNative.ImageQuality)value).ToString();
                 if ((choices != null && !choices.Contains(value))
-                    || (property == PropertyType.ImageQuality && (!Enum.IsDefined(typeof(CanonNative.ImageQuality), value) || quality.Contains('H'))))
+                    || (property == PropertyType.ImageQuality && (!Enum.IsDefined(typeof(CanonNative.ImageQuality), (int)value) || quality.Contains('H'))))
                 {
                     // This camera writes no HEIF.
                     return CanonNative.Error(EdsErrorCode.InvalidParameter);

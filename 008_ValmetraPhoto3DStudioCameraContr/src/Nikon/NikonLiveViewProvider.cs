@@ -113,9 +113,6 @@ internal class NikonLiveViewProvider : NikonCameraApiComponentBase, ILiveViewPro
         public void Dispose()
         {
             _cts?.Dispose();
-            // Calling Task.Dispose on a task that has not completed throws
-            // InvalidOperationException.
-            _task?.Dispose();
         }
     }
 }
