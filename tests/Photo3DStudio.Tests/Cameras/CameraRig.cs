@@ -26,8 +26,8 @@ namespace Photo3DStudio.Tests.Cameras
     public sealed class CameraRig : IDisposable
     {
         public static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
-        private const string EdsdkVersion = "13.17.10";
-        private static readonly string NikonModule = Path.Combine(@"Resources\NikonLibs", "Type0024.md3");
+        private const string EdsdkVersion = "13.13.41";
+        private static readonly string NikonModule = Path.Combine(@"Resources\NikonLibs", "StandIn.md3");
         private readonly string _kind;
 
         private CameraRig(string kind, CameraManagerService manager)

@@ -17,7 +17,7 @@ namespace Photo3DStudio.Tests.Cameras
         private static CameraController FirstFakeCamera()
         {
             var manager = new FakeCameraManagerService(new CommandManager());
-            manager.ReloadEdsdk("13.17.10");
+            manager.ReloadEdsdk("13.13.41");
             Assert.Equal(4, manager.Cameras.Count);
             return manager.Cameras.Items.First();
         }
