@@ -88,7 +88,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.EDSDK.LegacyWrapper.API.Base
                 PropertyID.ISOSpeed => ISOValues.Values,
                 _ => throw new ArgumentException($"No list of values for {propertyId}")
             };
-            return new List<CameraValue>(values).ToArray();
+            return values.ToArray();
         }
 
         public void SetCapacity(int bytesPerSector, int numberOfFreeClusters)

@@ -16,7 +16,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.EDSDK.LegacyWrapper.SDK
 
     public enum StateEventID { Shutdown = 1 }
 
-    public enum ErrorCode { OK, DeviceBusy, InvalidParameter }
+    public enum ErrorCode { DeviceBusy = 1, InvalidParameter }
 
     public enum SaveTo { Camera = 1, Host = 2, Both = 3 }
 

@@ -81,7 +81,13 @@ namespace Nikon
 
             Name = Path.GetFileNameWithoutExtension(md3File);
             NikonCamera.Managers.Add(this);
-            Task.Delay(100).ContinueWith(_ => DeviceAdded?.Invoke(this, new NikonDevice()));
+            Task.Delay(100).ContinueWith(_ =>
+            {
+                if (NikonCamera.Managers.Contains(this))
+                {
+                    DeviceAdded?.Invoke(this, new NikonDevice());
+                }
+            });
         }
 
         public event Action<NikonManager, NikonDevice> DeviceAdded;
