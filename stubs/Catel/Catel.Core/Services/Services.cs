@@ -93,6 +93,8 @@ namespace Catel.Services
         Task InvokeAsync(Action action);
         Task<T> InvokeAsync<T>(Func<T> func);
         Task InvokeTaskAsync(Func<Task> func);
+
+        Task<T> InvokeTaskAsync<T>(Func<Task<T>> func);
     }
 
     public class DetermineOpenFileContext

@@ -100,6 +100,8 @@ namespace Catel.Services
         public Task<T> InvokeAsync<T>(Func<T> func) => Dispatcher.InvokeAsync(func).Task;
 
         public Task InvokeTaskAsync(Func<Task> func) => Dispatcher.InvokeAsync(func).Task.Unwrap();
+
+        public Task<T> InvokeTaskAsync<T>(Func<Task<T>> func) => Dispatcher.InvokeAsync(func).Task.Unwrap();
     }
 
     public class MessageService : IMessageService
