@@ -61,5 +61,21 @@ namespace Valmetra.Photo3DStudio.Utility
             scaled.CopyTo(target);
             return result;
         }
+
+        /// <summary>
+        /// The channel histograms of a BGR image.
+        /// </summary>
+        public static Histograms GetHistograms(Mat mat)
+        {
+            float[] GetHistogram(int channel)
+            {
+                using var histogram = new Mat();
+                Cv2.CalcHist(new[] { mat }, new[] { channel }, null, histogram, 1, new[] { 256 }, new[] { new Rangef(0, 256) });
+                histogram.GetArray(out float[] values);
+                return values;
+            }
+
+            return new Histograms(GetHistogram(2), GetHistogram(1), GetHistogram(0));
+        }
     }
 }

@@ -45,6 +45,11 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Models
         public int ImagesCount => Rows.Sum(row => row.Images.Count);
 
         /// <summary>
+        /// The images of all rows, row by row.
+        /// </summary>
+        public IEnumerable<PhotoSetImage> Images => Rows.SelectMany(row => row.Images);
+
+        /// <summary>
         /// Rows are created on demand, so rowIndex 3 on an empty set adds four empty rows before
         /// inserting.
         /// </summary>

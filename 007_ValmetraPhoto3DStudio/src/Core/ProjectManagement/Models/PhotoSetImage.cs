@@ -197,6 +197,11 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Models
             set { SetValue(CranePositionWhenImageWasTakenProperty, value); }
         }
 
+        /// <summary>
+        /// Index of the row that holds the image.
+        /// </summary>
+        public int RowOrderingId => PhotoSet.Rows.IndexOf(PhotoSet.Rows.First(row => row.Images.Contains(this)));
+
         #region Methods
         /// <summary>
         /// Objects that are not a PhotoSetImage, including null, compare as equal (0) instead of

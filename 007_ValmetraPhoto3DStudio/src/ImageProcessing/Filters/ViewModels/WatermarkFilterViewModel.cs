@@ -129,7 +129,7 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.ViewModels
             _appConfigProvider.Configuration.Filter.WatermarkScale = Scale;
             _appConfigProvider.Configuration.Filter.WatermarkOpacity = Opacity;
             _appConfigProvider.SaveChanges();
-            await base.CancelAsync();
+            await base.CloseAsync();
         }
 
         /// <summary>

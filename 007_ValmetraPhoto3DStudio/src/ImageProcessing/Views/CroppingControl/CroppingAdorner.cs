@@ -91,11 +91,11 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Views.CroppingControl
 
         public void UpdateCropping
         (
-            int? left, int? top, int? width, int? height, DragAxis dragDir
+            int? left = null, int? top = null, int? width = null, int? height = null, DragAxis lastAxisChanged = DragAxis.Horizontal
         )
         {
             // Update with absolute values
-            this._rectangleManager.UpdateByAbsoluteValues(left, top, width, height, dragDir);
+            this._rectangleManager.UpdateByAbsoluteValues(left, top, width, height, lastAxisChanged);
 
             this._overlayManager.UpdateOverlay();
             this._displayTextManager.UpdateSizeText();
