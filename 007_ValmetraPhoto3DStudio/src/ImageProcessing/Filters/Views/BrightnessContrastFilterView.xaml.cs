@@ -1,0 +1,12 @@
+using Catel.Windows.Controls;
+
+namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.Views
+{
+    public partial class BrightnessContrastFilterView : UserControl
+    {
+        public BrightnessContrastFilterView()
+        {
+            InitializeComponent();
+        }
+    }
+}
