@@ -1,3 +1,4 @@
+using Catel.Data;
 using System.Collections.Generic;
 
 namespace Valmetra.Photo3DStudio.Export.Profiles.Models
@@ -8,6 +9,19 @@ namespace Valmetra.Photo3DStudio.Export.Profiles.Models
     /// </summary>
     public class HtmlPlayerExportProfile : ExportProfileBase
     {
+        public static readonly PropertyData ShouldCreateSubdirectoryProperty = RegisterProperty(nameof(ShouldCreateSubdirectory), typeof(SubdirectoryCreationOption));
+        public static readonly PropertyData PreloaderTextProperty = RegisterProperty(nameof(PreloaderText), typeof(string));
+        public static readonly PropertyData ResolutionXProperty = RegisterProperty(nameof(ResolutionX), typeof(int));
+        public static readonly PropertyData ResolutionYProperty = RegisterProperty(nameof(ResolutionY), typeof(int));
+        public static readonly PropertyData IsCustomResolutionProperty = RegisterProperty(nameof(IsCustomResolution), typeof(bool));
+        public static readonly PropertyData ZoomLevelsProperty = RegisterProperty(nameof(ZoomLevels), typeof(IReadOnlyCollection<int>));
+        public static readonly PropertyData AutoLoadProperty = RegisterProperty(nameof(AutoLoad), typeof(bool));
+        public static readonly PropertyData AutoPlayProperty = RegisterProperty(nameof(AutoPlay), typeof(bool));
+        public static readonly PropertyData PlayOnClickProperty = RegisterProperty(nameof(PlayOnClick), typeof(bool));
+        public static readonly PropertyData ReverseProperty = RegisterProperty(nameof(Reverse), typeof(bool));
+        public static readonly PropertyData RotationSpeedProperty = RegisterProperty(nameof(RotationSpeed), typeof(int));
+        public static readonly PropertyData JpegQualityProperty = RegisterProperty(nameof(JpegQuality), typeof(int));
+
         #region Constructors
         public HtmlPlayerExportProfile()
         {

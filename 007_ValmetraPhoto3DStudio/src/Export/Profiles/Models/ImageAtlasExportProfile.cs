@@ -1,3 +1,5 @@
+using Catel.Data;
+
 namespace Valmetra.Photo3DStudio.Export.Profiles.Models
 {
     /// <summary>
@@ -6,6 +8,13 @@ namespace Valmetra.Photo3DStudio.Export.Profiles.Models
     /// </summary>
     public class ImageAtlasExportProfile : ExportProfileBase
     {
+        public static readonly PropertyData ImageFormatProperty = RegisterProperty(nameof(ImageFormat), typeof(ImageExportFormat));
+        public static readonly PropertyData CompressionQualityProperty = RegisterProperty(nameof(CompressionQuality), typeof(int));
+        public static readonly PropertyData ResolutionXProperty = RegisterProperty(nameof(ResolutionX), typeof(int));
+        public static readonly PropertyData ResolutionYProperty = RegisterProperty(nameof(ResolutionY), typeof(int));
+        public static readonly PropertyData IsCustomResolutionProperty = RegisterProperty(nameof(IsCustomResolution), typeof(bool));
+        public static readonly PropertyData LayoutProperty = RegisterProperty(nameof(Layout), typeof(AtlasLayout));
+
         #region Constructors
         public ImageAtlasExportProfile()
         {

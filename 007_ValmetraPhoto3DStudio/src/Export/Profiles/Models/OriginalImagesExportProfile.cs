@@ -1,3 +1,4 @@
+using Catel.Data;
 using DotLiquid;
 
 namespace Valmetra.Photo3DStudio.Export.Profiles.Models
@@ -7,6 +8,11 @@ namespace Valmetra.Photo3DStudio.Export.Profiles.Models
     /// </summary>
     public class OriginalImagesExportProfile : ExportProfileBase
     {
+        public static readonly PropertyData ShouldCreateSubdirectoryProperty = RegisterProperty(nameof(ShouldCreateSubdirectory), typeof(SubdirectoryCreationOption));
+        public static readonly PropertyData FrameNameTemplateProperty = RegisterProperty(nameof(FrameNameTemplate), typeof(string));
+        public static readonly PropertyData RawExportStrategyProperty = RegisterProperty(nameof(RawExportStrategy), typeof(OriginalImagesRawExportStrategy));
+        public static readonly PropertyData ShouldOpenExportedImagesDirectoryOnCompletionProperty = RegisterProperty(nameof(ShouldOpenExportedImagesDirectoryOnCompletion), typeof(bool));
+
         #region Constructors
         public OriginalImagesExportProfile()
         {

@@ -1,3 +1,5 @@
+using Catel.Data;
+
 namespace Valmetra.Photo3DStudio.Export.Profiles.Models
 {
     /// <summary>
@@ -5,6 +7,8 @@ namespace Valmetra.Photo3DStudio.Export.Profiles.Models
     /// </summary>
     public class PhotoSetToCloudExportProfile : ExportProfileBase
     {
+        public static readonly PropertyData ImageFormatProperty = RegisterProperty(nameof(ImageFormat), typeof(ImageExportFormat));
+
         #region Constructors
         public PhotoSetToCloudExportProfile()
         {

@@ -1,3 +1,5 @@
+using Catel.Data;
+
 namespace Valmetra.Photo3DStudio.Export.Profiles.Models
 {
     /// <summary>
@@ -6,6 +8,13 @@ namespace Valmetra.Photo3DStudio.Export.Profiles.Models
     /// </summary>
     public class PhotoSetToVideoExportProfile : ExportProfileBase
     {
+        public static readonly PropertyData FormatProperty = RegisterProperty(nameof(Format), typeof(ExportVideoFormat));
+        public static readonly PropertyData FramesPerSecondProperty = RegisterProperty(nameof(FramesPerSecond), typeof(int));
+        public static readonly PropertyData ResolutionXProperty = RegisterProperty(nameof(ResolutionX), typeof(int));
+        public static readonly PropertyData ResolutionYProperty = RegisterProperty(nameof(ResolutionY), typeof(int));
+        public static readonly PropertyData IsCustomResolutionProperty = RegisterProperty(nameof(IsCustomResolution), typeof(bool));
+        public static readonly PropertyData QualityProperty = RegisterProperty(nameof(Quality), typeof(double));
+
         public ExportVideoFormat Format
         {
             get => GetValue<ExportVideoFormat>(FormatProperty);

@@ -1,3 +1,4 @@
+using Catel.Data;
 using DotLiquid;
 
 namespace Valmetra.Photo3DStudio.Export.Profiles.Models
@@ -8,6 +9,14 @@ namespace Valmetra.Photo3DStudio.Export.Profiles.Models
     /// </summary>
     public class ProcessedImagesExportProfile : ExportProfileBase
     {
+        public static readonly PropertyData ShouldCreateSubdirectoryProperty = RegisterProperty(nameof(ShouldCreateSubdirectory), typeof(SubdirectoryCreationOption));
+        public static readonly PropertyData FrameNameTemplateProperty = RegisterProperty(nameof(FrameNameTemplate), typeof(string));
+        public static readonly PropertyData ImageFormatProperty = RegisterProperty(nameof(ImageFormat), typeof(ImageExportFormat));
+        public static readonly PropertyData CompressionQualityProperty = RegisterProperty(nameof(CompressionQuality), typeof(int));
+        public static readonly PropertyData ResolutionXProperty = RegisterProperty(nameof(ResolutionX), typeof(int));
+        public static readonly PropertyData ResolutionYProperty = RegisterProperty(nameof(ResolutionY), typeof(int));
+        public static readonly PropertyData IsCustomResolutionProperty = RegisterProperty(nameof(IsCustomResolution), typeof(bool));
+
         #region Constructors
         public ProcessedImagesExportProfile()
         {
