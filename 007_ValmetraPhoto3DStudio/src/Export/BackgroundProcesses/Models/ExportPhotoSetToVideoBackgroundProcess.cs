@@ -141,7 +141,7 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
                     ExportSingleTempImage);
 
                 // Call FFMpeg to generate video
-                var ffmpegArgsPreamble = $"-framerate {ExportProfile.FramesPerSecond} -i \"{_tempDirectory}\\%1d.png\"";
+                var ffmpegArgsPreamble = $"-framerate {ExportProfile.FramesPerSecond} -i \"{_fileSystem.Path.Combine(_tempDirectory.FullName, "%1d.png")}\"";
                 // Quality is mapped onto each encoder's CRF scale, where lower means better; e.g.
                 // for H.264 a quality near the top yields a CRF near 0, and one near the bottom
                 // yields 51.

@@ -1,0 +1,10 @@
+namespace Valmetra.Photo3DStudio.Export.Profiles.Views
+{
+    public partial class ExportResolutionPickerView : Catel.Windows.Controls.UserControl
+    {
+        public ExportResolutionPickerView()
+        {
+            InitializeComponent();
+        }
+    }
+}
