@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Catel.Services;
 using OpenCvSharp;
 using Valmetra.Photo3DStudio.Export.Profiles.Models;
+using Valmetra.Photo3DStudio.ImageProcessing.Filters.Models;
 using Xunit;
 
 namespace Photo3DStudio.Tests.Export
@@ -33,6 +34,22 @@ namespace Photo3DStudio.Tests.Export
             }
 
             Assert.Equal(new[] { target }, ExportTestHost.Notifications.Paths);
+        }
+
+        [Fact]
+        public async Task ProcessedImagesHaveTheFiltersAppliedAtTheChosenSizeAndFormat()
+        {
+            _host.Project.ImageFilters.Add(new BrightnessContrastFilter { BrightnessChange = 10, ContrastChange = 1 });
+
+            await _host.RunExport(new ProcessedImagesExportProfile { ImageFormat = ImageExportFormat.Png, ResolutionX = 20, ResolutionY = 15 });
+
+            AssertNoMessages();
+            for (var i = 0; i < 4; i++)
+            {
+                using var image = new Mat(Path.Combine(_host.ExportDirectory, "P1", $"{i}_0.png"));
+                Assert.Equal(new Size(20, 15), image.Size());
+                Assert.Equal(new Vec3b((byte)(40 * i + 10), 110, 210), image.At<Vec3b>(7, 10));
+            }
         }
 
         [Fact]
