@@ -13,6 +13,7 @@ namespace Valmetra.Photo3DStudio.Core.Commands
     using ProjectManagement.Models;
     using ProjectManagement.ViewModels;
     using Serilog;
+    using Services.BackgroundProcesses;
     using Services.Interfaces;
 
     /// <summary>

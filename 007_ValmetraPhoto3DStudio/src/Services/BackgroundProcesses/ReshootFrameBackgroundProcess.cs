@@ -5,6 +5,7 @@ using Catel.Services;
 using Valmetra.Photo3DStudio.CameraControl.Interfaces;
 using Valmetra.Photo3DStudio.CameraControl.Models;
 using Valmetra.Photo3DStudio.CameraControl.Services.Interfaces;
+using Valmetra.Photo3DStudio.Core.Models;
 using Valmetra.Photo3DStudio.Core.ProjectManagement;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
 using Valmetra.Photo3DStudio.CraneControl.Extensions;

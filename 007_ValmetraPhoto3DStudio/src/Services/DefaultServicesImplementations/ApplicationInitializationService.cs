@@ -20,6 +20,7 @@ using Valmetra.Photo3DStudio.DeviceDiscovery.Services;
 using Valmetra.Photo3DStudio.DeviceDiscovery.Services.Interfaces;
 using Valmetra.Photo3DStudio.Import.Models;
 using Valmetra.Photo3DStudio.ImageProcessing.Models;
+using Valmetra.Photo3DStudio.Services.BackgroundProcesses;
 using Valmetra.Photo3DStudio.Services.Export.Interfaces;
 using Valmetra.Photo3DStudio.Services.ImageProcessing.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;

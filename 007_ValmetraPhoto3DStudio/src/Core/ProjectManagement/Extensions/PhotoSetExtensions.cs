@@ -20,7 +20,7 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Extensions
             var firstPhotoSetImageInFirstPhotoSetRow =
                 photoSet.Rows?.Count > 0 ? photoSet.Rows?[0].Images?.FirstOrDefault() : default;
             if (firstPhotoSetImageInFirstPhotoSetRow is null)
-                return Size.Zero;
+                return new Size(0, 0);
 
             //ASSUMPTION: Only one crop filter considered for determining size
             CropFilter cropFilter = firstPhotoSetImageInFirstPhotoSetRow.PhotoSet.Project.ImageFilters
