@@ -6,6 +6,7 @@ using Orchestra.Services;
 using Orchestra.Views;
 using Serilog;
 using Valmetra.Photo3DStudio.Services.DefaultServicesImplementations;
+using Log = Serilog.Log;
 
 namespace Valmetra.Photo3DStudio
 {
