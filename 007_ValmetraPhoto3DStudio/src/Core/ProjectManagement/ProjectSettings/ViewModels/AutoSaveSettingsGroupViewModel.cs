@@ -7,7 +7,7 @@ using Valmetra.Photo3DStudio.Services.Localization.Interfaces;
 namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.ViewModels
 {
     /// <summary>
-    /// Auto-save panel: the profiles that export each photo set when its shooting ends.
+    /// Auto-save panel: the profiles that photo shooting exports with once it finishes.
     /// </summary>
     public class AutoSaveSettingsGroupViewModel : QuickExportSettingsGroupViewModelBase
     {
