@@ -18,6 +18,7 @@ namespace Valmetra.Photo3DStudio.Core.ViewModels
     using Valmetra.Photo3DStudio.Core.Models;
     using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
     using Valmetra.Photo3DStudio.Core.ProjectManagement.ViewModels;
+    using Valmetra.Photo3DStudio.ImageProcessing.ViewModels;
     using Valmetra.Photo3DStudio.Services.Interfaces;
     using Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces;
 
