@@ -26,7 +26,12 @@ namespace Valmetra.Photo3DStudio
                 .CreateLogger();
             LogManager.AddListener(new SerilogListener());
 
-            await ServiceLocator.Default.ResolveType<IShellService>().CreateAsync<ShellWindow>();
+            // The shell's parts; the other start-up services are registered when the assembly loads.
+            var serviceLocator = ServiceLocator.Default;
+            serviceLocator.RegisterType<IRibbonService, RibbonService>();
+            serviceLocator.RegisterType<ISplashScreenService, CustomSplashScreenService>();
+
+            await serviceLocator.ResolveType<IShellService>().CreateAsync<ShellWindow>();
         }
 
         protected override void OnExit(ExitEventArgs e)

@@ -8,8 +8,9 @@ using Valmetra.Photo3DStudio.Services.DefaultServicesImplementations;
 namespace Valmetra.Photo3DStudio
 {
     /// <summary>
-    /// Registers, when the assembly loads, what Orchestra resolves to start the program and what
-    /// <see cref="ApplicationInitializationService"/> does not register itself.
+    /// Registers, when the assembly loads, the start-up services that
+    /// <see cref="ApplicationInitializationService"/> does not register itself; the shell's views
+    /// are registered by <see cref="App"/>.
     /// </summary>
     internal static class ModuleInitializer
     {
@@ -21,9 +22,7 @@ namespace Valmetra.Photo3DStudio
             var serviceLocator = ServiceLocator.Default;
 
             serviceLocator.RegisterType<IApplicationInitializationService, ApplicationInitializationService>();
-            serviceLocator.RegisterType<IRibbonService, RibbonService>();
             serviceLocator.RegisterType<IAboutInfoService, CustomAboutInfoService>();
-            serviceLocator.RegisterType<ISplashScreenService, CustomSplashScreenService>();
             serviceLocator.RegisterType<IViewModelFactory, CustomViewModelFactory>();
             serviceLocator.RegisterType<IFileSystem, FileSystem>();
         }

@@ -1,6 +1,7 @@
 // Stand-in for Orchestra's service registration (the package is not served): when the assembly
 // loads, the shell service is registered in Catel's default service locator; the program
 // registers its start-up hooks, splash screen, ribbon and about info.
+using System.IO;
 using System.Runtime.CompilerServices;
 using Catel.IoC;
 using Orchestra.Services;
@@ -14,7 +15,17 @@ namespace Orchestra
 #pragma warning restore CA2255
         internal static void Initialize()
         {
-            ServiceLocator.Default.RegisterTypeIfNotYetRegistered<IShellService, ShellService>();
+            try
+            {
+                RegisterShellService();
+            }
+            catch (FileNotFoundException)
+            {
+                // No WPF at run time (the tests on Linux): no shell to start; the start-up hooks still run.
+            }
         }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void RegisterShellService() => ServiceLocator.Default.RegisterTypeIfNotYetRegistered<IShellService, ShellService>();
     }
 }

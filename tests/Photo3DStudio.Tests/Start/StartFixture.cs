@@ -94,6 +94,8 @@ namespace Photo3DStudio.Tests.Start
         public Task<T> InvokeAsync<T>(Func<T> func) => Task.FromResult(func());
 
         public Task InvokeTaskAsync(Func<Task> func) => func();
+
+        public Task<T> InvokeTaskAsync<T>(Func<Task<T>> func) => func();
     }
 
     public sealed class DialogRequestedException : Exception
