@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.IO.Abstractions;
 using System.Linq;
+using Valmetra.Photo3DStudio.Import.Models;
 using Valmetra.Photo3DStudio.Services.Interfaces;
 using System.Text.RegularExpressions;
 
@@ -10,6 +13,112 @@ namespace Valmetra.Photo3DStudio.Services
     internal class FileNamesParserService : IFileNamesParserService
     {
         private readonly Regex _re = new Regex(@"\d+", RegexOptions.Compiled);
+        private readonly IFileSystem _fileSystem;
+        private readonly IApplicationConfigurationProviderService _applicationConfigurationProviderService;
+
+        public FileNamesParserService(IFileSystem fileSystem, IApplicationConfigurationProviderService applicationConfigurationProviderService)
+        {
+            _fileSystem = fileSystem;
+            _applicationConfigurationProviderService = applicationConfigurationProviderService;
+        }
+
+        /// <summary>
+        /// The numbers that the first matching name format captures become wildcards, e.g.
+        /// "shoe_02_15.jpg" gives "shoe_*_*.jpg"; a name that no format matches stays as it is.
+        /// </summary>
+        public IEnumerable<string> GenerateMasksFromSingleFileName(string filePath, string fileNameFormatPatterns)
+        {
+            var name = Path.GetFileNameWithoutExtension(filePath);
+            var match = GetPatterns(fileNameFormatPatterns).Select(p => p.Match(name)).FirstOrDefault(m => m.Success);
+            if (match is null)
+            {
+                return new[] { filePath };
+            }
+
+            return new[] { Path.Combine(Path.GetDirectoryName(filePath)!, ReplaceNumbers(match, name, "*") + Path.GetExtension(filePath)) };
+        }
+
+        /// <summary>
+        /// Finds the files of each mask (a plain path is taken as it is) and lays every series, the
+        /// files of one format, type, folder and base name, out in a grid with GetNamesArray.
+        /// </summary>
+        public FileNameParsingInfo[] ParseFiles(string[] fileNameMasks)
+        {
+            var patterns = GetPatterns(_applicationConfigurationProviderService.Configuration.FileNameFormatPatterns);
+            var infos = new List<FileNameParsingInfo>();
+            foreach (var mask in fileNameMasks)
+            {
+                var maskName = Path.GetFileName(mask);
+                var isMask = maskName.IndexOfAny(new[] { '*', '?' }) >= 0;
+                var files = isMask ? _fileSystem.Directory.GetFiles(Path.GetDirectoryName(mask)!, maskName) : new[] { mask };
+                foreach (var file in files)
+                {
+                    var info = ParseFile(_fileSystem.FileInfo.New(file), patterns);
+                    // A wildcard also finds names that no format describes, such as "shoe_02_15 (copy).jpg".
+                    if (!isMask || info.TemplateIndex >= 0)
+                    {
+                        infos.Add(info);
+                    }
+                }
+            }
+
+            infos = infos.DistinctBy(i => i.File.FullName).ToList();
+            foreach (var series in infos.GroupBy(i => (i.TemplateIndex, i.TypeDescriptionIndex, i.Directory?.FullName, i.BaseFilename.ToUpperInvariant())))
+            {
+                var seriesByPath = series.ToDictionary(i => i.File.FullName);
+                var namesArray = GetNamesArray(seriesByPath.Keys.ToArray());
+                foreach (var info in series)
+                {
+                    info.Status = namesArray.Status;
+                }
+
+                for (var row = 0; row < namesArray.Rows; row++)
+                {
+                    for (var col = 0; col < namesArray.Cols; col++)
+                    {
+                        var info = seriesByPath[namesArray.GroupedFiles![row, col]];
+                        info.Row = row;
+                        info.Column = col;
+                    }
+                }
+            }
+
+            return infos.ToArray();
+        }
+
+        private static FileNameParsingInfo ParseFile(IFileInfo file, Regex[] patterns)
+        {
+            var name = Path.GetFileNameWithoutExtension(file.Name);
+            var typeDescriptionIndex = Array.IndexOf(ImportProjectBackgroundProcess.AllExtensions, file.Extension.TrimStart('.').ToLowerInvariant());
+            var templateIndex = Array.FindIndex(patterns, p => p.IsMatch(name));
+            var baseFilename = templateIndex < 0 ? name : ReplaceNumbers(patterns[templateIndex].Match(name), name, string.Empty);
+            var numericReference = double.TryParse(baseFilename, NumberStyles.Float, CultureInfo.InvariantCulture, out var number) ? number : double.NaN;
+
+            return new FileNameParsingInfo(file, templateIndex, typeDescriptionIndex, baseFilename, numericReference);
+        }
+
+        /// <summary>
+        /// Patterns are regular expressions separated by ';'; their numbered groups are the frame numbers.
+        /// </summary>
+        private static Regex[] GetPatterns(string fileNameFormatPatterns)
+        {
+            return fileNameFormatPatterns.Split(';', StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => new Regex(p, RegexOptions.IgnoreCase))
+                .ToArray();
+        }
+
+        private static string ReplaceNumbers(Match match, string name, string replacement)
+        {
+            var numbers = match.Groups.Cast<Group>().Skip(1)
+                .Where(g => g.Success && int.TryParse(g.Name, out _))
+                .OrderByDescending(g => g.Index);
+            foreach (var number in numbers)
+            {
+                name = name.Remove(number.Index, number.Length).Insert(number.Index, replacement);
+            }
+
+            return name;
+        }
 
         public FileNamesParsingResult GetNamesArray(string[] filePaths)
         {

@@ -84,6 +84,32 @@ namespace Valmetra.Photo3DStudio.Configuration.Models
         public static readonly PropertyData FilterProperty =
             RegisterProperty(nameof(Filter), typeof(FiltersConfiguration));
 
+        /// <summary>
+        /// The formats the import offers: the image formats it decodes and the video formats the
+        /// import command recognises.
+        /// </summary>
+        [DefaultValue("jpg,jpeg,png,webp,avi,mp4")]
+        public string CommaSeparatedVideoAndImageFormats
+        {
+            get => GetValue<string>(CommaSeparatedVideoAndImageFormatsProperty);
+            set => SetValue(CommaSeparatedVideoAndImageFormatsProperty, value);
+        }
+        public static readonly PropertyData CommaSeparatedVideoAndImageFormatsProperty =
+            RegisterProperty(nameof(CommaSeparatedVideoAndImageFormats), typeof(string), "jpg,jpeg,png,webp,avi,mp4");
+
+        /// <summary>
+        /// Regular expressions for the file name without extension, separated by ';'; their numbered
+        /// groups are the frame numbers, e.g. "shoe_02_15" (row 2, column 15) or "IMG_0001".
+        /// </summary>
+        [DefaultValue(@"(\d+)\D+(\d+)$;(\d+)$")]
+        public string FileNameFormatPatterns
+        {
+            get => GetValue<string>(FileNameFormatPatternsProperty);
+            set => SetValue(FileNameFormatPatternsProperty, value);
+        }
+        public static readonly PropertyData FileNameFormatPatternsProperty =
+            RegisterProperty(nameof(FileNameFormatPatterns), typeof(string), @"(\d+)\D+(\d+)$;(\d+)$");
+
 
         public class ApplicationConfiguration : ConfigurationGroupBase
         {

@@ -11,7 +11,7 @@ namespace Valmetra.Photo3DStudio.Services.Interfaces
     {
         Task ImportImageAsync(IFileInfo file, PhotoSet photoSet, int imageOrderingId, int rowIndex);
 
-        Task ImportImageAsync(Mat mat, PhotoSet photoSet, int imageOrderingId, int rowIndex, string sourceName, PhotoShootingSettingsGroup settings);
+        Task ImportImageAsync(Mat mat, PhotoSet photoSet, int imageOrderingId, int rowIndex, string sourceName, PhotoShootingSettingsGroup settings = null);
 
         Task ImportCameraImageSetAsync(CameraImageSet imageSet, PhotoSet photoSet, int imageOrderingId, int rowIndex, int turntablePosition, int cranePosition, bool isReshoot, PhotoShootingSettingsGroup settings);
 

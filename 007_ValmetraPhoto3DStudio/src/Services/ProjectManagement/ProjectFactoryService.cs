@@ -2,6 +2,7 @@ namespace Valmetra.Photo3DStudio.Services.ProjectManagement
 {
     using System;
     using System.Collections.ObjectModel;
+    using System.IO.Abstractions;
     using System.Linq;
     using System.Threading.Tasks;
     using Catel;
@@ -10,6 +11,7 @@ namespace Valmetra.Photo3DStudio.Services.ProjectManagement
     using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
     using Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.Models;
     using Valmetra.Photo3DStudio.Export.Profiles.Models;
+    using Valmetra.Photo3DStudio.Import.Models;
     using Valmetra.Photo3DStudio.Services.Interfaces;
     using Valmetra.Photo3DStudio.Services.ProjectManagement.Extensions;
     using Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces;
@@ -24,12 +26,44 @@ namespace Valmetra.Photo3DStudio.Services.ProjectManagement
         private readonly IProjectManager _projectManager;
         private readonly IProjectTitleGeneratorService _projectTitleGeneratorService;
         private readonly IProjectSettingsSynchronizerService _projectSettingsSynchronizerService;
+        private readonly ImportProjectBackgroundProcess.Factory _importProjectBackgroundProcessFactory;
+        private readonly IFileSystem _fileSystem;
 
-        public ProjectFactoryService(IProjectManager projectManager, IProjectTitleGeneratorService projectTitleGeneratorService, IProjectSettingsSynchronizerService projectSettingsSynchronizerService)
+        public ProjectFactoryService(IProjectManager projectManager, IProjectTitleGeneratorService projectTitleGeneratorService, IProjectSettingsSynchronizerService projectSettingsSynchronizerService
+            , ImportProjectBackgroundProcess.Factory importProjectBackgroundProcessFactory, IFileSystem fileSystem)
         {
             _projectManager = projectManager;
             _projectTitleGeneratorService = projectTitleGeneratorService;
             _projectSettingsSynchronizerService = projectSettingsSynchronizerService;
+            _importProjectBackgroundProcessFactory = importProjectBackgroundProcessFactory;
+            _fileSystem = fileSystem;
+        }
+
+        /// <summary>
+        /// Each file gets its own photo-set project, which the import fills with the video's frames.
+        /// </summary>
+        public async Task InitializeExistingVideoFilesProjectAsync(string[] files)
+        {
+            foreach (var file in files)
+            {
+                var project = await InitializeNewEmptyPhotoSetProjectAsync();
+                _importProjectBackgroundProcessFactory.StartNew(new[,] { { _fileSystem.FileInfo.New(file) } }, project);
+            }
+        }
+
+        /// <summary>
+        /// The picked series becomes one photo-set project, and each folder of other files one more.
+        /// </summary>
+        public async Task InitializeExistingPhotoSetFilesProjectFromStructureAsync(ProjectInfo projectInfo)
+        {
+            var matrices = new[] { projectInfo.Matrix }
+                .Concat(projectInfo.MultiRowPhotoSets.Select(ImportProjectHelper.BuildMatrix))
+                .ToArray();
+            foreach (var matrix in matrices)
+            {
+                var project = await InitializeNewEmptyPhotoSetProjectAsync();
+                _importProjectBackgroundProcessFactory.StartNew(matrix, project);
+            }
         }
 
         public async Task<Project> InitializeNewEmptyPhotoSetProjectAsync(string? title = null)

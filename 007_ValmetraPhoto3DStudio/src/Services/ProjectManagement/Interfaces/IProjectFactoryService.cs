@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
+using Valmetra.Photo3DStudio.Import.Models;
 
 namespace Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces
 {
@@ -13,5 +14,9 @@ namespace Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces
         Task<Project> InitializeNewEmptyPhotoSetProjectWithSettingsAsync(ProjectSettingsProfile settings, string? title = null);
 
         ProjectSettingsProfile CreateDefaultProjectSettingsProfile(Type projectContentType);
+
+        Task InitializeExistingVideoFilesProjectAsync(string[] files);
+
+        Task InitializeExistingPhotoSetFilesProjectFromStructureAsync(ProjectInfo projectInfo);
     }
 }
