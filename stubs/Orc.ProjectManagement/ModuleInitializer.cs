@@ -1,5 +1,5 @@
 // Stand-in for Orc.ProjectManagement's service registration (the package is not served): when
-// the assembly loads, the project manager is registered in Catel's default service locator; the
+// the assembly loads, the project manager and its serializer selector are registered in Catel's default service locator; the
 // program registers the reader, writer, validator, initializer and configuration it uses.
 using System.Runtime.CompilerServices;
 using Catel.IoC;
@@ -14,6 +14,7 @@ namespace Orc.ProjectManagement
         internal static void Initialize()
         {
             ServiceLocator.Default.RegisterTypeIfNotYetRegistered<IProjectManager, ProjectManager>();
+            ServiceLocator.Default.RegisterTypeIfNotYetRegistered<IProjectSerializerSelector, ProjectSerializerSelector>();
         }
     }
 }

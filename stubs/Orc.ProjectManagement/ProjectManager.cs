@@ -15,16 +15,16 @@ namespace Orc.ProjectManagement
         private readonly List<IProject> _projects = new List<IProject>();
         private readonly IProjectInitializer _projectInitializer;
         private readonly IProjectValidator _projectValidator;
-        private readonly IProjectReader _projectReader;
+        private readonly IProjectSerializerSelector _projectSerializerSelector;
         private readonly IProjectWriter _projectWriter;
         private readonly IProjectManagementConfigurationService _configurationService;
 
-        public ProjectManager(IProjectInitializer projectInitializer, IProjectValidator projectValidator, IProjectReader projectReader,
+        public ProjectManager(IProjectInitializer projectInitializer, IProjectValidator projectValidator, IProjectSerializerSelector projectSerializerSelector,
             IProjectWriter projectWriter, IProjectManagementConfigurationService configurationService)
         {
             _projectInitializer = projectInitializer;
             _projectValidator = projectValidator;
-            _projectReader = projectReader;
+            _projectSerializerSelector = projectSerializerSelector;
             _projectWriter = projectWriter;
             _configurationService = configurationService;
         }
@@ -77,7 +77,7 @@ namespace Orc.ProjectManagement
                     return await FailLoadingAsync(location, null, validationContext);
                 }
 
-                project = await _projectReader.ReadAsync(location);
+                project = await _projectSerializerSelector.GetReader(location).ReadAsync(location);
                 if (project == null)
                 {
                     return await FailLoadingAsync(location, new InvalidOperationException($"No project was read from '{location}'"), null);

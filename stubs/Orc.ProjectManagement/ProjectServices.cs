@@ -1,8 +1,9 @@
 // Stand-in for Orc.ProjectManagement's reader, writer, validator, initializer and configuration
-// contracts (the package is not served); the program registers its own implementations.
+// contracts and the serializer selector (the package is not served); the program registers its own implementations.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Catel.Data;
+using Catel.IoC;
 
 namespace Orc.ProjectManagement
 {
@@ -15,6 +16,22 @@ namespace Orc.ProjectManagement
     public interface IProjectReader
     {
         Task<IProject> ReadAsync(string location);
+    }
+
+    /// <summary>Gives the reader of a location when a project is loaded, so the reader (which may
+    /// itself need the project manager) is not created with the manager.</summary>
+    public interface IProjectSerializerSelector
+    {
+        IProjectReader GetReader(string location);
+    }
+
+    public class ProjectSerializerSelector : IProjectSerializerSelector
+    {
+        private readonly IServiceLocator _serviceLocator;
+
+        public ProjectSerializerSelector(IServiceLocator serviceLocator) => _serviceLocator = serviceLocator;
+
+        public IProjectReader GetReader(string location) => _serviceLocator.ResolveType<IProjectReader>();
     }
 
     public abstract class ProjectReaderBase : IProjectReader

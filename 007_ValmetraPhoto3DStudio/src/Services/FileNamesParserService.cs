@@ -53,7 +53,7 @@ namespace Valmetra.Photo3DStudio.Services
                 var files = isMask ? _fileSystem.Directory.GetFiles(Path.GetDirectoryName(mask)!, maskName) : new[] { mask };
                 foreach (var file in files)
                 {
-                    var info = ParseFile(_fileSystem.FileInfo.New(file), patterns);
+                    var info = ParseFile(_fileSystem.FileInfo.FromFileName(file), patterns);
                     // A wildcard also finds names that no format describes, such as "shoe_02_15 (copy).jpg".
                     if (!isMask || info.TemplateIndex >= 0)
                     {

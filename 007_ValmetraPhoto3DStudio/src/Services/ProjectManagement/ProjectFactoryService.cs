@@ -47,7 +47,7 @@ namespace Valmetra.Photo3DStudio.Services.ProjectManagement
             foreach (var file in files)
             {
                 var project = await InitializeNewEmptyPhotoSetProjectAsync();
-                _importProjectBackgroundProcessFactory.StartNew(new[,] { { _fileSystem.FileInfo.New(file) } }, project);
+                _importProjectBackgroundProcessFactory.StartNew(new[,] { { _fileSystem.FileInfo.FromFileName(file) } }, project);
             }
         }
 
