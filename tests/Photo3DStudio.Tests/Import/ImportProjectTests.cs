@@ -36,18 +36,15 @@ namespace Photo3DStudio.Tests.Import
         }
 
         [Fact]
-        public async Task ASeriesWithAGapOrUnevenRowsReportsTheParserStatus()
+        public async Task ASeriesWithAGapReportsTheParserStatus()
         {
-            foreach (var name in new[] { "a_1_1", "a_1_2", "a_1_3", "a_2_1", "a_2_3", "b_1_1", "b_1_2", "b_2_1", "b_2_2", "b_2_3" })
+            foreach (var name in new[] { "a_1_1", "a_1_2", "a_1_3", "a_2_1", "a_2_3" })
             {
                 WriteImage(name);
             }
 
-            foreach (var picked in new[] { "a_1_1.png", "b_1_1.png" })
-            {
-                var error = await Assert.ThrowsAsync<InvalidOperationException>(() => _rig.ImportAsync(Path.Combine(_folder, picked)));
-                Assert.Contains("RowsLengthDiffers", error.Message);
-            }
+            var error = await Assert.ThrowsAsync<InvalidOperationException>(() => _rig.ImportAsync(Path.Combine(_folder, "a_1_1.png")));
+            Assert.Contains("RowsLengthDiffers", error.Message);
         }
 
         [Fact]

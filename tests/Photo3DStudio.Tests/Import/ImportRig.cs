@@ -35,6 +35,7 @@ namespace Photo3DStudio.Tests.Import
     public sealed class ImportRig : IOpenFileService, IMessageService, IDispatcherService, ICollectionFixture<ImportRig>, IDisposable
     {
         private readonly string _home = Directory.CreateTempSubdirectory("import-home").FullName;
+        private readonly string _previousHome = Environment.GetEnvironmentVariable("HOME");
         private readonly object _uiThread = new object();
 
         public ImportRig()
@@ -76,7 +77,11 @@ namespace Photo3DStudio.Tests.Import
 
         public string[] PickedFiles { get; set; }
 
-        public void Dispose() => Directory.Delete(_home, true);
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("HOME", _previousHome);
+            Directory.Delete(_home, true);
+        }
 
         /// <summary>
         /// Picks the files in the open dialog, runs the command (Ctrl+O) and waits for the imports it
