@@ -29,16 +29,11 @@ namespace Photo3DStudio.Tests.Export
 
         static ExportTestHost()
         {
+            // The program's services first, then the export's and the recorders.
+            ProgramHost.Resolve<IProjectManager>();
             var serviceLocator = ServiceLocator.Default;
             serviceLocator.RegisterInstance<IMessageService>(Messages);
             serviceLocator.RegisterInstance<INotificationService>(Notifications);
-            serviceLocator.RegisterInstance<IDispatcherService>(new InlineDispatcherService());
-            serviceLocator.RegisterInstance<IFileSystem>(new FileSystem());
-            serviceLocator.RegisterInstance<IProjectManager>(new ProjectManager(null, null, null, null, null));
-            serviceLocator.RegisterType<IApplicationConfigurationProviderService, ApplicationConfigurationProviderService>();
-            serviceLocator.RegisterType<IBackgroundProcessManagerService, BackgroundProcessManagerService>();
-            serviceLocator.RegisterType<IProjectsLocationProviderService, ProjectsLocationProviderService>();
-            serviceLocator.RegisterType<IProjectsSavePointService, ProjectsSavePointService>();
             serviceLocator.RegisterType<IRibbonBackstageControlService, RibbonBackstageControlService>();
             serviceLocator.RegisterType<IExportBackgroundProcessFactoryService, ExportBackgroundProcessFactoryService>();
             serviceLocator.RegisterType<IExportBackgroundProcessRunnerService, ExportBackgroundProcessRunnerService>();
@@ -122,25 +117,6 @@ namespace Photo3DStudio.Tests.Export
             }
 
             public Task ShowExportToCloudCompleted(string photoSetId) => throw new NotSupportedException();
-        }
-
-        private sealed class InlineDispatcherService : IDispatcherService
-        {
-            public void Invoke(Action action, bool onlyInvokeWhenNoAccess = true) => action();
-
-            public void BeginInvoke(Action action, bool onlyBeginInvokeWhenNoAccess = true) => action();
-
-            public Task InvokeAsync(Action action)
-            {
-                action();
-                return Task.CompletedTask;
-            }
-
-            public Task<T> InvokeAsync<T>(Func<T> func) => Task.FromResult(func());
-
-            public Task InvokeTaskAsync(Func<Task> func) => func();
-
-            public Task<T> InvokeTaskAsync<T>(Func<Task<T>> func) => func();
         }
     }
 }

@@ -292,7 +292,7 @@ namespace Catel.Runtime.Serialization.Xml
                     case float number: return number.ToString("R", _culture);
                     case IFormattable formattable: return formattable.ToString(null, _culture);
                     case string text: return text;
-                    case bool flag: return flag ? "true" : "false";
+                    case bool flag: return flag.ToString(); // "True"/"False", the form the program's migrations look for
                 }
 
                 return TypeDescriptor.GetConverter(value.GetType()).ConvertToString(null, _culture, value);
