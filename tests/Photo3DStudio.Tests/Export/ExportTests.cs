@@ -11,10 +11,17 @@ using Xunit;
 namespace Photo3DStudio.Tests.Export
 {
     /// <summary>
-    /// Each export through RunExport, as the export page, quick export and autosave call it.
+    /// Each export through RunExport, as the export page, quick export and autosave call it. The
+    /// services are registered in the shared service locator, so these run apart from other tests.
     /// </summary>
+    [Collection(nameof(ExportTests))]
     public sealed class ExportTests : IDisposable
     {
+        [CollectionDefinition(nameof(ExportTests), DisableParallelization = true)]
+        public sealed class Definition
+        {
+        }
+
         private readonly ExportTestHost _host = new ExportTestHost();
 
         public void Dispose() => _host.Dispose();
