@@ -10,15 +10,12 @@ namespace Photo3DStudio.Tests.Import
     /// <summary>
     /// The program's import (Ctrl+O) of files that the tests write.
     /// </summary>
-    [Collection(nameof(ImportRig))]
+    [Collection("Program")]
     public sealed class ImportProjectTests : IDisposable
     {
-        private readonly ImportRig _rig;
-        private readonly string _folder = Directory.CreateTempSubdirectory("import").FullName;
+        private readonly ImportHost _host = new ImportHost();
 
-        public ImportProjectTests(ImportRig rig) => _rig = rig;
-
-        public void Dispose() => Directory.Delete(_folder, true);
+        public void Dispose() => _host.Dispose();
 
         [Fact]
         public async Task PickingOneImageImportsItsWholeNumberedSeries()
@@ -28,11 +25,11 @@ namespace Photo3DStudio.Tests.Import
                 WriteImage(name);
             }
 
-            var photoSet = Assert.Single(await _rig.ImportAsync(Path.Combine(_folder, "shoe_02_2.png")));
+            var photoSet = Assert.Single(await _host.ImportAsync("shoe_02_2.png"));
 
             Assert.Equal(new[] { "shoe_01_1 shoe_01_2 shoe_01_3", "shoe_02_1 shoe_02_2 shoe_02_3" },
                 photoSet.Rows.Select(r => string.Join(" ", r.Images.Select(i => i.SourceName))));
-            Assert.Equal(Path.GetFileName(_folder), photoSet.Project.ProductCode);
+            Assert.Equal(Path.GetFileName(_host.Folder), photoSet.Project.ProductCode);
         }
 
         [Fact]
@@ -43,14 +40,14 @@ namespace Photo3DStudio.Tests.Import
                 WriteImage(name);
             }
 
-            var error = await Assert.ThrowsAsync<InvalidOperationException>(() => _rig.ImportAsync(Path.Combine(_folder, "a_1_1.png")));
+            var error = await Assert.ThrowsAsync<InvalidOperationException>(() => _host.ImportAsync("a_1_1.png"));
             Assert.Contains("RowsLengthDiffers", error.Message);
         }
 
         [Fact]
         public async Task AVideoImportsAsItsFrames()
         {
-            var file = Path.Combine(_folder, "turn.avi");
+            var file = Path.Combine(_host.Folder, "turn.avi");
             using (var writer = new VideoWriter(file, FourCC.MJPG, 10, new Size(32, 24)))
             {
                 for (var frame = 0; frame < 4; frame++)
@@ -60,7 +57,7 @@ namespace Photo3DStudio.Tests.Import
                 }
             }
 
-            var photoSet = Assert.Single(await _rig.ImportAsync(file));
+            var photoSet = Assert.Single(await _host.ImportAsync("turn.avi"));
 
             Assert.Equal(new[] { 0, 1, 2, 3 }, photoSet.Rows.Single().Images.Select(i => i.OrderingId));
             Assert.Equal("turn", photoSet.Project.ProductCode);
@@ -69,7 +66,7 @@ namespace Photo3DStudio.Tests.Import
         private void WriteImage(string name)
         {
             using var image = new Mat(8, 8, MatType.CV_8UC3, Scalar.All(name.Length * 10));
-            Cv2.ImWrite(Path.Combine(_folder, name + ".png"), image);
+            Cv2.ImWrite(Path.Combine(_host.Folder, name + ".png"), image);
         }
     }
 }
