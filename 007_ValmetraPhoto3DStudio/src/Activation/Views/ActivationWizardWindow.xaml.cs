@@ -1,4 +1,7 @@
+using System.Windows;
+using System.Windows.Controls;
 using Catel.Windows;
+using Valmetra.Photo3DStudio.Activation.ViewModels;
 
 namespace Valmetra.Photo3DStudio.Activation.Views
 {
@@ -14,6 +17,14 @@ namespace Valmetra.Photo3DStudio.Activation.Views
             : base(mode: DataWindowMode.Close, infoBarMessageControlGenerationMode: InfoBarMessageControlGenerationMode.Inline)
         {
             this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// A PasswordBox does not bind its password, so it is handed to the view model here.
+        /// </summary>
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((ActivationWizardViewModel)ViewModel).Password = ((PasswordBox)sender).Password;
         }
     }
 }
