@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.IdentityModel.Tokens.Jwt;
+using System.Linq;
+using System.Reflection;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
@@ -7,8 +10,15 @@ using Catel.Configuration;
 using Catel.IoC;
 using Catel.Services;
 using Microsoft.IdentityModel.Tokens;
+using Valmetra.Photo3DStudio.CameraControl.Services.Interfaces;
+using Valmetra.Photo3DStudio.Core.Models;
+using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
+using Valmetra.Photo3DStudio.DeviceDiscovery.Services.Interfaces;
 using Valmetra.Photo3DStudio.Services;
+using Valmetra.Photo3DStudio.Services.Export.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;
+using Valmetra.Photo3DStudio.Services.Localization.Interfaces;
+using Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces;
 using Xunit;
 
 namespace Photo3DStudio.Tests.Licence
@@ -16,13 +26,14 @@ namespace Photo3DStudio.Tests.Licence
     public sealed class SoftwareActivationTests
     {
         private readonly RecordingNavigationService _navigationService = new RecordingNavigationService();
+        private readonly ServiceLocator _serviceLocator = new ServiceLocator();
         private readonly ISoftwareActivationService _service;
 
         public SoftwareActivationTests()
         {
             // Registered as ApplicationInitializationService.RegisterServices does; the navigation
             // service records the request to close the application.
-            var serviceLocator = new ServiceLocator();
+            var serviceLocator = _serviceLocator;
             serviceLocator.RegisterType<IConfigurationService, ConfigurationService>();
             serviceLocator.RegisterType<IApplicationConfigurationProviderService, ApplicationConfigurationProviderService>();
             serviceLocator.RegisterInstance<INavigationService>(_navigationService);
@@ -57,6 +68,57 @@ namespace Photo3DStudio.Tests.Licence
             Assert.False(_service.IsProLicensed);
 
             await _service.ClearLicenseAsync();
+        }
+
+        [Fact]
+        public async Task ContinuousShootingRefusesWithoutAProLicence()
+        {
+            // Every other service of the process records its calls; the refusal must be its only call.
+            var services = new[]
+            {
+                typeof(ICameraManagerService), typeof(ILanguageServiceExtended), typeof(IValmetraDevicesManagerService), typeof(ITurntableControlStateManager),
+                typeof(ICraneControlStateManager), typeof(IPhotoSetContentManagerService), typeof(IProductCodeProviderService),
+                typeof(IExportBackgroundProcessRunnerService), typeof(IProjectsSavePointService), typeof(IMessageService)
+            }.ToDictionary(type => type, type => (RecordingService)DispatchProxy.Create(type, typeof(RecordingService)));
+            foreach (var service in services)
+            {
+                _serviceLocator.RegisterInstance(service.Key, service.Value);
+            }
+
+            // Start() hands the process to the program-wide process list.
+            if (!ServiceLocator.Default.IsTypeRegistered(typeof(IBackgroundProcessManagerService)))
+            {
+                ServiceLocator.Default.RegisterInstance(typeof(IBackgroundProcessManagerService), DispatchProxy.Create(typeof(IBackgroundProcessManagerService), typeof(RecordingService)));
+            }
+
+            await _service.ClearLicenseAsync();
+            await _service.LoadInstalledLicenseAsync();
+            var process = _serviceLocator.ResolveType<ContinuousPhotoShootingBackgroundProcess.Factory>().StartNew(new PhotoSet());
+            await process.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.Equal(new[] { "ShowInformationAsync(This feature is only available with Pro license, )" }, services.Values.SelectMany(s => s.Calls));
+        }
+
+        /// <summary>
+        /// Records each call; returns a completed task, or the default value.
+        /// </summary>
+        public class RecordingService : DispatchProxy
+        {
+            public ConcurrentQueue<string> Calls { get; } = new ConcurrentQueue<string>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Calls.Enqueue($"{targetMethod.Name}({string.Join(", ", args)})");
+                var type = targetMethod.ReturnType;
+                if (type == typeof(Task))
+                {
+                    return Task.CompletedTask;
+                }
+
+                return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>)
+                    ? typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(type.GenericTypeArguments).Invoke(null, new object[] { null })
+                    : type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            }
         }
 
         private sealed class RecordingNavigationService : INavigationService
