@@ -23,6 +23,7 @@ using Xunit;
 
 namespace Photo3DStudio.Tests.Licence
 {
+    [Collection("Program")]
     public sealed class SoftwareActivationTests
     {
         private readonly RecordingNavigationService _navigationService = new RecordingNavigationService();
@@ -85,11 +86,8 @@ namespace Photo3DStudio.Tests.Licence
                 _serviceLocator.RegisterInstance(service.Key, service.Value);
             }
 
-            // Start() hands the process to the program-wide process list.
-            if (!ServiceLocator.Default.IsTypeRegistered(typeof(IBackgroundProcessManagerService)))
-            {
-                ServiceLocator.Default.RegisterInstance(typeof(IBackgroundProcessManagerService), DispatchProxy.Create(typeof(IBackgroundProcessManagerService), typeof(RecordingService)));
-            }
+            // Start() hands the process to the program's process list.
+            ProgramHost.Resolve<IBackgroundProcessManagerService>();
 
             await _service.ClearLicenseAsync();
             await _service.LoadInstalledLicenseAsync();
