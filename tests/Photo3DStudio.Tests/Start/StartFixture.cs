@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Catel.Configuration;
@@ -11,26 +10,23 @@ using Valmetra.Photo3DStudio.Configuration.ViewModels;
 using Valmetra.Photo3DStudio.DeviceDiscovery.Services;
 using Valmetra.Photo3DStudio.DeviceDiscovery.Services.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;
+using Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces;
 using Xunit;
 
 namespace Photo3DStudio.Tests.Start
 {
     /// <summary>
     /// Runs the program's start-up hooks once, as Orchestra's shell service does, with the services
-    /// the program registers on load, in an application data folder of its own. Two replacements,
-    /// since no WPF or device runs here: the fake devices manager of 009 (no serial or UDP scan), a
-    /// dialog service that records the dialog asked for and stops the start there, and a dispatcher
-    /// that runs calls in place.
+    /// the program registers when its assembly loads, on the shared program host. Since no WPF or
+    /// device runs here, the fake devices manager of 009 stands in for the device search, and the
+    /// dialog service records the dialog asked for and stops the start there. The start sees an
+    /// installation of an older version, with no licence and camera discovery off.
     /// </summary>
-    public sealed class StartFixture
+    public sealed class StartFixture : IDisposable
     {
-        public const string OldSolutionVersion = "1.9.0";
-
         public StartFixture()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "p3d-start-" + Guid.NewGuid().ToString("N")));
-
-            // Loading the program's assembly registers its start-up services, as at the program's start.
+            ProgramHost.Resolve<IMessageService>();
             RuntimeHelpers.RunModuleConstructor(typeof(SettingsViewModel).Module.ModuleHandle);
             var serviceLocator = ServiceLocator.Default;
             Hooks = serviceLocator.ResolveType<IApplicationInitializationService>();
@@ -38,13 +34,13 @@ namespace Photo3DStudio.Tests.Start
 
             serviceLocator.RegisterType<IValmetraDevicesManagerService, ValmetraFakeDevicesManagerService>();
             serviceLocator.RegisterInstance<IUIVisualizerService>(Dialogs);
-            serviceLocator.RegisterType<IDispatcherService, InlineDispatcher>();
-
-            // An older installation, with camera discovery off (no camera SDK here).
-            serviceLocator.ResolveType<IConfigurationService>().SetRoamingValue("SolutionVersion", OldSolutionVersion);
-            var configuration = serviceLocator.ResolveType<IApplicationConfigurationProviderService>();
-            configuration.Configuration.Application.IsCameraDiscoveryEnabled = false;
-            configuration.SaveChanges();
+            serviceLocator.ResolveType<ISoftwareActivationService>().ClearLicenseAsync().GetAwaiter().GetResult();
+            var provider = serviceLocator.ResolveType<IApplicationConfigurationProviderService>();
+            provider.Configuration.Application.IsCameraDiscoveryEnabled = false;
+            provider.SaveChanges();
+            var configuration = serviceLocator.ResolveType<IConfigurationService>();
+            configuration.SetRoamingValue("SolutionVersion", "1.17.4");
+            configuration.SetRoamingValue("Filters.WatermarkPositionLeft", 0.5);
 
             StartError = Record.ExceptionAsync(() => Hooks.InitializeBeforeCreatingShellAsync()).GetAwaiter().GetResult();
         }
@@ -55,7 +51,15 @@ namespace Photo3DStudio.Tests.Start
 
         public Exception StartError { get; }
 
-        public T Resolve<T>() => ServiceLocator.Default.ResolveType<T>();
+        /// <summary>
+        /// The other program tests share the project manager: the cleaner and the file watcher that
+        /// the start set on it stop here.
+        /// </summary>
+        public void Dispose()
+        {
+            ProgramHost.Resolve<IProjectCleanerService>().StopListenProjectManager();
+            ProgramHost.Resolve<IProjectFilesWatcherService>().Dispose();
+        }
 
         public T Create<T>(params object[] parameters) => ServiceLocator.Default.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<T>(parameters);
     }
@@ -78,37 +82,11 @@ namespace Photo3DStudio.Tests.Start
         }
     }
 
-    /// <summary>Test helper: runs dispatched calls in place (no WPF dispatcher here).</summary>
-    public sealed class InlineDispatcher : IDispatcherService
-    {
-        public void Invoke(Action action, bool onlyInvokeWhenNoAccess = true) => action();
-
-        public void BeginInvoke(Action action, bool onlyBeginInvokeWhenNoAccess = true) => action();
-
-        public Task InvokeAsync(Action action)
-        {
-            action();
-            return Task.CompletedTask;
-        }
-
-        public Task<T> InvokeAsync<T>(Func<T> func) => Task.FromResult(func());
-
-        public Task InvokeTaskAsync(Func<Task> func) => func();
-
-        public Task<T> InvokeTaskAsync<T>(Func<Task<T>> func) => func();
-    }
-
     public sealed class DialogRequestedException : Exception
     {
         public DialogRequestedException(Type viewModelType)
             : base(viewModelType.Name)
         {
         }
-    }
-
-    [CollectionDefinition(Name)]
-    public sealed class StartCollection : ICollectionFixture<StartFixture>
-    {
-        public const string Name = "Program start";
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Catel.Configuration;
@@ -17,8 +18,8 @@ using Xunit;
 
 namespace Photo3DStudio.Tests.Start
 {
-    [Collection(StartCollection.Name)]
-    public sealed class StartTests
+    [Collection("Program")]
+    public sealed class StartTests : IClassFixture<StartFixture>
     {
         private readonly StartFixture _start;
 
@@ -32,16 +33,17 @@ namespace Photo3DStudio.Tests.Start
         {
             Assert.IsType<DialogRequestedException>(_start.StartError);
             Assert.Equal(typeof(ActivationWizardViewModel), _start.Dialogs.LastDialog);
-            Assert.Equal(typeof(SettingsViewModel).Assembly.GetName().Version.ToString(),
-                _start.Resolve<IConfigurationService>().GetRoamingValue<string>("SolutionVersion"));
+            var configuration = ProgramHost.Resolve<IConfigurationService>();
+            Assert.Equal(0.0, configuration.GetRoamingValue<double>("Filters.WatermarkPositionLeft"));
+            Assert.Equal(typeof(SettingsViewModel).Assembly.GetName().Version.ToString(), configuration.GetRoamingValue<string>("SolutionVersion"));
         }
 
         [Fact]
         public async Task NewPhotoSetNewVideoAndCloseActOnTheOpenProjectsAndTheirFolders()
         {
-            var projectManager = _start.Resolve<IProjectManager>();
-            var locations = _start.Resolve<IProjectsLocationProviderService>();
-            var projectManagement = _start.Resolve<IApplicationConfigurationProviderService>().Configuration.ProjectManagement;
+            var projectManager = ProgramHost.Resolve<IProjectManager>();
+            var locations = ProgramHost.Resolve<IProjectsLocationProviderService>();
+            var projectManagement = ProgramHost.Resolve<IApplicationConfigurationProviderService>().Configuration.ProjectManagement;
 
             projectManagement.WillCopySettingsWhenCreatingEmptyProject = true;
             var original = await ExecuteAsync<ApplicationNewPhotoSetProjectCommandContainer>(Commands.Application.NewPhotoSetProject);
@@ -50,26 +52,35 @@ namespace Photo3DStudio.Tests.Start
             projectManagement.WillCopySettingsWhenCreatingEmptyProject = false;
             var fresh = await ExecuteAsync<ApplicationNewPhotoSetProjectCommandContainer>(Commands.Application.NewPhotoSetProject);
             var video = await ExecuteAsync<ApplicationNewVideoProjectCommandContainer>(Commands.Application.NewVideoProject);
-
-            Assert.Equal(0.37, copy.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed);
-            Assert.NotEqual(0.37, fresh.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed);
-            Assert.IsType<Video>(video.ProjectContent);
-            Assert.All(new[] { original, copy, fresh, video }, project =>
+            try
             {
-                Assert.Contains(project, projectManager.Projects);
-                Assert.True(locations.GetProjectConfigFile(project.Location).Exists);
-            });
+                Assert.Equal(0.37, copy.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed);
+                Assert.NotEqual(0.37, fresh.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed);
+                Assert.IsType<Video>(video.ProjectContent);
+                Assert.All(new[] { original, copy, fresh, video }, project =>
+                {
+                    Assert.Contains(project, projectManager.Projects);
+                    Assert.True(locations.GetProjectConfigFile(project.Location).Exists);
+                });
 
-            await ExecuteAsync<ApplicationCloseProjectCommandContainer>(Commands.Application.CloseProject, video);
+                await ExecuteAsync<ApplicationCloseProjectCommandContainer>(Commands.Application.CloseProject, video);
 
-            Assert.DoesNotContain(video, projectManager.Projects);
-            Assert.NotSame(video, projectManager.ActiveProject);
-            for (var i = 0; i < 50 && locations.GetProjectDataDirectory(video.Location).Exists; i++)
-            {
-                await Task.Delay(100);
+                Assert.DoesNotContain(video, projectManager.Projects);
+                Assert.NotSame(video, projectManager.ActiveProject);
+                for (var i = 0; i < 50 && locations.GetProjectDataDirectory(video.Location).Exists; i++)
+                {
+                    await Task.Delay(100);
+                }
+
+                Assert.False(locations.GetProjectDataDirectory(video.Location).Exists);
             }
-
-            Assert.False(locations.GetProjectDataDirectory(video.Location).Exists);
+            finally
+            {
+                foreach (var project in new[] { original, copy, fresh }.Where(projectManager.Projects.Contains))
+                {
+                    await projectManager.CloseAsync(project);
+                }
+            }
         }
 
         [Fact]
@@ -100,15 +111,22 @@ namespace Photo3DStudio.Tests.Start
             var project = await ExecuteAsync<ApplicationNewPhotoSetProjectCommandContainer>(Commands.Application.NewPhotoSetProject);
             var profiles = _start.Create<SettingsProfilesViewModel>();
             await profiles.InitializeViewModelAsync();
-            project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed = 0.61;
+            try
+            {
+                project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed = 0.61;
+                profiles.SelectedProfileName = "Fast turntable";
+                await profiles.SaveProfile.ExecuteAsync(null);
+                project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed = 0.2;
+                profiles.SelectedProfileName = "Fast turntable";
+                await profiles.LoadProfile.ExecuteAsync(null);
 
-            profiles.SelectedProfileName = "Fast turntable";
-            await profiles.SaveProfile.ExecuteAsync(null);
-            project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed = 0.2;
-            profiles.SelectedProfileName = "Fast turntable";
-            await profiles.LoadProfile.ExecuteAsync(null);
-
-            Assert.Equal(0.61, project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed);
+                Assert.Equal(0.61, project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed);
+            }
+            finally
+            {
+                await ProgramHost.Resolve<IProjectManager>().CloseAsync(project);
+                File.Delete(Path.Combine(Catel.IO.Path.GetApplicationDataDirectory(), "Profiles", "Fast turntable"));
+            }
         }
 
         /// <summary>
@@ -117,7 +135,7 @@ namespace Photo3DStudio.Tests.Start
         /// </summary>
         private async Task<Project> ExecuteAsync<TContainer>(string commandName, Project parameter = null)
         {
-            var commandManager = _start.Resolve<ICommandManager>();
+            var commandManager = ProgramHost.Resolve<ICommandManager>();
             if (!commandManager.IsCommandCreated(commandName))
             {
                 commandManager.CreateCommand(commandName);
@@ -132,7 +150,7 @@ namespace Photo3DStudio.Tests.Start
             };
             await (command is TaskCommand<Project> withProject ? withProject.ExecuteAsync(parameter) : ((TaskCommand<object>)command).ExecuteAsync(parameter));
             commandManager.UnregisterCommand(commandName, command);
-            return (Project)_start.Resolve<IProjectManager>().ActiveProject;
+            return (Project)ProgramHost.Resolve<IProjectManager>().ActiveProject;
         }
     }
 }
