@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using System.Threading.Tasks;
 using Catel.Configuration;
 using Catel.IoC;
 using Catel.MVVM;
@@ -18,9 +17,9 @@ namespace Photo3DStudio.Tests.Start
     /// <summary>
     /// Runs the program's start-up hooks once, as Orchestra's shell service does, with the services
     /// the program registers when its assembly loads, on the shared program host. Since no WPF or
-    /// device runs here, the fake devices manager of 009 stands in for the device search, and the
-    /// dialog service records the dialog asked for and stops the start there. The start sees an
-    /// installation of an older version, with no licence and camera discovery off.
+    /// device runs here, the fake devices manager of 009 stands in for the device search, and while
+    /// the start runs the view model factory records the dialog asked for and stops the start there.
+    /// The start sees an installation of an older version, with no licence and camera discovery off.
     /// </summary>
     public sealed class StartFixture : IDisposable
     {
@@ -33,7 +32,6 @@ namespace Photo3DStudio.Tests.Start
             Hooks.InitializeBeforeShowingSplashScreenAsync().GetAwaiter().GetResult();
 
             serviceLocator.RegisterType<IValmetraDevicesManagerService, ValmetraFakeDevicesManagerService>();
-            serviceLocator.RegisterInstance<IUIVisualizerService>(Dialogs);
             serviceLocator.ResolveType<ISoftwareActivationService>().ClearLicenseAsync().GetAwaiter().GetResult();
             var provider = serviceLocator.ResolveType<IApplicationConfigurationProviderService>();
             provider.Configuration.Application.IsCameraDiscoveryEnabled = false;
@@ -42,7 +40,10 @@ namespace Photo3DStudio.Tests.Start
             configuration.SetRoamingValue("SolutionVersion", "1.17.4");
             configuration.SetRoamingValue("Filters.WatermarkPositionLeft", 0.5);
 
+            var viewModelFactory = serviceLocator.ResolveType<IViewModelFactory>();
+            serviceLocator.RegisterInstance<IViewModelFactory>(Dialogs);
             StartError = Record.ExceptionAsync(() => Hooks.InitializeBeforeCreatingShellAsync()).GetAwaiter().GetResult();
+            serviceLocator.RegisterInstance(viewModelFactory);
         }
 
         public IApplicationInitializationService Hooks { get; }
@@ -64,21 +65,15 @@ namespace Photo3DStudio.Tests.Start
         public T Create<T>(params object[] parameters) => ServiceLocator.Default.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<T>(parameters);
     }
 
-    /// <summary>Test helper: records each dialog asked for and stops the caller there.</summary>
-    public sealed class DialogRecorder : IUIVisualizerService
+    /// <summary>Test helper: records the view model of the dialog asked for and stops the caller there.</summary>
+    public sealed class DialogRecorder : IViewModelFactory
     {
         public Type LastDialog { get; private set; }
 
-        public Task<bool?> ShowAsync(IViewModel viewModel, EventHandler<UICompletedEventArgs> completedProc = null) => ShowDialogAsync(viewModel, completedProc);
-
-        public Task<bool?> ShowDialogAsync(IViewModel viewModel, EventHandler<UICompletedEventArgs> completedProc = null)
+        public IViewModel CreateViewModel(Type viewModelType, object dataContext, object tag = null)
         {
-            LastDialog = viewModel.GetType();
-            throw new DialogRequestedException(LastDialog);
-        }
-
-        public void Register(Type viewModelType, Type windowType, bool throwExceptionIfExists = true)
-        {
+            LastDialog = viewModelType;
+            throw new DialogRequestedException(viewModelType);
         }
     }
 

@@ -15,11 +15,16 @@ namespace Valmetra.Photo3DStudio.Services.ProjectManagement
         }
 
         /// <summary>
-        /// Only photo sets have a title format. The title uses the project Id in the current
+        /// Photo sets and videos have a title format. The title uses the project Id in the current
         /// catalog's language, e.g. "Photo Set 7" for Id 7.
         /// </summary>
         public string GetGeneratedProjectTitle(Core.ProjectManagement.Models.Project project)
         {
+            if (project.ProjectContent is Video)
+            {
+                return _languageService.CurrentCatalog.GetString("Video {0}", project.Id);
+            }
+
             if (project.ProjectContent is not PhotoSet photoSet)
             {
                 throw new NotImplementedException();
