@@ -47,7 +47,7 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Models
         /// <summary>
         /// The images of all rows, row by row.
         /// </summary>
-        public IEnumerable<PhotoSetImage> Images => Rows.SelectMany(row => row.Images);
+        public IEnumerable<PhotoSetImage> Images => Rows?.SelectMany(row => row.Images) ?? Enumerable.Empty<PhotoSetImage>();
 
         /// <summary>
         /// Rows are created on demand, so rowIndex 3 on an empty set adds four empty rows before

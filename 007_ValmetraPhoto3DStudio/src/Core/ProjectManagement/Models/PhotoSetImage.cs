@@ -198,9 +198,9 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Models
         }
 
         /// <summary>
-        /// Index of the row that holds the image.
+        /// Index of the row that holds the image (-1 while it is in none).
         /// </summary>
-        public int RowOrderingId => PhotoSet.Rows.IndexOf(PhotoSet.Rows.First(row => row.Images.Contains(this)));
+        public int RowOrderingId => PhotoSet?.Rows?.IndexOf(PhotoSet.Rows.FirstOrDefault(row => row.Images.Contains(this))) ?? -1;
 
         #region Methods
         /// <summary>

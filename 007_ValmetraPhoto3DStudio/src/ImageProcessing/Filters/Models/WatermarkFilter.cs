@@ -138,8 +138,8 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.Models
 
             if (alpha.Empty())
             {
-                alpha.Create(height, width, MatType.CV_32F);
-                alpha.SetTo(Scalar.All(Opacity));
+                using var uniformAlpha = new Mat(height, width, MatType.CV_32F, Scalar.All(Opacity));
+                uniformAlpha.CopyTo(alpha);
             }
 
             // Each covered pixel becomes pixel + (watermark - pixel) × alpha.

@@ -1,0 +1,317 @@
+using System;
+using System.IO;
+using System.IO.Abstractions;
+using System.Linq;
+using System.Threading.Tasks;
+using Catel.IoC;
+using Catel.Services;
+using OpenCvSharp;
+using Orc.ProjectManagement;
+using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
+using Valmetra.Photo3DStudio.ImageProcessing.Filters.Models;
+using Valmetra.Photo3DStudio.ImageProcessing.Models;
+using Valmetra.Photo3DStudio.Services.ImageProcessing.Interfaces;
+using Valmetra.Photo3DStudio.Services.Interfaces;
+using Valmetra.Photo3DStudio.Services.Localization.Interfaces;
+using Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces;
+using Valmetra.Photo3DStudio.Utility;
+using Xunit;
+
+namespace Photo3DStudio.Tests.ImageProcessing
+{
+    /// <summary>
+    /// The image-processing jobs on a photo set of small images made here, through the services
+    /// as the program registers them; the filter editor is answered through the service's event.
+    /// </summary>
+    public class ImageProcessingTests
+    {
+        private const int Width = 40;
+        private const int Height = 20;
+
+        private static readonly Lazy<IServiceLocator> Services = new(InitializeServices);
+
+        private static IServiceLocator InitializeServices()
+        {
+            // Projects and settings go under the application data folder: a temporary one here.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("p3ds-ip").FullName);
+            var serviceLocator = ServiceLocator.Default;
+            var program = typeof(IImageProcessingService).Assembly;
+
+            // The program's registrations (ApplicationInitializationService.RegisterServices) of the
+            // services used here; the program's start-up itself needs WPF.
+            foreach (var (service, implementation) in new[]
+            {
+                (typeof(IApplicationConfigurationProviderService), "Services.ApplicationConfigurationProviderService"),
+                (typeof(IBackgroundProcessManagerService), "Services.BackgroundProcessManagerService"),
+                (typeof(IProjectsLocationProviderService), "Services.ProjectManagement.ProjectsLocationProviderService"),
+                (typeof(IProjectInitializer), "Services.ProjectManagement.ProjectInitializerService"),
+                (typeof(IProjectReader), "Services.ProjectManagement.ProjectReaderService"),
+                (typeof(IProjectWriter), "Services.ProjectManagement.ProjectWriterService"),
+                (typeof(IProjectValidator), "Services.ProjectManagement.ProjectValidatorService"),
+                (typeof(IProjectSettingsSynchronizerService), "Services.ProjectSettingsSynchronizerService"),
+                (typeof(IProjectsSavePointService), "Services.ProjectManagement.ProjectsSavePointService"),
+                (typeof(IProjectTitleGeneratorService), "Services.ProjectManagement.ProjectTitleGeneratorService"),
+                (typeof(IPhotoSetContentManagerService), "Services.PhotoSetContentManagerService"),
+                (typeof(IProjectFactoryService), "Services.ProjectManagement.ProjectFactoryService"),
+                (typeof(IWatermarkCacheService), "Services.WatermarkCacheService"),
+                (typeof(IImageProcessingService), "Services.ImageProcessing.ImageProcessingService"),
+            })
+            {
+                serviceLocator.RegisterType(service, program.GetType("Valmetra.Photo3DStudio." + implementation, true));
+            }
+
+            serviceLocator.RegisterType<IProjectManagementConfigurationService, MdiProjectManagementConfigurationService>();
+            serviceLocator.RegisterType<RegeneratePreviewsBackgroundProcess.Factory>();
+            var languageService = (ILanguageServiceExtended)serviceLocator.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion(
+                program.GetType("Valmetra.Photo3DStudio.Services.Localization.NGettextLanguageService", true));
+            serviceLocator.RegisterInstance<ILanguageService>(languageService);
+            serviceLocator.RegisterInstance<ILanguageServiceExtended>(languageService);
+            serviceLocator.RegisterTypeIfNotYetRegistered<IFileSystem, FileSystem>();
+            // No WPF here: the dispatcher runs the work on the calling thread and a message fails
+            // the test.
+            serviceLocator.RegisterInstance<IDispatcherService>(new InlineDispatcherService());
+            serviceLocator.RegisterInstance<IMessageService>(new FailingMessageService());
+
+            return serviceLocator;
+        }
+
+        /// <summary>
+        /// A new active project with one row of images; image i has blue i × 40, green the column
+        /// × 5 and red 100, with a dark left half in the rows below the middle.
+        /// </summary>
+        private static async Task<(IServiceLocator, Project, PhotoSetImage[])> CreateProjectAsync(int imagesCount = 1)
+        {
+            var services = Services.Value;
+            var project = await services.ResolveType<IProjectFactoryService>().InitializeNewEmptyPhotoSetProjectAsync("image processing");
+            var photoSet = (PhotoSet)project.ProjectContent;
+            for (var i = 0; i < imagesCount; i++)
+            {
+                using var mat = CreateImage(i);
+                await services.ResolveType<IPhotoSetContentManagerService>().ImportImageAsync(mat, photoSet, i, 0, $"image{i}", null);
+            }
+
+            return (services, project, photoSet.Rows[0].Images.ToArray());
+        }
+
+        private static Mat CreateImage(int index)
+        {
+            var mat = new Mat(Height, Width, MatType.CV_8UC3);
+            for (var y = 0; y < Height; y++)
+            {
+                for (var x = 0; x < Width; x++)
+                {
+                    mat.Set(y, x, y >= Height / 2 && x < Width / 2 ? new Vec3b(10, 10, 10) : new Vec3b((byte)(index * 40), (byte)(x * 5), 100));
+                }
+            }
+
+            return mat;
+        }
+
+        /// <summary>
+        /// Applies the filter as the ribbon does; the editor (if the filter has one) changes the
+        /// settings and finishes with the given result.
+        /// </summary>
+        private static async Task ApplyAsync(IServiceLocator services, FilterBase filter, Action<FilterBase>? edit = null, bool editorResult = true)
+        {
+            var imageProcessingService = services.ResolveType<IImageProcessingService>();
+            void OnEditingStarted(FilterBase editedFilter)
+            {
+                edit?.Invoke(editedFilter);
+                imageProcessingService.SignalFilterEditorFinished(editorResult);
+            }
+
+            imageProcessingService.FilterEditingStarted += OnEditingStarted;
+            try
+            {
+                await imageProcessingService.ApplyFilterToActiveProject(filter);
+            }
+            finally
+            {
+                imageProcessingService.FilterEditingStarted -= OnEditingStarted;
+            }
+        }
+
+        private static Mat Preview(IServiceLocator services, PhotoSetImage image) =>
+            services.ResolveType<IPhotoSetContentManagerService>().GetCurrentPreviewImage(image);
+
+        [Fact]
+        public async Task BrightnessContrastAddsBrightnessAfterScalingByContrast()
+        {
+            var (services, _, images) = await CreateProjectAsync();
+
+            await ApplyAsync(services, new BrightnessContrastFilter(), f =>
+            {
+                ((BrightnessContrastFilter)f).ContrastChange = 2;
+                ((BrightnessContrastFilter)f).BrightnessChange = 7;
+            });
+
+            using var preview = Preview(services, images[0]);
+            Assert.Equal(new Vec3b(7, 2 * 5 * 3 + 7, 207), preview.Get<Vec3b>(1, 3));
+            Assert.Equal(new Vec3b(27, 27, 27), preview.Get<Vec3b>(Height - 1, 0));
+        }
+
+        [Fact]
+        public async Task SharpeningRaisesTheContrastOfEdgesOnly()
+        {
+            var (services, _, images) = await CreateProjectAsync();
+
+            await ApplyAsync(services, new SharpeningFilter(), f => ((SharpeningFilter)f).SharpeningChange = 1);
+
+            using var preview = Preview(services, images[0]);
+            // Beside the edge of the dark quarter, the dark side gets darker and the light side lighter.
+            Assert.Equal(0, preview.Get<Vec3b>(Height - 1, Width / 2 - 1).Item2);
+            Assert.True(preview.Get<Vec3b>(Height - 1, Width / 2).Item2 > 100);
+            Assert.Equal(new Vec3b(0, 5 * 30, 100), preview.Get<Vec3b>(2, 30));
+        }
+
+        [Fact]
+        public async Task ColorLevelsStretchEachChannelToItsOccupiedRange()
+        {
+            var (services, _, images) = await CreateProjectAsync(2);
+            using var source = CreateImage(1);
+
+            await ApplyAsync(services, new ColorLevelsFilter(), f => ((ColorLevelsFilter)f).AdjustLevelsAutomatically(ImageHelper.GetHistograms(source)));
+
+            using var preview = Preview(services, images[1]);
+            // Blue 10..40, green 0..195 and red 10..100 become 0..255: green 5 → 7, 10 → 13.
+            Assert.Equal(new Vec3b(255, 7, 255), preview.Get<Vec3b>(0, 1));
+            Assert.Equal(new Vec3b(255, 255, 255), preview.Get<Vec3b>(Height - 1, Width - 1));
+            Assert.Equal(new Vec3b(0, 13, 0), preview.Get<Vec3b>(Height - 1, 0));
+        }
+
+        [Fact]
+        public async Task CropKeepsTheRectangleAndRefusesOneTooSmall()
+        {
+            var (services, project, images) = await CreateProjectAsync();
+
+            await ApplyAsync(services, new CropFilter(), f => ((CropFilter)f).CropRectAbsolute = new Rect(0, 0, 5, 5));
+            Assert.Empty(project.ImageFilters);
+
+            await ApplyAsync(services, new CropFilter(), f =>
+            {
+                ((CropFilter)f).CropRectAbsolute = new Rect(10, 10, 20, 10);
+                ((CropFilter)f).CropRectRelative = new Rect2d(0.25, 0.5, 0.5, 0.5);
+            });
+
+            using var preview = Preview(services, images[0]);
+            Assert.Equal(new Size(20, 10), preview.Size());
+            Assert.Equal(new Vec3b(10, 10, 10), preview.Get<Vec3b>(0, 0));
+            Assert.Equal(new Vec3b(0, 5 * 29, 100), preview.Get<Vec3b>(9, 19));
+        }
+
+        [Fact]
+        public async Task WatermarkIsDrawnAtItsPositionWithItsScaleAndOpacity()
+        {
+            var (services, _, images) = await CreateProjectAsync();
+            var watermarkPath = Path.Combine(Path.GetTempPath(), $"p3ds-watermark-{Guid.NewGuid():N}.png");
+            using (var watermark = new Mat(4, 4, MatType.CV_8UC3, new Scalar(0, 0, 250)))
+            {
+                watermark.SaveImage(watermarkPath);
+            }
+
+            await ApplyAsync(services, new WatermarkFilter(), f =>
+            {
+                var filter = (WatermarkFilter)f;
+                filter.WatermarkPath = watermarkPath;
+                filter.Position = WatermarkPosition.BottomRight;
+                filter.Scale = 0.25;
+                filter.Opacity = 0.5;
+            });
+
+            using var preview = Preview(services, images[0]);
+            // A 10 × 10 square in the bottom-right corner, half way between the image and red 250.
+            Assert.Equal(new Vec3b(0, 5 * 30 / 2, 175), preview.Get<Vec3b>(Height - 10, Width - 10));
+            Assert.Equal(new Vec3b(0, 5 * 29, 100), preview.Get<Vec3b>(Height - 10, Width - 11));
+            Assert.Equal(new Vec3b(0, 5 * 35, 100), preview.Get<Vec3b>(Height - 11, Width - 5));
+        }
+
+        [Fact]
+        public async Task ReverseOrderAndSetFirstImageReorderTheFramesAndUndoRestoresThem()
+        {
+            var (services, project, images) = await CreateProjectAsync(4);
+            var row = ((PhotoSet)project.ProjectContent).Rows[0];
+            string Order() => string.Concat(row.Images.Select(i => i.SourceName.Last()));
+
+            await ApplyAsync(services, new ReverseOrderFilter());
+            Assert.Equal("3210", Order());
+
+            var setFirstImage = services.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<SetFirstImageFilter>(images[1].Id);
+            await ApplyAsync(services, setFirstImage);
+            Assert.Equal("1032", Order());
+            Assert.True(project.ImageFilters.All(f => f.AffectsOrder));
+
+            var imageProcessingService = services.ResolveType<IImageProcessingService>();
+            await imageProcessingService.PopFilterFromActiveProject();
+            Assert.Equal("3210", Order());
+            await imageProcessingService.PopFilterFromActiveProject();
+            Assert.Equal("0123", Order());
+        }
+
+        [Fact]
+        public async Task UndoTakesTheLastFilterOffAndRestoreOriginalsAllOfThemAndThePreviewsFollow()
+        {
+            var (services, project, images) = await CreateProjectAsync();
+            var imageProcessingService = services.ResolveType<IImageProcessingService>();
+            await ApplyAsync(services, new BrightnessContrastFilter(), f => ((BrightnessContrastFilter)f).BrightnessChange = 20);
+            await ApplyAsync(services, new BrightnessContrastFilter(), f => ((BrightnessContrastFilter)f).BrightnessChange = 30);
+
+            await imageProcessingService.PopFilterFromActiveProject();
+            Assert.Single(project.ImageFilters);
+            using (var preview = Preview(services, images[0]))
+            {
+                Assert.Equal(new Vec3b(20, 20 + 5 * 3, 120), preview.Get<Vec3b>(0, 3));
+            }
+
+            await imageProcessingService.ClearFiltersListFromActiveProject();
+            Assert.Empty(project.ImageFilters);
+            using (var preview = Preview(services, images[0]))
+            {
+                Assert.Equal(new Vec3b(0, 5 * 3, 100), preview.Get<Vec3b>(0, 3));
+            }
+        }
+
+        [Fact]
+        public async Task CancelledEditorLeavesTheImagesAsTheyWere()
+        {
+            var (services, project, images) = await CreateProjectAsync();
+
+            await ApplyAsync(services, new BrightnessContrastFilter(), f => ((BrightnessContrastFilter)f).BrightnessChange = 50, editorResult: false);
+
+            Assert.Empty(project.ImageFilters);
+            Assert.False(services.ResolveType<IImageProcessingService>().IsFilterEditorOpened);
+            using var preview = Preview(services, images[0]);
+            Assert.Equal(new Vec3b(0, 5 * 3, 100), preview.Get<Vec3b>(0, 3));
+        }
+
+        private sealed class FailingMessageService : IMessageService
+        {
+            public Task<MessageResult> ShowAsync(string message, string caption = "", MessageButton button = MessageButton.OK, MessageImage icon = MessageImage.None) =>
+                throw new InvalidOperationException(message);
+
+            public Task<MessageResult> ShowErrorAsync(Exception exception) => throw new InvalidOperationException(exception.Message, exception);
+
+            public Task<MessageResult> ShowErrorAsync(string message, string caption = "") => throw new InvalidOperationException(message);
+
+            public Task<MessageResult> ShowWarningAsync(string message, string caption = "") => throw new InvalidOperationException(message);
+
+            public Task<MessageResult> ShowInformationAsync(string message, string caption = "") => throw new InvalidOperationException(message);
+        }
+
+        private sealed class InlineDispatcherService : IDispatcherService
+        {
+            public void Invoke(Action action, bool onlyInvokeWhenNoAccess = true) => action();
+
+            public void BeginInvoke(Action action, bool onlyBeginInvokeWhenNoAccess = true) => action();
+
+            public Task InvokeAsync(Action action)
+            {
+                action();
+                return Task.CompletedTask;
+            }
+
+            public Task<T> InvokeAsync<T>(Func<T> func) => Task.FromResult(func());
+
+            public Task InvokeTaskAsync(Func<Task> func) => func();
+        }
+    }
+}
