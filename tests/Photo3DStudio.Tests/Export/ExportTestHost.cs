@@ -34,7 +34,7 @@ namespace Photo3DStudio.Tests.Export
             serviceLocator.RegisterInstance<INotificationService>(Notifications);
             serviceLocator.RegisterInstance<IDispatcherService>(new InlineDispatcherService());
             serviceLocator.RegisterInstance<IFileSystem>(new FileSystem());
-            serviceLocator.RegisterInstance<IProjectManager>(new ProjectManager(null, null, null, null, null));
+            serviceLocator.RegisterInstance<IProjectManager>(new ProjectManager(null, null, null, null));
             serviceLocator.RegisterType<IApplicationConfigurationProviderService, ApplicationConfigurationProviderService>();
             serviceLocator.RegisterType<IBackgroundProcessManagerService, BackgroundProcessManagerService>();
             serviceLocator.RegisterType<IProjectsLocationProviderService, ProjectsLocationProviderService>();

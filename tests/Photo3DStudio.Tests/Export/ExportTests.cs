@@ -13,6 +13,7 @@ namespace Photo3DStudio.Tests.Export
     /// <summary>
     /// Each export through RunExport, as the export page, quick export and autosave call it.
     /// </summary>
+    [Collection(nameof(ExportTestHost))]
     public sealed class ExportTests : IDisposable
     {
         private readonly ExportTestHost _host = new ExportTestHost();

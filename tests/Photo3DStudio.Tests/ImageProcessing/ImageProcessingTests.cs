@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Abstractions;
 using System.Linq;
 using System.Threading.Tasks;
 using Catel.IoC;
@@ -10,11 +9,16 @@ using Orc.ProjectManagement;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
 using Valmetra.Photo3DStudio.ImageProcessing.Filters.Models;
 using Valmetra.Photo3DStudio.ImageProcessing.Models;
+using Valmetra.Photo3DStudio.Services;
+using Valmetra.Photo3DStudio.Services.ImageProcessing;
 using Valmetra.Photo3DStudio.Services.ImageProcessing.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;
+using Valmetra.Photo3DStudio.Services.Localization;
 using Valmetra.Photo3DStudio.Services.Localization.Interfaces;
+using Valmetra.Photo3DStudio.Services.ProjectManagement;
 using Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces;
 using Valmetra.Photo3DStudio.Utility;
+using Photo3DStudio.Tests.Export;
 using Xunit;
 
 namespace Photo3DStudio.Tests.ImageProcessing
@@ -23,6 +27,7 @@ namespace Photo3DStudio.Tests.ImageProcessing
     /// The image-processing jobs on a photo set of small images made here, through the services
     /// as the program registers them; the filter editor is answered through the service's event.
     /// </summary>
+    [Collection(nameof(ExportTestHost))]
     public class ImageProcessingTests
     {
         private const int Width = 40;
@@ -34,44 +39,28 @@ namespace Photo3DStudio.Tests.ImageProcessing
         {
             // Projects and settings go under the application data folder: a temporary one here.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("p3ds-ip").FullName);
+
+            // The export tests' host registers the basic services, with an inline dispatcher and
+            // recorders in place of the WPF message boxes; then the program's registrations
+            // (ApplicationInitializationService.RegisterServices) of the services used here.
+            _ = ExportTestHost.Messages;
             var serviceLocator = ServiceLocator.Default;
-            var program = typeof(IImageProcessingService).Assembly;
-
-            // The program's registrations (ApplicationInitializationService.RegisterServices) of the
-            // services used here; the program's start-up itself needs WPF.
-            foreach (var (service, implementation) in new[]
-            {
-                (typeof(IApplicationConfigurationProviderService), "Services.ApplicationConfigurationProviderService"),
-                (typeof(IBackgroundProcessManagerService), "Services.BackgroundProcessManagerService"),
-                (typeof(IProjectsLocationProviderService), "Services.ProjectManagement.ProjectsLocationProviderService"),
-                (typeof(IProjectInitializer), "Services.ProjectManagement.ProjectInitializerService"),
-                (typeof(IProjectReader), "Services.ProjectManagement.ProjectReaderService"),
-                (typeof(IProjectWriter), "Services.ProjectManagement.ProjectWriterService"),
-                (typeof(IProjectValidator), "Services.ProjectManagement.ProjectValidatorService"),
-                (typeof(IProjectSettingsSynchronizerService), "Services.ProjectSettingsSynchronizerService"),
-                (typeof(IProjectsSavePointService), "Services.ProjectManagement.ProjectsSavePointService"),
-                (typeof(IProjectTitleGeneratorService), "Services.ProjectManagement.ProjectTitleGeneratorService"),
-                (typeof(IPhotoSetContentManagerService), "Services.PhotoSetContentManagerService"),
-                (typeof(IProjectFactoryService), "Services.ProjectManagement.ProjectFactoryService"),
-                (typeof(IWatermarkCacheService), "Services.WatermarkCacheService"),
-                (typeof(IImageProcessingService), "Services.ImageProcessing.ImageProcessingService"),
-            })
-            {
-                serviceLocator.RegisterType(service, program.GetType("Valmetra.Photo3DStudio." + implementation, true));
-            }
-
+            serviceLocator.RegisterType<IProjectManager, ProjectManager>();
+            serviceLocator.RegisterType<IProjectInitializer, ProjectInitializerService>();
+            serviceLocator.RegisterType<IProjectReader, ProjectReaderService>();
+            serviceLocator.RegisterType<IProjectWriter, ProjectWriterService>();
+            serviceLocator.RegisterType<IProjectValidator, ProjectValidatorService>();
             serviceLocator.RegisterType<IProjectManagementConfigurationService, MdiProjectManagementConfigurationService>();
+            serviceLocator.RegisterType<IProjectSettingsSynchronizerService, ProjectSettingsSynchronizerService>();
+            serviceLocator.RegisterType<IProjectTitleGeneratorService, ProjectTitleGeneratorService>();
+            serviceLocator.RegisterType<IPhotoSetContentManagerService, PhotoSetContentManagerService>();
+            serviceLocator.RegisterType<IProjectFactoryService, ProjectFactoryService>();
+            serviceLocator.RegisterType<IWatermarkCacheService, WatermarkCacheService>();
+            serviceLocator.RegisterType<IImageProcessingService, ImageProcessingService>();
             serviceLocator.RegisterType<RegeneratePreviewsBackgroundProcess.Factory>();
-            var languageService = (ILanguageServiceExtended)serviceLocator.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion(
-                program.GetType("Valmetra.Photo3DStudio.Services.Localization.NGettextLanguageService", true));
+            var languageService = serviceLocator.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<NGettextLanguageService>();
             serviceLocator.RegisterInstance<ILanguageService>(languageService);
             serviceLocator.RegisterInstance<ILanguageServiceExtended>(languageService);
-            serviceLocator.RegisterTypeIfNotYetRegistered<IFileSystem, FileSystem>();
-            // No WPF here: the dispatcher runs the work on the calling thread and a message fails
-            // the test.
-            serviceLocator.RegisterInstance<IDispatcherService>(new InlineDispatcherService());
-            serviceLocator.RegisterInstance<IMessageService>(new FailingMessageService());
-
             return serviceLocator;
         }
 
@@ -281,37 +270,6 @@ namespace Photo3DStudio.Tests.ImageProcessing
             Assert.False(services.ResolveType<IImageProcessingService>().IsFilterEditorOpened);
             using var preview = Preview(services, images[0]);
             Assert.Equal(new Vec3b(0, 5 * 3, 100), preview.Get<Vec3b>(0, 3));
-        }
-
-        private sealed class FailingMessageService : IMessageService
-        {
-            public Task<MessageResult> ShowAsync(string message, string caption = "", MessageButton button = MessageButton.OK, MessageImage icon = MessageImage.None) =>
-                throw new InvalidOperationException(message);
-
-            public Task<MessageResult> ShowErrorAsync(Exception exception) => throw new InvalidOperationException(exception.Message, exception);
-
-            public Task<MessageResult> ShowErrorAsync(string message, string caption = "") => throw new InvalidOperationException(message);
-
-            public Task<MessageResult> ShowWarningAsync(string message, string caption = "") => throw new InvalidOperationException(message);
-
-            public Task<MessageResult> ShowInformationAsync(string message, string caption = "") => throw new InvalidOperationException(message);
-        }
-
-        private sealed class InlineDispatcherService : IDispatcherService
-        {
-            public void Invoke(Action action, bool onlyInvokeWhenNoAccess = true) => action();
-
-            public void BeginInvoke(Action action, bool onlyBeginInvokeWhenNoAccess = true) => action();
-
-            public Task InvokeAsync(Action action)
-            {
-                action();
-                return Task.CompletedTask;
-            }
-
-            public Task<T> InvokeAsync<T>(Func<T> func) => Task.FromResult(func());
-
-            public Task InvokeTaskAsync(Func<Task> func) => func();
         }
     }
 }
