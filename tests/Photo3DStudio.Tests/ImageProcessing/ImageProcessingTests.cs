@@ -229,6 +229,11 @@ namespace Photo3DStudio.Tests.ImageProcessing
             Assert.Equal("1032", Order());
             Assert.True(project.ImageFilters.All(f => f.AffectsOrder));
 
+            // The filters are saved with the project.
+            var saved = (Project)await services.ResolveType<IProjectReader>().ReadAsync(project.Location);
+            Assert.Equal(images[1].Id, Assert.IsType<SetFirstImageFilter>(saved.ImageFilters[1]).NewFirstImageId);
+            Assert.IsType<ReverseOrderFilter>(saved.ImageFilters[0]);
+
             var imageProcessingService = services.ResolveType<IImageProcessingService>();
             await imageProcessingService.PopFilterFromActiveProject();
             Assert.Equal("3210", Order());
