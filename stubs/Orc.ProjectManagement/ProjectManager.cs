@@ -19,8 +19,9 @@ namespace Orc.ProjectManagement
         private readonly IServiceLocator _serviceLocator;
         private readonly IProjectManagementConfigurationService _configurationService;
 
-        // The reader and writer are resolved when used, as the package's serializer selector does:
-        // the program's reader itself depends on the project manager.
+        /// <summary>
+        /// The reader and writer are resolved when used: the program's reader needs the project factory, which needs this manager.
+        /// </summary>
         public ProjectManager(IProjectInitializer projectInitializer, IProjectValidator projectValidator, IServiceLocator serviceLocator,
             IProjectManagementConfigurationService configurationService)
         {

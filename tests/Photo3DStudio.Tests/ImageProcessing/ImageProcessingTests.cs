@@ -1,9 +1,8 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Catel.IoC;
-using Catel.Services;
 using OpenCvSharp;
 using Orc.ProjectManagement;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
@@ -13,12 +12,8 @@ using Valmetra.Photo3DStudio.Services;
 using Valmetra.Photo3DStudio.Services.ImageProcessing;
 using Valmetra.Photo3DStudio.Services.ImageProcessing.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;
-using Valmetra.Photo3DStudio.Services.Localization;
-using Valmetra.Photo3DStudio.Services.Localization.Interfaces;
-using Valmetra.Photo3DStudio.Services.ProjectManagement;
 using Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces;
 using Valmetra.Photo3DStudio.Utility;
-using Photo3DStudio.Tests.Export;
 using Xunit;
 
 namespace Photo3DStudio.Tests.ImageProcessing
@@ -27,59 +22,53 @@ namespace Photo3DStudio.Tests.ImageProcessing
     /// The image-processing jobs on a photo set of small images made here, through the services
     /// as the program registers them; the filter editor is answered through the service's event.
     /// </summary>
-    [Collection(nameof(ExportTestHost))]
-    public class ImageProcessingTests
+    [Collection("Program")]
+    public class ImageProcessingTests : IAsyncLifetime
     {
         private const int Width = 40;
         private const int Height = 20;
 
-        private static readonly Lazy<IServiceLocator> Services = new(InitializeServices);
+        private readonly List<string> _projectLocations = new();
 
-        private static IServiceLocator InitializeServices()
+        static ImageProcessingTests()
         {
-            // Projects and settings go under the application data folder: a temporary one here.
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("p3ds-ip").FullName);
-
-            // The export tests' host registers the basic services, with an inline dispatcher and
-            // recorders in place of the WPF message boxes; then the program's registrations
-            // (ApplicationInitializationService.RegisterServices) of the services used here.
-            _ = ExportTestHost.Messages;
+            // The program's services (ProgramHost), and its registrations of those used here.
+            _ = ProgramHost.Messages;
             var serviceLocator = ServiceLocator.Default;
-            serviceLocator.RegisterType<IProjectManager, ProjectManager>();
-            serviceLocator.RegisterType<IProjectInitializer, ProjectInitializerService>();
-            serviceLocator.RegisterType<IProjectReader, ProjectReaderService>();
-            serviceLocator.RegisterType<IProjectWriter, ProjectWriterService>();
-            serviceLocator.RegisterType<IProjectValidator, ProjectValidatorService>();
-            serviceLocator.RegisterType<IProjectManagementConfigurationService, MdiProjectManagementConfigurationService>();
-            serviceLocator.RegisterType<IProjectSettingsSynchronizerService, ProjectSettingsSynchronizerService>();
-            serviceLocator.RegisterType<IProjectTitleGeneratorService, ProjectTitleGeneratorService>();
             serviceLocator.RegisterType<IPhotoSetContentManagerService, PhotoSetContentManagerService>();
-            serviceLocator.RegisterType<IProjectFactoryService, ProjectFactoryService>();
             serviceLocator.RegisterType<IWatermarkCacheService, WatermarkCacheService>();
             serviceLocator.RegisterType<IImageProcessingService, ImageProcessingService>();
             serviceLocator.RegisterType<RegeneratePreviewsBackgroundProcess.Factory>();
-            var languageService = serviceLocator.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<NGettextLanguageService>();
-            serviceLocator.RegisterInstance<ILanguageService>(languageService);
-            serviceLocator.RegisterInstance<ILanguageServiceExtended>(languageService);
-            return serviceLocator;
+        }
+
+        public Task InitializeAsync() => Task.CompletedTask;
+
+        public async Task DisposeAsync()
+        {
+            var projectManager = ProgramHost.Resolve<IProjectManager>();
+            foreach (var location in _projectLocations)
+            {
+                await projectManager.CloseAsync(projectManager.Projects.First(p => p.Location == location));
+                ProgramHost.Resolve<IProjectsLocationProviderService>().GetProjectDataDirectory(location).Delete(true);
+            }
         }
 
         /// <summary>
         /// A new active project with one row of images; image i has blue i × 40, green the column
         /// × 5 and red 100, with a dark left half in the rows below the middle.
         /// </summary>
-        private static async Task<(IServiceLocator, Project, PhotoSetImage[])> CreateProjectAsync(int imagesCount = 1)
+        private async Task<(Project, PhotoSetImage[])> CreateProjectAsync(int imagesCount = 1)
         {
-            var services = Services.Value;
-            var project = await services.ResolveType<IProjectFactoryService>().InitializeNewEmptyPhotoSetProjectAsync("image processing");
+            var project = await ProgramHost.Resolve<IProjectFactoryService>().InitializeNewEmptyPhotoSetProjectAsync("image processing");
+            _projectLocations.Add(project.Location);
             var photoSet = (PhotoSet)project.ProjectContent;
             for (var i = 0; i < imagesCount; i++)
             {
                 using var mat = CreateImage(i);
-                await services.ResolveType<IPhotoSetContentManagerService>().ImportImageAsync(mat, photoSet, i, 0, $"image{i}", null);
+                await ProgramHost.Resolve<IPhotoSetContentManagerService>().ImportImageAsync(mat, photoSet, i, 0, $"image{i}", null);
             }
 
-            return (services, project, photoSet.Rows[0].Images.ToArray());
+            return (project, photoSet.Rows[0].Images.ToArray());
         }
 
         private static Mat CreateImage(int index)
@@ -100,9 +89,9 @@ namespace Photo3DStudio.Tests.ImageProcessing
         /// Applies the filter as the ribbon does; the editor (if the filter has one) changes the
         /// settings and finishes with the given result.
         /// </summary>
-        private static async Task ApplyAsync(IServiceLocator services, FilterBase filter, Action<FilterBase>? edit = null, bool editorResult = true)
+        private static async Task ApplyAsync(FilterBase filter, Action<FilterBase>? edit = null, bool editorResult = true)
         {
-            var imageProcessingService = services.ResolveType<IImageProcessingService>();
+            var imageProcessingService = ProgramHost.Resolve<IImageProcessingService>();
             void OnEditingStarted(FilterBase editedFilter)
             {
                 edit?.Invoke(editedFilter);
@@ -120,21 +109,21 @@ namespace Photo3DStudio.Tests.ImageProcessing
             }
         }
 
-        private static Mat Preview(IServiceLocator services, PhotoSetImage image) =>
-            services.ResolveType<IPhotoSetContentManagerService>().GetCurrentPreviewImage(image);
+        private static Mat Preview(PhotoSetImage image) =>
+            ProgramHost.Resolve<IPhotoSetContentManagerService>().GetCurrentPreviewImage(image);
 
         [Fact]
         public async Task BrightnessContrastAddsBrightnessAfterScalingByContrast()
         {
-            var (services, _, images) = await CreateProjectAsync();
+            var (_, images) = await CreateProjectAsync();
 
-            await ApplyAsync(services, new BrightnessContrastFilter(), f =>
+            await ApplyAsync(new BrightnessContrastFilter(), f =>
             {
                 ((BrightnessContrastFilter)f).ContrastChange = 2;
                 ((BrightnessContrastFilter)f).BrightnessChange = 7;
             });
 
-            using var preview = Preview(services, images[0]);
+            using var preview = Preview(images[0]);
             Assert.Equal(new Vec3b(7, 2 * 5 * 3 + 7, 207), preview.Get<Vec3b>(1, 3));
             Assert.Equal(new Vec3b(27, 27, 27), preview.Get<Vec3b>(Height - 1, 0));
         }
@@ -142,11 +131,11 @@ namespace Photo3DStudio.Tests.ImageProcessing
         [Fact]
         public async Task SharpeningRaisesTheContrastOfEdgesOnly()
         {
-            var (services, _, images) = await CreateProjectAsync();
+            var (_, images) = await CreateProjectAsync();
 
-            await ApplyAsync(services, new SharpeningFilter(), f => ((SharpeningFilter)f).SharpeningChange = 1);
+            await ApplyAsync(new SharpeningFilter(), f => ((SharpeningFilter)f).SharpeningChange = 1);
 
-            using var preview = Preview(services, images[0]);
+            using var preview = Preview(images[0]);
             // Beside the edge of the dark quarter, the dark side gets darker and the light side lighter.
             Assert.Equal(0, preview.Get<Vec3b>(Height - 1, Width / 2 - 1).Item2);
             Assert.True(preview.Get<Vec3b>(Height - 1, Width / 2).Item2 > 100);
@@ -156,12 +145,12 @@ namespace Photo3DStudio.Tests.ImageProcessing
         [Fact]
         public async Task ColorLevelsStretchEachChannelToItsOccupiedRange()
         {
-            var (services, _, images) = await CreateProjectAsync(2);
+            var (_, images) = await CreateProjectAsync(2);
             using var source = CreateImage(1);
 
-            await ApplyAsync(services, new ColorLevelsFilter(), f => ((ColorLevelsFilter)f).AdjustLevelsAutomatically(ImageHelper.GetHistograms(source)));
+            await ApplyAsync(new ColorLevelsFilter(), f => ((ColorLevelsFilter)f).AdjustLevelsAutomatically(ImageHelper.GetHistograms(source)));
 
-            using var preview = Preview(services, images[1]);
+            using var preview = Preview(images[1]);
             // Blue 10..40, green 0..195 and red 10..100 become 0..255: green 5 → 7, 10 → 13.
             Assert.Equal(new Vec3b(255, 7, 255), preview.Get<Vec3b>(0, 1));
             Assert.Equal(new Vec3b(255, 255, 255), preview.Get<Vec3b>(Height - 1, Width - 1));
@@ -171,18 +160,18 @@ namespace Photo3DStudio.Tests.ImageProcessing
         [Fact]
         public async Task CropKeepsTheRectangleAndRefusesOneTooSmall()
         {
-            var (services, project, images) = await CreateProjectAsync();
+            var (project, images) = await CreateProjectAsync();
 
-            await ApplyAsync(services, new CropFilter(), f => ((CropFilter)f).CropRectAbsolute = new Rect(0, 0, 5, 5));
+            await ApplyAsync(new CropFilter(), f => ((CropFilter)f).CropRectAbsolute = new Rect(0, 0, 5, 5));
             Assert.Empty(project.ImageFilters);
 
-            await ApplyAsync(services, new CropFilter(), f =>
+            await ApplyAsync(new CropFilter(), f =>
             {
                 ((CropFilter)f).CropRectAbsolute = new Rect(10, 10, 20, 10);
                 ((CropFilter)f).CropRectRelative = new Rect2d(0.25, 0.5, 0.5, 0.5);
             });
 
-            using var preview = Preview(services, images[0]);
+            using var preview = Preview(images[0]);
             Assert.Equal(new Size(20, 10), preview.Size());
             Assert.Equal(new Vec3b(10, 10, 10), preview.Get<Vec3b>(0, 0));
             Assert.Equal(new Vec3b(0, 5 * 29, 100), preview.Get<Vec3b>(9, 19));
@@ -191,14 +180,14 @@ namespace Photo3DStudio.Tests.ImageProcessing
         [Fact]
         public async Task WatermarkIsDrawnAtItsPositionWithItsScaleAndOpacity()
         {
-            var (services, _, images) = await CreateProjectAsync();
-            var watermarkPath = Path.Combine(Path.GetTempPath(), $"p3ds-watermark-{Guid.NewGuid():N}.png");
+            var (project, images) = await CreateProjectAsync();
+            var watermarkPath = ProgramHost.Resolve<IProjectsLocationProviderService>().GetProjectFile(project.Location, "watermark.png").FullName;
             using (var watermark = new Mat(4, 4, MatType.CV_8UC3, new Scalar(0, 0, 250)))
             {
                 watermark.SaveImage(watermarkPath);
             }
 
-            await ApplyAsync(services, new WatermarkFilter(), f =>
+            await ApplyAsync(new WatermarkFilter(), f =>
             {
                 var filter = (WatermarkFilter)f;
                 filter.WatermarkPath = watermarkPath;
@@ -207,7 +196,7 @@ namespace Photo3DStudio.Tests.ImageProcessing
                 filter.Opacity = 0.5;
             });
 
-            using var preview = Preview(services, images[0]);
+            using var preview = Preview(images[0]);
             // A 10 × 10 square in the bottom-right corner, half way between the image and red 250.
             Assert.Equal(new Vec3b(0, 5 * 30 / 2, 175), preview.Get<Vec3b>(Height - 10, Width - 10));
             Assert.Equal(new Vec3b(0, 5 * 29, 100), preview.Get<Vec3b>(Height - 10, Width - 11));
@@ -217,24 +206,24 @@ namespace Photo3DStudio.Tests.ImageProcessing
         [Fact]
         public async Task ReverseOrderAndSetFirstImageReorderTheFramesAndUndoRestoresThem()
         {
-            var (services, project, images) = await CreateProjectAsync(4);
+            var (project, images) = await CreateProjectAsync(4);
             var row = ((PhotoSet)project.ProjectContent).Rows[0];
             string Order() => string.Concat(row.Images.Select(i => i.SourceName.Last()));
 
-            await ApplyAsync(services, new ReverseOrderFilter());
+            await ApplyAsync(new ReverseOrderFilter());
             Assert.Equal("3210", Order());
 
-            var setFirstImage = services.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<SetFirstImageFilter>(images[1].Id);
-            await ApplyAsync(services, setFirstImage);
+            var setFirstImage = ProgramHost.Resolve<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<SetFirstImageFilter>(images[1].Id);
+            await ApplyAsync(setFirstImage);
             Assert.Equal("1032", Order());
             Assert.True(project.ImageFilters.All(f => f.AffectsOrder));
 
             // The filters are saved with the project.
-            var saved = (Project)await services.ResolveType<IProjectReader>().ReadAsync(project.Location);
+            var saved = (Project)await ProgramHost.Resolve<IProjectReader>().ReadAsync(project.Location);
             Assert.Equal(images[1].Id, Assert.IsType<SetFirstImageFilter>(saved.ImageFilters[1]).NewFirstImageId);
             Assert.IsType<ReverseOrderFilter>(saved.ImageFilters[0]);
 
-            var imageProcessingService = services.ResolveType<IImageProcessingService>();
+            var imageProcessingService = ProgramHost.Resolve<IImageProcessingService>();
             await imageProcessingService.PopFilterFromActiveProject();
             Assert.Equal("3210", Order());
             await imageProcessingService.PopFilterFromActiveProject();
@@ -244,21 +233,21 @@ namespace Photo3DStudio.Tests.ImageProcessing
         [Fact]
         public async Task UndoTakesTheLastFilterOffAndRestoreOriginalsAllOfThemAndThePreviewsFollow()
         {
-            var (services, project, images) = await CreateProjectAsync();
-            var imageProcessingService = services.ResolveType<IImageProcessingService>();
-            await ApplyAsync(services, new BrightnessContrastFilter(), f => ((BrightnessContrastFilter)f).BrightnessChange = 20);
-            await ApplyAsync(services, new BrightnessContrastFilter(), f => ((BrightnessContrastFilter)f).BrightnessChange = 30);
+            var (project, images) = await CreateProjectAsync();
+            var imageProcessingService = ProgramHost.Resolve<IImageProcessingService>();
+            await ApplyAsync(new BrightnessContrastFilter(), f => ((BrightnessContrastFilter)f).BrightnessChange = 20);
+            await ApplyAsync(new BrightnessContrastFilter(), f => ((BrightnessContrastFilter)f).BrightnessChange = 30);
 
             await imageProcessingService.PopFilterFromActiveProject();
             Assert.Single(project.ImageFilters);
-            using (var preview = Preview(services, images[0]))
+            using (var preview = Preview(images[0]))
             {
                 Assert.Equal(new Vec3b(20, 20 + 5 * 3, 120), preview.Get<Vec3b>(0, 3));
             }
 
             await imageProcessingService.ClearFiltersListFromActiveProject();
             Assert.Empty(project.ImageFilters);
-            using (var preview = Preview(services, images[0]))
+            using (var preview = Preview(images[0]))
             {
                 Assert.Equal(new Vec3b(0, 5 * 3, 100), preview.Get<Vec3b>(0, 3));
             }
@@ -267,13 +256,13 @@ namespace Photo3DStudio.Tests.ImageProcessing
         [Fact]
         public async Task CancelledEditorLeavesTheImagesAsTheyWere()
         {
-            var (services, project, images) = await CreateProjectAsync();
+            var (project, images) = await CreateProjectAsync();
 
-            await ApplyAsync(services, new BrightnessContrastFilter(), f => ((BrightnessContrastFilter)f).BrightnessChange = 50, editorResult: false);
+            await ApplyAsync(new BrightnessContrastFilter(), f => ((BrightnessContrastFilter)f).BrightnessChange = 50, editorResult: false);
 
             Assert.Empty(project.ImageFilters);
-            Assert.False(services.ResolveType<IImageProcessingService>().IsFilterEditorOpened);
-            using var preview = Preview(services, images[0]);
+            Assert.False(ProgramHost.Resolve<IImageProcessingService>().IsFilterEditorOpened);
+            using var preview = Preview(images[0]);
             Assert.Equal(new Vec3b(0, 5 * 3, 100), preview.Get<Vec3b>(0, 3));
         }
     }
