@@ -55,7 +55,7 @@ namespace Photo3DStudio.Tests.ImageProcessing
 
         /// <summary>
         /// A new active project with one row of images; image i has blue i × 40, green the column
-        /// × 5 and red 100, with a dark left half in the rows below the middle.
+        /// × 5 and red 100, and is dark (10, 10, 10) in its bottom-left quarter.
         /// </summary>
         private async Task<(Project, PhotoSetImage[])> CreateProjectAsync(int imagesCount = 1)
         {
