@@ -9,7 +9,11 @@ using Catel.Runtime.Serialization;
 using Catel.Runtime.Serialization.Xml;
 using Catel.Services;
 using Orc.ProjectManagement;
+using Valmetra.Photo3DStudio.ImageProcessing.Models;
+using Valmetra.Photo3DStudio.Import.Models;
 using Valmetra.Photo3DStudio.Services;
+using Valmetra.Photo3DStudio.Services.ImageProcessing;
+using Valmetra.Photo3DStudio.Services.ImageProcessing.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;
 using Valmetra.Photo3DStudio.Services.Localization;
 using Valmetra.Photo3DStudio.Services.Localization.Interfaces;
@@ -58,6 +62,12 @@ namespace Photo3DStudio.Tests
             serviceLocator.RegisterType<IProjectsSavePointService, ProjectsSavePointService>();
             serviceLocator.RegisterType<IProjectTitleGeneratorService, ProjectTitleGeneratorService>();
             serviceLocator.RegisterType<IProjectFactoryService, ProjectFactoryService>();
+            serviceLocator.RegisterType<IFileNamesParserService, FileNamesParserService>();
+            serviceLocator.RegisterType<IPhotoSetContentManagerService, PhotoSetContentManagerService>();
+            serviceLocator.RegisterType<IWatermarkCacheService, WatermarkCacheService>();
+            serviceLocator.RegisterType<IImageProcessingService, ImageProcessingService>();
+            serviceLocator.RegisterType<ImportProjectBackgroundProcess.Factory>();
+            serviceLocator.RegisterType<RegeneratePreviewsBackgroundProcess.Factory>();
         }
 
         public static T Resolve<T>() => ServiceLocator.Default.ResolveType<T>();

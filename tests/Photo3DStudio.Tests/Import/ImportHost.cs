@@ -33,9 +33,6 @@ namespace Photo3DStudio.Tests.Import
             ProgramHost.Resolve<IProjectManager>();
             var serviceLocator = ServiceLocator.Default;
             serviceLocator.RegisterInstance<IOpenFileService>(Dialog);
-            serviceLocator.RegisterType<IFileNamesParserService, FileNamesParserService>();
-            serviceLocator.RegisterType<IPhotoSetContentManagerService, PhotoSetContentManagerService>();
-            serviceLocator.RegisterType<ImportProjectBackgroundProcess.Factory>();
             // As InitializeCommands creates it, without its key gesture (WPF).
             serviceLocator.ResolveType<ICommandManager>().CreateCommand(Commands.Application.ImportProject, throwExceptionWhenCommandIsAlreadyCreated: false);
         }
