@@ -26,13 +26,17 @@ namespace Valmetra.Photo3DStudio
                 .CreateLogger();
             LogManager.AddListener(new SerilogListener());
 
-            // The shell's parts; the other start-up services are registered when the assembly loads.
+            // The other start-up services are registered when the assembly loads.
             var serviceLocator = ServiceLocator.Default;
-            serviceLocator.RegisterType<IRibbonService, RibbonService>();
-            serviceLocator.RegisterType<ISplashScreenService, CustomSplashScreenService>();
+            RegisterShellParts(serviceLocator);
 
             await serviceLocator.ResolveType<IShellService>().CreateAsync<ShellWindow>();
         }
+
+        /// <summary>
+        /// Registers the ribbon and the splash screen (App.Shell.cs).
+        /// </summary>
+        partial void RegisterShellParts(IServiceLocator serviceLocator);
 
         protected override void OnExit(ExitEventArgs e)
         {
