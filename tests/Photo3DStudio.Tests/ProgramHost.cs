@@ -115,6 +115,8 @@ namespace Photo3DStudio.Tests
             /// <summary>The answer to questions.</summary>
             public MessageResult Answer { get; set; } = MessageResult.Yes;
 
+            public void Clear() => Shown.Clear();
+
             public Task<MessageResult> ShowAsync(string message, string caption = "", MessageButton button = MessageButton.OK, MessageImage icon = MessageImage.None)
             {
                 Shown.Enqueue(message);

@@ -24,7 +24,7 @@ namespace Photo3DStudio.Tests.Export
     /// </summary>
     internal sealed class ExportTestHost : IDisposable
     {
-        public static readonly RecordingMessageService Messages = new RecordingMessageService();
+        public static ProgramHost.RecordingMessageService Messages => ProgramHost.Messages;
         public static readonly RecordingNotificationService Notifications = new RecordingNotificationService();
 
         static ExportTestHost()
@@ -32,7 +32,6 @@ namespace Photo3DStudio.Tests.Export
             // The program's services first, then the export's and the recorders.
             ProgramHost.Resolve<IProjectManager>();
             var serviceLocator = ServiceLocator.Default;
-            serviceLocator.RegisterInstance<IMessageService>(Messages);
             serviceLocator.RegisterInstance<INotificationService>(Notifications);
             serviceLocator.RegisterType<IRibbonBackstageControlService, RibbonBackstageControlService>();
             serviceLocator.RegisterType<IExportBackgroundProcessFactoryService, ExportBackgroundProcessFactoryService>();
@@ -80,30 +79,6 @@ namespace Photo3DStudio.Tests.Export
         {
             Directory.Delete(ExportDirectory, true);
             Directory.Delete(ProjectDirectory, true);
-        }
-
-        public sealed class RecordingMessageService : IMessageService
-        {
-            public ConcurrentQueue<string> Shown { get; } = new ConcurrentQueue<string>();
-
-            /// <summary>The answer to questions.</summary>
-            public MessageResult Answer { get; set; } = MessageResult.Yes;
-
-            public void Clear() => Shown.Clear();
-
-            public Task<MessageResult> ShowAsync(string message, string caption = "", MessageButton button = MessageButton.OK, MessageImage icon = MessageImage.None)
-            {
-                Shown.Enqueue(message);
-                return Task.FromResult(Answer);
-            }
-
-            public Task<MessageResult> ShowErrorAsync(Exception exception) => ShowAsync(exception.ToString());
-
-            public Task<MessageResult> ShowErrorAsync(string message, string caption = "") => ShowAsync(message);
-
-            public Task<MessageResult> ShowWarningAsync(string message, string caption = "") => ShowAsync(message);
-
-            public Task<MessageResult> ShowInformationAsync(string message, string caption = "") => ShowAsync(message);
         }
 
         public sealed class RecordingNotificationService : INotificationService
