@@ -5,6 +5,7 @@ namespace Valmetra.Photo3DStudio.Core.Commands
     using Catel.MVVM;
     using Catel.Services;
     using ProjectManagement.Models;
+    using ProjectManagement.ViewModels;
     using Orc.ProjectManagement;
     using Services.Interfaces;
     using Services.ProjectManagement.Interfaces;
@@ -40,6 +41,8 @@ namespace Valmetra.Photo3DStudio.Core.Commands
         /// Instance of <see cref="IProjectsSavePointService"/>.
         /// </summary>
         private readonly IProjectsSavePointService _projectsSavePointService;
+
+        private readonly IViewModelManager _viewModelManager;
         #endregion
 
         #region Constructors
@@ -47,7 +50,8 @@ namespace Valmetra.Photo3DStudio.Core.Commands
             , IPhotoSetContentManagerService photoSetContentManager
             , IMessageService messageService
             , ILanguageService languageService
-            , IProjectsSavePointService projectsSavePointService)
+            , IProjectsSavePointService projectsSavePointService
+            , IViewModelManager viewModelManager)
             : base(Commands.PhotoSetActions.DeleteFrame, commandManager)
         {
             _projectManager = projectManager;
@@ -55,6 +59,7 @@ namespace Valmetra.Photo3DStudio.Core.Commands
             _messageService = messageService;
             _languageService = languageService;
             _projectsSavePointService = projectsSavePointService;
+            _viewModelManager = viewModelManager;
         }
         #endregion
 
@@ -86,10 +91,16 @@ namespace Valmetra.Photo3DStudio.Core.Commands
 
             if (await GetConfirmation())
             {
-                var image = (PhotoSetImage)parameter;
-                await _photoSetContentManager.RemoveSingleImageAsync(image, waitForImagesBeingLoaded: true);
+                // From the ribbon there is no parameter: the selected image is deleted, as ReshootFrame does.
+                var image = parameter as PhotoSetImage ?? GetSelectedImage(photoSet);
+                await _photoSetContentManager.RemoveSingleImageAsync(image, normalize: true);
                 await _projectsSavePointService.SaveAllProjects();
             }
+        }
+
+        private PhotoSetImage GetSelectedImage(PhotoSet photoSet)
+        {
+            return _viewModelManager.GetViewModelsOfModel(photoSet).Cast<PhotoSetViewModel>().Single().SelectedImage;
         }
 
         private async Task<bool> GetConfirmation()

@@ -219,7 +219,7 @@ namespace Valmetra.Photo3DStudio.Core.Models
                 await _turntableControlStateManager.EnterPhotoShootingStateAsync().ConfigureAwait(false);
                 if (craneApi != null)
                 {
-                    _craneControlStateManager.EnterPhotoShootingStateAsync();
+                    await _craneControlStateManager.EnterPhotoShootingStateAsync().ConfigureAwait(false);
                 }
                 else if (_photoShootingSettings.PhotosCountY > 1)
                 {

@@ -7,6 +7,7 @@ using System.Reactive.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Media;
+using DynamicData;
 using NGettext;
 using Valmetra.Photo3DStudio.Activation.Common;
 using Valmetra.Photo3DStudio.CameraControl.Models;
@@ -79,6 +80,7 @@ namespace Valmetra.Photo3DStudio.Core.ViewModels
         private readonly ITypeFactory _typeFactory;
         private readonly ICameraManagerService _cameraManagerService;
 
+        private IDisposable? _camerasSubscription;
 
         /// <summary>
         /// Current update state, represents all update states via single variable 
@@ -228,9 +230,12 @@ namespace Valmetra.Photo3DStudio.Core.ViewModels
             // Each handler is called once by hand because the events fire only on later changes,
             // so without these calls the bindings would stay empty until the first change.
             CraneControlStateManagerOnStateChanged(_craneControlStateManager);
-            // Camera state has no subscription here, so the camera text is refreshed only at
-            // start-up and on a language change.
+            // The camera text follows the camera list and each camera's state.
             OnCameraStateUpdated();
+            _camerasSubscription = _cameraManagerService.Cameras.Connect()
+                .Do(_ => OnCameraStateUpdated())
+                .MergeMany(camera => camera.StateChanged.Select(_ => camera))
+                .Subscribe(CameraControllerItemOnStateChanged);
 
             // Gets the state of current process and show appropriate react
             // DO NOT AWAIT for this task it will block the Initialize completion.
@@ -249,6 +254,7 @@ namespace Valmetra.Photo3DStudio.Core.ViewModels
             _turntableControlStateManager.StateChanged -= TurntableControlStateManagerOnStateChanged;
             _craneControlStateManager.StateChanged -= CraneControlStateManagerOnStateChanged;
             _languageService.LanguageUpdated -= LanguageServiceOnLanguageUpdated;
+            _camerasSubscription?.Dispose();
 
             await base.CloseAsync();
         }

@@ -1,0 +1,12 @@
+using Catel.Windows.Controls;
+
+namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.Views
+{
+    public partial class QuickSaveSettingsGroupView : UserControl
+    {
+        public QuickSaveSettingsGroupView()
+        {
+            InitializeComponent();
+        }
+    }
+}

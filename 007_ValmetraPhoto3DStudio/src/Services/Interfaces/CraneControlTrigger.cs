@@ -1,0 +1,17 @@
+namespace Valmetra.Photo3DStudio.Services.Interfaces
+{
+    public enum CraneControlTrigger
+    {
+        Connected,
+        Disconnected,
+        PositionReceived,
+        RequestedMoveToAngle,
+        RequestedManualMove,
+        RequestedCancellation,
+        MovementStarted,
+        MovementFinished,
+        CancellationSent,
+        PhotoShootingStarted,
+        PhotoShootingFinished,
+    }
+}
