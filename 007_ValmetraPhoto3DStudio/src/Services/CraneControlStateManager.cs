@@ -147,11 +147,11 @@ internal class CraneControlStateManager : ICraneControlStateManager
 
     public bool CanExitPhotoShootingState() => CanFireTrigger(CraneControlTrigger.PhotoShootingFinished);
 
-    public void ExecuteMoveToAngle(int degrees)
+    public void ExecuteMoveToAngle(double degrees)
     {
         lock (_stateMachine)
         {
-            _stateMachine.Fire(_requestedMoveToAngleTrigger, degrees);
+            _stateMachine.Fire(_requestedMoveToAngleTrigger, (int)degrees);
         }
     }
 

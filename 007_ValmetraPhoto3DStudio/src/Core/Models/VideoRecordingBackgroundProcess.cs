@@ -219,7 +219,7 @@ namespace Valmetra.Photo3DStudio.Core.Models
 
                 var cameraRecordingStatus = await _videoRecordingProvider.GetStatus().ConfigureAwait(false);
 
-                if (cameraRecordingStatus != VideoRecordingStatus.ReadyToStart)
+                if (cameraRecordingStatus != VideoRecordingStatus.Ready)
                 {
                     await _messageService.ShowErrorAsync(
                             _languageService.GetString(

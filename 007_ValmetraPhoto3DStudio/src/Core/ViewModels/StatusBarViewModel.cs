@@ -503,25 +503,25 @@ namespace Valmetra.Photo3DStudio.Core.ViewModels
             CameraName = firstCamera.CameraApi.CameraName;
             switch (firstCamera.State)
             {
-                case CameraControlState.Live:
+                case CameraControlState.Ready:
                     // A context is used so that "is ready" for the camera can be translated
                     // differently from the turntable's "is ready".
                     CameraStatus = _languageService.CurrentCatalog.GetParticularString("camera", "is ready");
                     CameraStatusBrush = OkBrush;
                     break;
-                case CameraControlState.Liveview:
+                case CameraControlState.LiveView:
                     CameraStatus = _languageService.GetString("is in Live View");
                     CameraStatusBrush = OkBrush;
                     break;
-                case CameraControlState.CapturingSingle:
+                case CameraControlState.ShootingSinglePhoto:
                     CameraStatus = _languageService.GetString("is shooting single photo");
                     CameraStatusBrush = BusyBrush;
                     break;
-                case CameraControlState.CapturingSeries:
+                case CameraControlState.ShootingPhotos:
                     CameraStatus = _languageService.GetString("is in photo shooting");
                     CameraStatusBrush = BusyBrush;
                     break;
-                case CameraControlState.CapturingBulb:
+                case CameraControlState.RecordingVideo:
                     CameraStatus = _languageService.GetString("is recording video");
                     CameraStatusBrush = BusyBrush;
                     break;

@@ -13,7 +13,7 @@ namespace Valmetra.Photo3DStudio.Services.Interfaces
 
         bool CanExecuteMoveToAngle();
 
-        void ExecuteMoveToAngle(int degrees);
+        void ExecuteMoveToAngle(double degrees);
 
         bool CanExecuteManualMove();
 
