@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Catel.Data;
+using Catel.IoC;
 
 namespace Orc.ProjectManagement
 {
@@ -15,17 +16,18 @@ namespace Orc.ProjectManagement
         private readonly List<IProject> _projects = new List<IProject>();
         private readonly IProjectInitializer _projectInitializer;
         private readonly IProjectValidator _projectValidator;
-        private readonly IProjectReader _projectReader;
-        private readonly IProjectWriter _projectWriter;
+        private readonly IServiceLocator _serviceLocator;
         private readonly IProjectManagementConfigurationService _configurationService;
 
-        public ProjectManager(IProjectInitializer projectInitializer, IProjectValidator projectValidator, IProjectReader projectReader,
-            IProjectWriter projectWriter, IProjectManagementConfigurationService configurationService)
+        /// <summary>
+        /// The reader and writer are resolved when used: the program's reader needs the project factory, which needs this manager.
+        /// </summary>
+        public ProjectManager(IProjectInitializer projectInitializer, IProjectValidator projectValidator, IServiceLocator serviceLocator,
+            IProjectManagementConfigurationService configurationService)
         {
             _projectInitializer = projectInitializer;
             _projectValidator = projectValidator;
-            _projectReader = projectReader;
-            _projectWriter = projectWriter;
+            _serviceLocator = serviceLocator;
             _configurationService = configurationService;
         }
 
@@ -77,7 +79,7 @@ namespace Orc.ProjectManagement
                     return await FailLoadingAsync(location, null, validationContext);
                 }
 
-                project = await _projectReader.ReadAsync(location);
+                project = await _serviceLocator.ResolveType<IProjectReader>().ReadAsync(location);
                 if (project == null)
                 {
                     return await FailLoadingAsync(location, new InvalidOperationException($"No project was read from '{location}'"), null);
@@ -112,7 +114,7 @@ namespace Orc.ProjectManagement
 
         public Task<bool> SaveAsync(IProject project, string location = null)
         {
-            return _projectWriter.WriteAsync(project, location ?? project.Location);
+            return _serviceLocator.ResolveType<IProjectWriter>().WriteAsync(project, location ?? project.Location);
         }
 
         public async Task<bool> CloseAsync(IProject project)
