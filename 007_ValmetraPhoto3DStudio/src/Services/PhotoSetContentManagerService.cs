@@ -12,7 +12,6 @@ using Catel.Services;
 using FluentAssertions;
 using OpenCvSharp;
 using Orc.ProjectManagement;
-using Valmetra.Photo3DStudio.CameraControl.Files;
 using Valmetra.Photo3DStudio.CameraControl.Models;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.Models;

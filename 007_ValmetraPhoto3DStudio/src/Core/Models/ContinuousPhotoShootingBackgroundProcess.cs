@@ -7,7 +7,6 @@ using FluentAssertions;
 using Catel.IoC;
 using Catel.Services;
 using DynamicData;
-using Valmetra.Photo3DStudio.CameraControl.Extensions;
 using Valmetra.Photo3DStudio.CameraControl.Models;
 using Valmetra.Photo3DStudio.CameraControl.Interfaces;
 using Valmetra.Photo3DStudio.CameraControl.Services.Interfaces;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Catel.Services;
-using Valmetra.Photo3DStudio.CameraControl.Extensions;
 using Valmetra.Photo3DStudio.CameraControl.Interfaces;
 using Valmetra.Photo3DStudio.CameraControl.Models;
 using Valmetra.Photo3DStudio.CameraControl.Services.Interfaces;
