@@ -35,12 +35,12 @@ public class CompositeCameraShutter : IDisposable
         _cameraOrderingService = cameraOrderingService;
         _subscriptions = new CompositeDisposable();
         
-        // Ready only when every connected camera reports Ready and the live count equals the count
-        // captured in Initialize; either a not-ready camera or a dropped one yields
-        // WaitingForReconnect.
+        // Ready only when every connected camera is in its photo shooting state (entered in
+        // Initialize) and the live count equals the count captured there; either a camera not in
+        // that state or a dropped one yields WaitingForReconnect.
         var stateChangedObs = _cameraManagerService.Cameras
             .Connect()
-            .TrueForAll(k => k.StateChanged, v => v == CameraControlState.Ready)
+            .TrueForAll(k => k.StateChanged, v => v == CameraControlState.ShootingPhotos)
             .StartWith(false)
             .CombineLatest(_cameraManagerService.Cameras.CountChanged)
             .Select(pair =>
