@@ -17,7 +17,7 @@ using Valmetra.Photo3DStudio.TurntableControl.Extensions;
 using Valmetra.Photo3DStudio.TurntableControl.Interfaces;
 using Serilog;
 
-namespace Valmetra.Photo3DStudio.Core.Models
+namespace Valmetra.Photo3DStudio.Services.BackgroundProcesses
 {
     /// <summary>
     /// Re-takes one frame at its stored turntable and crane position, replacing that frame's image
