@@ -252,6 +252,7 @@ namespace Valmetra.Photo3DStudio.Core.Models
                     {
                         using var op = Operation.Begin("Moving crane arm to initial angle {Angle}", _parameters.LowCranePositionDegrees);
                         await craneApi.GetComponent<ICraneMovementProvider>().MoveToAngle(_parameters.LowCranePositionDegrees).ConfigureAwait(false);
+                        _data.CranePositionDegrees = _parameters.LowCranePositionDegrees;
                         op.Complete();
                     }
 
