@@ -51,11 +51,9 @@ namespace Photo3DStudio.Tests.Shooting
         {
             using var studio = await Studio.StartAsync();
             Settings(studio, 4);
-            var messages = ProgramHost.Messages.Shown.Count;
-
             await ShootAsync(studio);
 
-            Assert.Equal(messages, ProgramHost.Messages.Shown.Count);
+            Assert.Empty(studio.Messages.Shown);
             Assert.Equal(new[] { 0, 900, 1800, 2700 }, studio.PhotoSet.Rows.Single().Images.Select(i => i.TurntablePositionWhenImageWasTaken));
             var locations = ProgramHost.Resolve<IProjectsLocationProviderService>();
             Assert.All(studio.PhotoSet.Rows[0].Images, i => Assert.True(locations.GetProjectFile(studio.Project.Location, i.OriginalFileName).Exists));
@@ -143,7 +141,7 @@ namespace Photo3DStudio.Tests.Shooting
 
             await ProgramHost.Resolve<ContinuousPhotoShootingBackgroundProcess.Factory>().StartNew(studio.PhotoSet).Task.WaitAsync(TimeSpan.FromSeconds(10));
 
-            Assert.Contains("This feature is only available with Pro license", ProgramHost.Messages.Shown);
+            Assert.Contains("This feature is only available with Pro license", studio.Messages.Shown);
             Assert.Equal(0, studio.PhotoSet.ImagesCount);
             Assert.Equal(0, studio.Table.CurrentSteps);
         }

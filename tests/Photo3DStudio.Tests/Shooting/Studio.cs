@@ -31,6 +31,7 @@ namespace Photo3DStudio.Tests.Shooting
     {
         public LantelinTurntable Table { get; } = new LantelinTurntable();
         public Devices Devices { get; } = new Devices();
+        public ProgramHost.RecordingMessageService Messages { get; } = new ProgramHost.RecordingMessageService();
         public FakeCameraManagerService Cameras { get; private set; } = null!;
         public Project Project { get; private set; } = null!;
         public PhotoSet PhotoSet => (PhotoSet)Project.ProjectContent;
@@ -40,6 +41,7 @@ namespace Photo3DStudio.Tests.Shooting
             var studio = new Studio();
             var locator = ServiceLocator.Default;
             ProgramHost.Resolve<IMessageService>();
+            locator.RegisterInstance<IMessageService>(studio.Messages);
             locator.RegisterInstance<IValmetraDevicesManagerService>(studio.Devices);
             locator.RegisterInstance<ICameraManagerService>(studio.Cameras = locator.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<FakeCameraManagerService>());
             locator.RegisterType<ITurntableControlStateManager, TurntableControlStateManager>();
@@ -87,6 +89,7 @@ namespace Photo3DStudio.Tests.Shooting
 
             Devices.Dispose();
             Table.Dispose();
+            ServiceLocator.Default.RegisterInstance<IMessageService>(ProgramHost.Messages);
         }
     }
 
