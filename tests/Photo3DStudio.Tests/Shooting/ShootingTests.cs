@@ -132,6 +132,23 @@ namespace Photo3DStudio.Tests.Shooting
             Assert.DoesNotContain(studio.PhotoSet.Rows[0].Images, i => i.OriginalFileName == image.OriginalFileName);
         }
 
+        [Cameras.CameraFact]
+        public async Task VideoShootingSplitsTheRecordingIntoFrames()
+        {
+            using var rig = await Cameras.CameraRig.Start("canon");
+            using var studio = await Studio.StartAsync(cameraManager: rig.Manager);
+            Settings(studio, 8).ShootingType = PhotoShootingType.Video;
+
+            await ProgramHost.Resolve<VideoRecordingBackgroundProcess.Factory>().StartNew(studio.PhotoSet).Task.WaitAsync(TimeSpan.FromSeconds(60));
+
+            // Every frame of the camera's clip becomes an image, in the clip's order.
+            Assert.Empty(studio.Messages.Shown);
+            var images = studio.PhotoSet.Rows.Single().Images;
+            Assert.True(images.Count > 1);
+            Assert.Equal(Enumerable.Range(0, images.Count), images.Select(i => i.OrderingId));
+            Assert.Equal(0, studio.Table.CurrentSteps % studio.Table.StepsPerRound);
+        }
+
         [Fact]
         public async Task ContinuousShootingRefusesWithoutAProLicence()
         {

@@ -32,18 +32,19 @@ namespace Photo3DStudio.Tests.Shooting
         public LantelinTurntable Table { get; } = new LantelinTurntable();
         public Devices Devices { get; } = new Devices();
         public ProgramHost.RecordingMessageService Messages { get; } = new ProgramHost.RecordingMessageService();
-        public FakeCameraManagerService Cameras { get; private set; } = null!;
+        public ICameraManagerService Cameras { get; private set; } = null!;
         public Project Project { get; private set; } = null!;
         public PhotoSet PhotoSet => (PhotoSet)Project.ProjectContent;
 
-        public static async Task<Studio> StartAsync(int cameras = 1, ICraneApi? crane = null)
+        public static async Task<Studio> StartAsync(int cameras = 1, ICraneApi? crane = null, ICameraManagerService? cameraManager = null)
         {
             var studio = new Studio();
             var locator = ServiceLocator.Default;
             ProgramHost.Resolve<IMessageService>();
             locator.RegisterInstance<IMessageService>(studio.Messages);
             locator.RegisterInstance<IValmetraDevicesManagerService>(studio.Devices);
-            locator.RegisterInstance<ICameraManagerService>(studio.Cameras = locator.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<FakeCameraManagerService>());
+            var fakeCameras = locator.ResolveType<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<FakeCameraManagerService>();
+            locator.RegisterInstance(studio.Cameras = cameraManager ?? fakeCameras);
             locator.RegisterType<ITurntableControlStateManager, TurntableControlStateManager>();
             locator.RegisterType<ILightsControlService, LightsControlService>();
             locator.RegisterType<ICraneControlStateManager, CraneControlStateManager>();
@@ -55,13 +56,14 @@ namespace Photo3DStudio.Tests.Shooting
             locator.RegisterType<PhotoShootingBackgroundProcess.Factory>();
             locator.RegisterType<ContinuousPhotoShootingBackgroundProcess.Factory>();
             locator.RegisterType<ReshootFrameBackgroundProcess.Factory>();
+            locator.RegisterType<VideoRecordingBackgroundProcess.Factory>();
 
             // The state managers follow the devices from their connection on, as after start-up.
             locator.ResolveType<ITurntableControlStateManager>();
             locator.ResolveType<ICraneControlStateManager>();
             for (var i = 0; i < cameras; i++)
             {
-                await studio.Cameras.AddCamera($"FakeCam {i}");
+                await fakeCameras.AddCamera($"FakeCam {i}");
             }
 
             await studio.Devices.ConnectAsync(studio.Table, crane);
@@ -82,9 +84,12 @@ namespace Photo3DStudio.Tests.Shooting
         public void Dispose()
         {
             ProgramHost.Resolve<Orc.ProjectManagement.IProjectManager>().CloseAsync(Project).Wait();
-            foreach (var camera in Cameras.Cameras.Items)
+            if (Cameras is FakeCameraManagerService)
             {
-                camera.Dispose();
+                foreach (var camera in Cameras.Cameras.Items)
+                {
+                    camera.Dispose();
+                }
             }
 
             Devices.Dispose();
