@@ -219,7 +219,7 @@ namespace Valmetra.Photo3DStudio.Core.Models
                 await _turntableControlStateManager.EnterPhotoShootingStateAsync().ConfigureAwait(false);
                 if (craneApi != null)
                 {
-                    _craneControlStateManager.EnterPhotoShootingStateAsync();
+                    await _craneControlStateManager.EnterPhotoShootingStateAsync().ConfigureAwait(false);
                 }
                 else if (_photoShootingSettings.PhotosCountY > 1)
                 {
@@ -252,6 +252,7 @@ namespace Valmetra.Photo3DStudio.Core.Models
                     {
                         using var op = Operation.Begin("Moving crane arm to initial angle {Angle}", _parameters.LowCranePositionDegrees);
                         await craneApi.GetComponent<ICraneMovementProvider>().MoveToAngle(_parameters.LowCranePositionDegrees).ConfigureAwait(false);
+                        _data.CranePositionDegrees = _parameters.LowCranePositionDegrees;
                         op.Complete();
                     }
 
