@@ -26,17 +26,14 @@ namespace Valmetra.Photo3DStudio
                 .CreateLogger();
             LogManager.AddListener(new SerilogListener());
 
-            // The other start-up services are registered when the assembly loads.
+            // The shell's parts, whose types load WPF; the other start-up services are registered
+            // when the assembly loads.
             var serviceLocator = ServiceLocator.Default;
-            RegisterShellParts(serviceLocator);
+            serviceLocator.RegisterType<IRibbonService, RibbonService>();
+            serviceLocator.RegisterType<ISplashScreenService, CustomSplashScreenService>();
 
             await serviceLocator.ResolveType<IShellService>().CreateAsync<ShellWindow>();
         }
-
-        /// <summary>
-        /// Registers the ribbon and the splash screen (App.Shell.cs).
-        /// </summary>
-        partial void RegisterShellParts(IServiceLocator serviceLocator);
 
         protected override void OnExit(ExitEventArgs e)
         {
