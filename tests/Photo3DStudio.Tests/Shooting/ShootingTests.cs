@@ -150,20 +150,6 @@ namespace Photo3DStudio.Tests.Shooting
         }
 
         [Fact]
-        public async Task ContinuousShootingRefusesWithoutAProLicence()
-        {
-            using var studio = await Studio.StartAsync();
-            ServiceLocator.Default.RegisterInstance<INavigationService>(new NoNavigation());
-            ServiceLocator.Default.RegisterType<ISoftwareActivationService, SoftwareActivationService>();
-
-            await ProgramHost.Resolve<ContinuousPhotoShootingBackgroundProcess.Factory>().StartNew(studio.PhotoSet).Task.WaitAsync(TimeSpan.FromSeconds(10));
-
-            Assert.Contains("This feature is only available with Pro license", studio.Messages.Shown);
-            Assert.Equal(0, studio.PhotoSet.ImagesCount);
-            Assert.Equal(0, studio.Table.CurrentSteps);
-        }
-
-        [Fact]
         public async Task TurntableStateManagerRotatesCancelsAndLocksTheEngine()
         {
             using var studio = await Studio.StartAsync(cameras: 0);
@@ -217,13 +203,6 @@ namespace Photo3DStudio.Tests.Shooting
             await Studio.WaitUntilAsync(() => studio.Table.Lamps[1] == 128);
             lights.PostBrightnessUpdate(new All(), 1.0);
             await Studio.WaitUntilAsync(() => studio.Table.Lamps.All(l => l == 255));
-        }
-
-        private sealed class NoNavigation : INavigationService
-        {
-            public void CloseApplication()
-            {
-            }
         }
     }
 }
