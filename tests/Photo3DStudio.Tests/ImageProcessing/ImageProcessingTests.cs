@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -12,6 +13,7 @@ using Valmetra.Photo3DStudio.Services;
 using Valmetra.Photo3DStudio.Services.ImageProcessing;
 using Valmetra.Photo3DStudio.Services.ImageProcessing.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;
+using Valmetra.Photo3DStudio.Services.ProjectManagement;
 using Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces;
 using Valmetra.Photo3DStudio.Utility;
 using Xunit;
@@ -116,6 +118,25 @@ namespace Photo3DStudio.Tests.ImageProcessing
             using var preview = Preview(images[0]);
             Assert.Equal(new Vec3b(7, 2 * 5 * 3 + 7, 207), preview.Get<Vec3b>(1, 3));
             Assert.Equal(new Vec3b(27, 27, 27), preview.Get<Vec3b>(Height - 1, 0));
+        }
+
+        [Fact]
+        public async Task FirstFilterReportsTheNewCurrentPreviewAndThumbnailToTheFilesWatcher()
+        {
+            var (_, images) = await CreateProjectAsync();
+            using IProjectFilesWatcherService watcher = ProgramHost.Resolve<ITypeFactory>().CreateInstanceWithParametersAndAutoCompletion<ProjectFilesWatcherService>();
+            var changed = new ConcurrentQueue<string>();
+            watcher.ProjectFileChanged += (_, args) => changed.Enqueue(args.FileName);
+
+            await ApplyAsync(new BrightnessContrastFilter(), f => ((BrightnessContrastFilter)f).BrightnessChange = 10);
+
+            var expected = new[] { images[0].CurrentPreviewFileName, images[0].CurrentThumbnailFileName };
+            for (var i = 0; i < 50 && !expected.All(changed.Contains); i++)
+            {
+                await Task.Delay(100);
+            }
+
+            Assert.Subset(changed.ToHashSet(), expected.ToHashSet());
         }
 
         [Fact]

@@ -8,8 +8,8 @@ namespace Valmetra.Photo3DStudio.Services.ProjectManagement
     using Serilog;
 
     /// <summary>
-    /// Watches the projects data folder and its subfolders, and reports changes and deletions of
-    /// files lying exactly one folder deep.
+    /// Watches the projects data folder and its subfolders, and reports creations and changes (as
+    /// changes) and deletions of files lying exactly one folder deep.
     /// </summary>
     internal class ProjectFilesWatcherService : IProjectFilesWatcherService
     {
@@ -32,6 +32,7 @@ namespace Valmetra.Photo3DStudio.Services.ProjectManagement
             };
 
             _fileSystemWatcher.Changed += FileSystemWatcherOnChanged;
+            _fileSystemWatcher.Created += FileSystemWatcherOnChanged;
             _fileSystemWatcher.Deleted += FileSystemWatcherOnDeleted;
             // Path is read once here; a later change of the projects data directory is not
             // followed.
