@@ -301,15 +301,20 @@ namespace Valmetra.Photo3DStudio.Services
             Log.Information("Starting cleanup of unrelated project files");
 
             
-            // For each project we know of, remove every file in its data directory
+            // For each photo set project we know of, remove every file in its data directory
             // that is not related to its images or its configuration.
             foreach (var project in _projectManager.Projects)
             {
+                if (((Project)project).ProjectContent is not PhotoSet photoSet)
+                {
+                    continue;
+                }
+
                 Log.Information("Cleaning unrelated files for project {Project}", project.Location);
 
                 // The keep list is built from file names only, together with the project
                 // configuration file; any other file in the data directory is deleted.
-                var filesLeftPostCleaning = ((PhotoSet)((Project)project).ProjectContent).Rows
+                var filesLeftPostCleaning = photoSet.Rows
                     .SelectMany(row => 
                         row.Images.SelectMany(GetPhotoSetImageFiles))
                     .Append(_projectsLocationProviderService.GetProjectConfigFile(project.Location))

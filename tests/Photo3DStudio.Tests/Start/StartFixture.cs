@@ -4,8 +4,10 @@ using Catel.Configuration;
 using Catel.IoC;
 using Catel.MVVM;
 using Catel.Services;
+using Orc.ProjectManagement;
 using Orchestra.Services;
 using Valmetra.Photo3DStudio.Configuration.ViewModels;
+using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
 using Valmetra.Photo3DStudio.DeviceDiscovery.Services;
 using Valmetra.Photo3DStudio.DeviceDiscovery.Services.Interfaces;
 using Valmetra.Photo3DStudio.Services.Interfaces;
@@ -19,7 +21,8 @@ namespace Photo3DStudio.Tests.Start
     /// the program registers when its assembly loads, on the shared program host. Since no WPF or
     /// device runs here, the fake devices manager of 009 stands in for the device search, and while
     /// the start runs the view model factory records the dialog asked for and stops the start there.
-    /// The start sees an installation of an older version, with no licence and camera discovery off.
+    /// The start sees an installation of an older version, with no licence and camera discovery off,
+    /// and a video project left open.
     /// </summary>
     public sealed class StartFixture : IDisposable
     {
@@ -39,6 +42,7 @@ namespace Photo3DStudio.Tests.Start
             var configuration = serviceLocator.ResolveType<IConfigurationService>();
             configuration.SetRoamingValue("SolutionVersion", "1.17.4");
             configuration.SetRoamingValue("Filters.WatermarkPositionLeft", 0.5);
+            VideoProject = serviceLocator.ResolveType<IProjectFactoryService>().InitializeNewEmptyVideoProjectAsync().GetAwaiter().GetResult();
 
             var viewModelFactory = serviceLocator.ResolveType<IViewModelFactory>();
             serviceLocator.RegisterInstance<IViewModelFactory>(Dialogs);
@@ -52,12 +56,15 @@ namespace Photo3DStudio.Tests.Start
 
         public Exception StartError { get; }
 
+        public Project VideoProject { get; }
+
         /// <summary>
         /// The other program tests share the project manager: the cleaner and the file watcher that
         /// the start set on it stop here.
         /// </summary>
         public void Dispose()
         {
+            ProgramHost.Resolve<IProjectManager>().CloseAsync(VideoProject).GetAwaiter().GetResult();
             ProgramHost.Resolve<IProjectCleanerService>().StopListenProjectManager();
             ProgramHost.Resolve<IProjectFilesWatcherService>().Dispose();
         }

@@ -29,9 +29,10 @@ namespace Photo3DStudio.Tests.Start
         }
 
         [Fact]
-        public void StartWithoutLicenceAsksForActivationAfterMigrations()
+        public void StartWithAVideoProjectOpenAndWithoutLicenceAsksForActivationAfterMigrations()
         {
             Assert.IsType<DialogRequestedException>(_start.StartError);
+            Assert.Contains(_start.VideoProject, ProgramHost.Resolve<IProjectManager>().Projects);
             Assert.Equal(typeof(ActivationWizardViewModel), _start.Dialogs.LastDialog);
             var configuration = ProgramHost.Resolve<IConfigurationService>();
             Assert.Equal(0.0, configuration.GetRoamingValue<double>("Filters.WatermarkPositionLeft"));
@@ -106,7 +107,7 @@ namespace Photo3DStudio.Tests.Start
         }
 
         [Fact]
-        public async Task SavedSettingsProfileLoadsBackIntoTheActiveProject()
+        public async Task SavedSettingsProfileLoadsBackIntoTheActiveProjectAsSaved()
         {
             var project = await ExecuteAsync<ApplicationNewPhotoSetProjectCommandContainer>(Commands.Application.NewPhotoSetProject);
             var profiles = _start.Create<SettingsProfilesViewModel>();
@@ -119,7 +120,11 @@ namespace Photo3DStudio.Tests.Start
                 project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed = 0.2;
                 profiles.SelectedProfileName = "Fast turntable";
                 await profiles.LoadProfile.ExecuteAsync(null);
+                Assert.Equal(0.61, project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed);
 
+                // An edit after loading leaves the saved profile as it was.
+                project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed = 0.3;
+                await profiles.LoadProfile.ExecuteAsync(null);
                 Assert.Equal(0.61, project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed);
             }
             finally

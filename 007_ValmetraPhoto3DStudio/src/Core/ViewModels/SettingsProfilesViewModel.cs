@@ -132,8 +132,9 @@ namespace Valmetra.Photo3DStudio.Core.ViewModels
             try
             {
                 // Selecting the default name creates fresh settings for the active content type;
-                // any other name must be a key loaded by the last refresh.
-                ProjectSettingsProfile profile = SelectedProfileName == DefaultProfileName ? _projectFactoryService.CreateDefaultProjectSettingsProfile(ActiveProject.ProjectContent.GetType()) : _availableSettingsProfilesDictionary[SelectedProfileName].SettingsProfile;
+                // any other name must be a key loaded by the last refresh, and is read again from
+                // its file, so the project never shares the listed profile object.
+                ProjectSettingsProfile profile = SelectedProfileName == DefaultProfileName ? _projectFactoryService.CreateDefaultProjectSettingsProfile(ActiveProject.ProjectContent.GetType()) : TryLoadSettingsProfile(_availableSettingsProfilesDictionary[SelectedProfileName].File);
 
                 ActiveProject.Settings = profile;
             }
