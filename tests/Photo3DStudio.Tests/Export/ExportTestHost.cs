@@ -69,9 +69,9 @@ namespace Photo3DStudio.Tests.Export
 
         public string ProjectDirectory => Locations.GetProjectDataDirectory(Project.Location).FullName;
 
-        public async Task RunExport(ExportProfileBase profile)
+        public async Task RunExport(ExportProfileBase profile, string folder = "")
         {
-            profile.RootDirectoryPath = ExportDirectory;
+            profile.RootDirectoryPath = Path.Combine(ExportDirectory, folder);
             await ServiceLocator.Default.ResolveType<IExportBackgroundProcessRunnerService>().RunExport(Project, profile);
         }
 

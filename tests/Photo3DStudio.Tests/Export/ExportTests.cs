@@ -54,12 +54,14 @@ namespace Photo3DStudio.Tests.Export
         }
 
         [Fact]
-        public async Task ImageAtlasHasTheLayoutsGridOfFrames()
+        public async Task ImageAtlasHasTheLayoutsGridOfFramesInAFolderThatDidNotExist()
         {
-            await _host.RunExport(new ImageAtlasExportProfile { Layout = AtlasLayout.Multirow, ImageFormat = ImageExportFormat.Png, ResolutionX = 20, ResolutionY = 15 });
+            await _host.RunExport(new ImageAtlasExportProfile { Layout = AtlasLayout.Multirow, ImageFormat = ImageExportFormat.Png, ResolutionX = 20, ResolutionY = 15 }, "new folder");
 
             AssertNoMessages();
-            using var atlas = new Mat(Path.Combine(_host.ExportDirectory, "P1.png"));
+            var path = Path.Combine(_host.ExportDirectory, "new folder", "P1.png");
+            Assert.Equal(new[] { path }, ExportTestHost.Notifications.Paths);
+            using var atlas = new Mat(path);
             Assert.Equal(new Size(40, 30), atlas.Size());
             // Frame 3 (blue 120) is the lower right cell.
             Assert.Equal(new Vec3b(120, 100, 200), atlas.At<Vec3b>(22, 30));

@@ -89,6 +89,11 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
                 }
 
                 var exportFile = GetTargetFile();
+                if (!exportFile.Directory.Exists)
+                {
+                    exportFile.Directory.Create();
+                }
+
                 switch (ExportProfile.ImageFormat)
                 {
                     case ImageExportFormat.WebP:
