@@ -1,0 +1,12 @@
+using Catel.Windows.Controls;
+
+namespace Valmetra.Photo3DStudio.CameraControl.Views
+{
+    public partial class CameraView : UserControl
+    {
+        public CameraView()
+        {
+            InitializeComponent();
+        }
+    }
+}
