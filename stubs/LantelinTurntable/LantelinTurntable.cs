@@ -1,7 +1,8 @@
 // Stand-in for the Lantelin turntable, a device that cannot be had here. It speaks the device's text
 // protocol as folder 016 uses it ("#Command:arg." in; "[#Command.reply]" out, a status word or a value;
-// "[#.CurrentSteps:n]" pushed while turning; the "#l." handshake), keeps the device's state, turns the
-// table in time, and serves it over TCP on 127.0.0.1 (the Wi-Fi table) or a pseudo-terminal (the serial one).
+// "[#.CurrentSteps:n]" pushed while turning, n the steps of the current rotation counted up whichever way
+// it turns; the "#l." handshake), keeps the device's state, turns the table in time, and serves it over
+// TCP on 127.0.0.1 (the Wi-Fi table) or a pseudo-terminal (the serial one).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -26,7 +27,7 @@ namespace Stubs
         private int _ptyKeeper = -1;
         private string? _moveCommand, _cancelCommand;
         private bool _infinite;
-        private int _direction, _sinceNotify;
+        private int _direction, _sinceNotify, _rotated;
         private double _speed, _fraction, _lastTick;
 
         public LantelinTurntable(string versionInfo = "MFTv5 STEP_MOTOR_DRIVER_TYPE=SX60 SUPPORT_PHOTO_SHOOTING SUPPORT_WIFI",
@@ -182,7 +183,7 @@ namespace Stubs
                 case "SetAcceleration": Acceleration = Arg(); break;
                 case "SetStepsPerNotify": StepsPerNotify = Arg(); _sinceNotify = 0; break;
                 case "SetEngineEnabled": EngineEnabled = Arg() != 0; break;
-                case "SetManualRotationModeEnabled": ManualRotationMode = Arg() != 0; break;
+                case "SetManualRotationModeEnabled": ManualRotationMode = Arg() != 0; _rotated = _sinceNotify = 0; break;
                 case "SetSpeedManually": ManualSpeed = Arg(); break;
                 case "SetPhotoShootingStartStep": PhotoShootingStartStep = Arg(); break;
                 case "SetPhotoShootingStepsPerPhoto": StepsPerPhoto = Arg(); break;
@@ -282,6 +283,7 @@ namespace Stubs
             {
                 CurrentSteps += Math.Sign(steps);
                 AccumulatedSteps++;
+                _rotated++;
                 if (++_sinceNotify >= StepsPerNotify && StepsPerNotify > 0) Notify();
             }
         }
@@ -289,7 +291,7 @@ namespace Stubs
         private void Notify()
         {
             _sinceNotify = 0;
-            _send($"[#.CurrentSteps:{CurrentSteps}]");
+            _send($"[#.CurrentSteps:{_rotated}]");
         }
 
         private void Stop(string status)
@@ -298,6 +300,7 @@ namespace Stubs
             _infinite = IsShootingPhotos = false;
             _speed = _fraction = 0;
             if (StepsPerNotify > 0 && _sinceNotify > 0) Notify();
+            _rotated = 0;
             if (_moveCommand != null) Reply(_moveCommand, status);
             _moveCommand = null;
         }

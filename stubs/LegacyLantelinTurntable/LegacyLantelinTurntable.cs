@@ -189,9 +189,10 @@ namespace Stubs.LegacyLantelinTurntable
                     for (; moved < due && !_stopRequested; moved++)
                     {
                         Position = ((Position + _moveDirection) % StepsPerRound + StepsPerRound) % StepsPerRound;
+                        // A notification counts the steps of this move, up whichever way it turns.
                         if (StepsPerNotify > 0 && (moved + 1) % StepsPerNotify == 0)
                         {
-                            Send($"Current steps:{Position}");
+                            Send($"Current steps:{moved + 1}");
                         }
                     }
 

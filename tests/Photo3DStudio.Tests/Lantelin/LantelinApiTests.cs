@@ -83,6 +83,8 @@ namespace Photo3DStudio.Tests.Lantelin
 
             await rotation.RotateSteps(-450);
             Assert.Equal(45, await feedback.GetCurrentDegrees());
+            // Notifications count each rotation's own steps, up whichever way it turns.
+            lock (notified) Assert.Equal(new double[] { 30, 60, 90, 30, 45 }, notified);
             Assert.Equal(1352ul, await Get<IAccumulatedStepsCountProvider>().GetAccumulatedStepsCount());
             await Get<IAccumulatedStepsCountProvider>().ResetAccumulatedStepsCount();
             Assert.Equal(0ul, await Get<IAccumulatedStepsCountProvider>().GetAccumulatedStepsCount());

@@ -51,7 +51,7 @@ namespace Photo3DStudio.Tests.LegacyLantelin
         }
 
         [Fact]
-        public async Task RotateDegreesTurnsTheTableAndNotifiesItsPositions()
+        public async Task RotateDegreesTurnsTheTableAndNotifiesTheDegreesTurned()
         {
             using var device = new LegacyLantelinTurntable();
             using var api = await Connect(device);
@@ -60,11 +60,11 @@ namespace Photo3DStudio.Tests.LegacyLantelin
             feedback.CurrentDegreesNotifyReceived += (_, degrees) => positions.Add(degrees);
 
             await feedback.SetDegreesPerNotify(45);
-            await api.GetComponent<IRotationProvider>().RotateDegrees(90).WaitAsync(Bound);
+            await api.GetComponent<IRotationProvider>().RotateDegrees(-90).WaitAsync(Bound);
 
-            Assert.Equal(1280, device.Position);
+            Assert.Equal(3840, device.Position);
             Assert.Equal(new[] { 45d, 90d }, positions);
-            Assert.Equal(90, await feedback.GetCurrentDegrees());
+            Assert.Equal(270, await feedback.GetCurrentDegrees());
         }
 
         [Theory]
