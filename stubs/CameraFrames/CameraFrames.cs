@@ -3,6 +3,7 @@
 // frame or a movie, in the file format asked for. A RAW file is stood in for by a 16-bit TIFF (the
 // container the Canon and Nikon RAW formats build on). Uses OpenCvSharp, whose served native runtime is
 // for linux-x64 only.
+using System;
 using System.IO;
 using OpenCvSharp;
 
@@ -28,15 +29,15 @@ namespace Stubs
             }
         }
 
-        /// <summary>A short Motion-JPEG AVI movie of <paramref name="frames"/> frames.</summary>
-        public static byte[] Movie(string label, int frames)
+        /// <summary>A Motion-JPEG AVI movie of <paramref name="length"/>, at 10 frames a second.</summary>
+        public static byte[] Movie(string label, TimeSpan length)
         {
             var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".avi");
             try
             {
                 using (var writer = new VideoWriter(path, FourCC.MJPG, 10, new Size(320, 240)))
                 {
-                    for (var i = 0; i < frames; i++)
+                    for (var i = 0; i < (int)(length.TotalSeconds * 10); i++)
                     {
                         using (var frame = Cv2.ImDecode(Draw($"{label} {i}", ".jpg", 320, 240), ImreadModes.Color))
                         {

@@ -3,6 +3,7 @@
 // it when it is initialised; Disconnect() unplugs it (for the program's handling of a lost camera).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Valmetra.Photo3DStudio.CameraControl.EDSDK.Wrapper;
@@ -32,6 +33,7 @@ namespace Stubs
             [PropertyType.Record] = (uint)Recording.Enable, [PropertyType.MovieStatus] = 0, [PropertyType.Evfshutterbutton] = 0,
         };
 
+        private readonly Stopwatch _recording = new Stopwatch();
         private Task _events = Task.CompletedTask;
         private int _fileNumber;
         private int _liveFrames;
@@ -109,7 +111,14 @@ namespace Stubs
 
                     value = (uint)(starting ? Recording.MovieShootingIsUnderway : Recording.Enable);
                     _values[PropertyType.MovieStatus] = starting ? 1u : 0u;
-                    movie = starting ? null : CameraFrames.Movie(Name, 10);
+                    if (starting)
+                    {
+                        _recording.Restart();
+                    }
+                    else
+                    {
+                        movie = CameraFrames.Movie(Name, _recording.Elapsed);
+                    }
                 }
 
                 _values[property] = value;

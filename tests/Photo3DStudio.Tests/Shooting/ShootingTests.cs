@@ -17,6 +17,7 @@ using Valmetra.Photo3DStudio.Services;
 using Valmetra.Photo3DStudio.Services.BackgroundProcesses;
 using Valmetra.Photo3DStudio.Services.Interfaces;
 using Valmetra.Photo3DStudio.Services.ProjectManagement.Interfaces;
+using Valmetra.Photo3DStudio.TurntableControl.Interfaces;
 using Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin;
 using Xunit;
 
@@ -133,18 +134,25 @@ namespace Photo3DStudio.Tests.Shooting
         }
 
         [Cameras.CameraFact]
-        public async Task VideoShootingSplitsTheRecordingIntoFrames()
+        public async Task VideoShootingOnATurnedTableSplitsTheRecordingOfTheSweepIntoFrames()
         {
             using var rig = await Cameras.CameraRig.Start("canon");
             using var studio = await Studio.StartAsync(cameraManager: rig.Manager);
-            Settings(studio, 8).ShootingType = PhotoShootingType.Video;
+            var settings = Settings(studio, 8);
+            settings.ShootingType = PhotoShootingType.Video;
+            settings.LastPhotoPositionDegrees = 180;
+            // The table's initial speed, 360 degrees a second, throughout.
+            studio.Project.Settings.GetSettingsGroup<TurntableSettingsGroup>().RelativeTargetSpeed = 0;
+            await studio.Devices.TurnTableApi!.GetComponent<IRotationProvider>().RotateDegrees(360);
 
             await ProgramHost.Resolve<VideoRecordingBackgroundProcess.Factory>().StartNew(studio.PhotoSet).Task.WaitAsync(TimeSpan.FromSeconds(60));
 
-            // Every frame of the camera's clip becomes an image, in the clip's order.
+            // Every frame of the camera's clip becomes an image, in the clip's order: the camera records
+            // from 10 degrees before the first angle to 1 before the last, 189 degrees at 360 a second,
+            // about 5 frames at the clip's 10 a second.
             Assert.Empty(studio.Messages.Shown);
             var images = studio.PhotoSet.Rows.Single().Images;
-            Assert.True(images.Count > 1);
+            Assert.InRange(images.Count, 3, 8);
             Assert.Equal(Enumerable.Range(0, images.Count), images.Select(i => i.OrderingId));
             Assert.Equal(0, studio.Table.CurrentSteps % studio.Table.StepsPerRound);
         }
