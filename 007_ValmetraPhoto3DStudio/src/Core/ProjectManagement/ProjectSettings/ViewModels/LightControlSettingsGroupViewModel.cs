@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -143,6 +144,23 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.ViewMode
         private void SyncBrightness()
         {
             ActiveLamps.ForEach(lamp => _lightsControlService.PostBrightnessUpdate(lamp.Channel, lamp.Brightness));
+        }
+
+        /// <summary>
+        /// Catel.Fody calls this when Lamps changes. A lamp's slider sets its Brightness, which is
+        /// pushed while lamps are enabled and the lamp is one of the active ones.
+        /// </summary>
+        private void OnLampsChanged()
+        {
+            Lamps?.ForEach(lamp => lamp.PropertyChanged += OnLampPropertyChanged);
+        }
+
+        private void OnLampPropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(Lamp.Brightness) && AreLampsEnabled && sender is Lamp lamp && ActiveLamps.Contains(lamp))
+            {
+                _lightsControlService.PostBrightnessUpdate(lamp.Channel, lamp.Brightness);
+            }
         }
 
 
