@@ -24,14 +24,16 @@ namespace RD300Device
         public const int RegisterCount = 15;
 
         private readonly ushort[] _registers = new ushort[RegisterCount];
-        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener _listener;
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         private readonly List<TcpClient> _clients = new List<TcpClient>();
         private long _stepsLeft;
         private double _stepsDue;
 
-        public RD300ModbusDevice(ushort version = 3, ushort stepsPerRound = 400, ushort maxAllowedSpeed = 9600, ushort targetSpeed = 4800)
+        /// <param name="port">The port to listen on; 0 for a free one.</param>
+        public RD300ModbusDevice(ushort version = 3, ushort stepsPerRound = 400, ushort maxAllowedSpeed = 9600, ushort targetSpeed = 4800, int port = 0)
         {
+            _listener = new TcpListener(IPAddress.Loopback, port);
             _registers[0] = version;
             _registers[1] = stepsPerRound;
             _registers[2] = maxAllowedSpeed;
