@@ -148,11 +148,13 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.ViewMode
 
         /// <summary>
         /// Catel.Fody calls this when Lamps changes. A lamp's slider sets its Brightness, which is
-        /// pushed while lamps are enabled and the lamp is one of the active ones.
+        /// pushed while lamps are enabled and the lamp is one of the active ones; the view's
+        /// sliders follow ActiveLamps, which changes with Lamps.
         /// </summary>
         private void OnLampsChanged()
         {
             Lamps?.ForEach(lamp => lamp.PropertyChanged += OnLampPropertyChanged);
+            RaisePropertyChanged(nameof(ActiveLamps));
         }
 
         private void OnLampPropertyChanged(object? sender, PropertyChangedEventArgs e)
