@@ -104,6 +104,7 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.ViewMode
             await base.CloseAsync().ConfigureAwait(false);
 
             _devicesManager.TurntableApiChanged -= DevicesManagerOnTurntableApiChanged;
+            Lamps?.ForEach(lamp => lamp.PropertyChanged -= OnLampPropertyChanged);
 
             if (ShouldTurnOffLightsOnExit)
             {
