@@ -51,7 +51,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl
         this._status = value;
 
         // Processing releases only the enter-processing waiters; any state that counts as finished
-        // releases the finish waiters. Neither event is ever reset, so a later status change
+        // releases both the enter-processing and the finish waiters. Neither event is ever reset, so a later status change
         // cannot re-block waiters.
         if (value == TurntableCommandStatus.Processing)
         {
@@ -59,6 +59,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl
         }
         else if (this.IsFinished())
         {
+          this._enteringProcessingEvent.Set();
           this._finishEvent.Set();
         }
 
@@ -79,7 +80,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl
     public async Task WaitEnterProcessingStateAsync()
     {
       // ThrowIfFailed runs after the wait, so a command that goes straight to Failed or Aborted
-      // without entering Processing never releases this wait.
+      // without entering Processing releases this wait and throws here.
       await this._enteringProcessingEvent.WaitHandle.AsTask().ConfigureAwait(false);
       this.ThrowIfFailed();
     }
