@@ -137,8 +137,18 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300
 
             // Registers are appended before the check, so a failing batch disposes the listener
             // rather than leaving it half-configured.
-            _observedRegisters.AddRange(registerDescriptors);
-            if (!IsSequential(_observedRegisters.Select(r => r.RegisterAddress).ToArray()))
+            bool sequential;
+            _readWriteSemaphoreSlim.Wait();
+            try
+            {
+                _observedRegisters.AddRange(registerDescriptors);
+                sequential = IsSequential(_observedRegisters.Select(r => r.RegisterAddress).ToArray());
+            }
+            finally
+            {
+                _readWriteSemaphoreSlim.Release();
+            }
+            if (!sequential)
             {
                 Dispose();
                 throw new ArgumentException("Registers adresses are not sequentional. It is not supported.");
