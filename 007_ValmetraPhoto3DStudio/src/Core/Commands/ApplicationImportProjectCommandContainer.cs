@@ -167,8 +167,8 @@ namespace Valmetra.Photo3DStudio.Core.Commands
 
                 // If any selected file is .avi or .mp4, the whole selection is imported as video
                 // using the raw file names, so the masks and folder checks do not apply. The
-                // comparison is case sensitive, so ".MP4" does not match.
-                if (filenames.Any(x => Path.GetExtension(x) == ".avi" || Path.GetExtension(x) == ".mp4"))
+                // comparison ignores case, so ".MP4" also matches.
+                if (filenames.Any(x => string.Equals(Path.GetExtension(x), ".avi", StringComparison.OrdinalIgnoreCase) || string.Equals(Path.GetExtension(x), ".mp4", StringComparison.OrdinalIgnoreCase)))
                 {
                     await _projectFactoryService.InitializeExistingVideoFilesProjectAsync(filenames).ConfigureAwait(false);
                 }
