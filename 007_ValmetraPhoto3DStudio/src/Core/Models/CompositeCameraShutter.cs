@@ -27,6 +27,7 @@ public class CompositeCameraShutter : IDisposable
     private readonly ICameraOrderingService _cameraOrderingService;
     private readonly CompositeDisposable _subscriptions;
     private IReadOnlyCollection<IShootPhotosCommand>? _currentCommands;
+    private readonly BehaviorSubject<int> _targetCountChanged = new(0);
 
     public CompositeCameraShutter(PhotoShootingSettingsGroup settings, ICameraManagerService cameraManagerService, ICameraOrderingService cameraOrderingService)
     {
@@ -42,7 +43,7 @@ public class CompositeCameraShutter : IDisposable
             .Connect()
             .TrueForAll(k => k.StateChanged, v => v == CameraControlState.ShootingPhotos)
             .StartWith(false)
-            .CombineLatest(_cameraManagerService.Cameras.CountChanged)
+            .CombineLatest(_cameraManagerService.Cameras.CountChanged, _targetCountChanged, (allReady, count, _) => (allReady, count))
             .Select(pair =>
                 {
                     var (allReady, cameraManagerCount) = pair;
@@ -78,6 +79,7 @@ public class CompositeCameraShutter : IDisposable
             // The target is fixed at the count present now; cameras that later disappear keep the
             // state at WaitingForReconnect until the count matches again.
             TargetCamerasCount = _cameraManagerService.Cameras.Count;
+            _targetCountChanged.OnNext(TargetCamerasCount);
             // OnItemAdded also fires for cameras already in the set when connecting, so every
             // current and future camera is entered into photo shooting state.
             _subscriptions.Add(_cameraManagerService.Cameras.Connect()
