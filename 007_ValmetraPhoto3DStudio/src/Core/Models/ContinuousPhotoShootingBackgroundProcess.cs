@@ -177,10 +177,10 @@ namespace Valmetra.Photo3DStudio.Core.Models
                         PhotosCount = _photosCountX
                     });
                     var accelerationOffset = await rotationProvider.GetSteps(3).ConfigureAwait(false);
-                    // Rotates through the back-off, the whole arc and a few more steps, so the
+                    // Rotates through the back-off, up to the first photo position, the whole arc and a few more steps, so the
                     // table is still moving at constant speed when it passes the last photo
                     // position.
-                    await RotateStepsWithSettings(offsetPositionSteps + _photoShootingSteps + accelerationOffset).ConfigureAwait(false);
+                    await RotateStepsWithSettings(offsetPositionSteps + firstPhotoPositionSteps + _photoShootingSteps + accelerationOffset).ConfigureAwait(false);
 
                     await Finish().ConfigureAwait(false);
                     // Exits the turntable state on success; the finally block only exits again if
