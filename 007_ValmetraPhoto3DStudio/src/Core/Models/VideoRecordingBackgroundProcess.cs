@@ -293,6 +293,10 @@ namespace Valmetra.Photo3DStudio.Core.Models
                 {
                     StopRecording();
                 }
+                else if (_status == Status.Starting)
+                {
+                    throw new InvalidOperationException("Video recording did not start during the turntable rotation.");
+                }
 
                 CurrentStatus = _languageService.GetString("Finishing");
                 Progress = 0.75;
@@ -301,8 +305,8 @@ namespace Valmetra.Photo3DStudio.Core.Models
                 // revolution.
                 var rotateBackTask = RotateAsync((-(_photoShootingSettings.LastPhotoPositionDegrees + _photoShootingSettings.VideoAccelerationOffset)) % 360);
 
-                // If recording was never started, _resultTcs is never completed and this await
-                // does not return.
+                // Recording has started by this point, so _resultTcs is settled by one of the
+                // background start or stop tasks.
                 var video = await _resultTcs.Task.ConfigureAwait(false);
 
                 await ImportVideoAsync(video).ConfigureAwait(false);
