@@ -137,7 +137,10 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.ViewMode
         /// </summary>
         private void OnIsBrightnessLockedTogetherChanged()
         {
-            SyncBrightness();
+            if (AreLampsEnabled)
+            {
+                SyncBrightness();
+            }
 
             RaisePropertyChanged(nameof(ActiveLamps));
         }
