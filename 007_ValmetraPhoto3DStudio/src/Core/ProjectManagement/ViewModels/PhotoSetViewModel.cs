@@ -92,8 +92,8 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ViewModels
             {
                 VirtualPositionX = newVirtualPositionX;
                 VirtualPositionY = newVirtualPositionY;
-                SelectedImageIndex = Convert.ToInt32(newVirtualPositionX * (colsCount - 1));
-                SelectedRowIndex = Convert.ToInt32(newVirtualPositionY * (rowsCount - 1));
+                SelectedImageIndex = Convert.ToInt32(newVirtualPositionX * colsCount) % Math.Max(colsCount, 1);
+                SelectedRowIndex = Convert.ToInt32(newVirtualPositionY * rowsCount) % Math.Max(rowsCount, 1);
             }
 
             public void ChangeSelectedImageIndexAndUpdateVirtualPositionX(int newSelectedImageIndex, int rowImagesCount)
@@ -162,6 +162,7 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ViewModels
                 _liveViewMediatorService.SelectedLiveViewEffect = LiveViewEffect.Overexposure;
 
                 Scalar targetColor = Scalar.Red;
+                _dynamicPreviewUpdater?.Dispose();
                 _dynamicPreviewUpdater = new DynamicPreviewUpdater(new OverexposureFilter(255, targetColor.ToVec3b()), this, _photoSetPreviewManagerService, _photoSetContentManagerService);
                 _dynamicPreviewUpdater.UpdateLivePreview();
             }
