@@ -108,7 +108,7 @@ public class ProjectViewModel : ViewModelBase
 
         // The visibility properties are computed and do not notify on their own. Only adds and
         // removes can change the count, so other changes are ignored.
-        _liveViewAggregatorService.ActiveLiveViewImages
+        _subscriptions.Add(_liveViewAggregatorService.ActiveLiveViewImages
             .Connect()
             .Subscribe(change =>
             {
@@ -117,7 +117,7 @@ public class ProjectViewModel : ViewModelBase
                     RaisePropertyChanged(nameof(LiveViewVisibility));
                     RaisePropertyChanged(nameof(ProjectContentVisibility));
                 }
-            });
+            }));
 
         // Start with the mediator's current choices rather than the defaults.
         UpdateEffectsSelectionFromMediatorService();
