@@ -58,7 +58,7 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Views
                             HorizontalAlignment = HorizontalAlignment.Right,
                             VerticalAlignment = VerticalAlignment.Top,
                             Command = _cmd,
-                            CommandParameter = _cacheEntry.PhotoSetImage
+                            CommandParameter = cacheEntry.PhotoSetImage
                         };
                         var grid = new Grid();
                         // A cached Image can have only one visual parent; if it is already in a
