@@ -47,9 +47,9 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Views
             var fs = this.GetDependencyResolver().Resolve<IFileSystem>();
             _colorPickerService = this.GetDependencyResolver().Resolve<IColorLevelsColorPickerService>();
 
-            // The path is built from the process's current directory. The cursor file must exist
+            // The path is built from the application's base directory. The cursor file must exist
             // there when the view is constructed, or the Cursor constructor throws.
-            var cursorPath = fs.Path.Combine(fs.Directory.GetCurrentDirectory(), "Resources", "Cursors", "eyedropper.cur");
+            var cursorPath = fs.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Cursors", "eyedropper.cur");
             _eyedropperCursor = new Cursor(cursorPath);
         }
 
