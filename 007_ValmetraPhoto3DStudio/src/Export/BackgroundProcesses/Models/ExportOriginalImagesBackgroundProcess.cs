@@ -77,13 +77,16 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
             // All copy tasks are created and started up front; they run concurrently and are
             // awaited together below.
             var copyTasks = new HashSet<Task>();
+            var imagesInPreviousRows = 0;
 
             for (int rowIndex = 0; rowIndex < PhotoSet.Rows.Count; rowIndex++)
             {
                 var row = PhotoSet.Rows[rowIndex];
-                // Each image gets base counter plus its index within its own row, so rows share
-                // the same numbering range.
-                copyTasks.AddRange(row.Images.Select((image, index) => ExportImage(image, rowIndex, _applicationConfigurationProviderService.Configuration.Application.SingleFrameNumber + index)));
+                var rowStartNumber = _applicationConfigurationProviderService.Configuration.Application.SingleFrameNumber + imagesInPreviousRows;
+                // Each image gets base counter plus the count of images in earlier rows plus its
+                // index within its own row, so numbers continue across rows.
+                copyTasks.AddRange(row.Images.Select((image, index) => ExportImage(image, rowIndex, rowStartNumber + index)));
+                imagesInPreviousRows += row.Images.Count();
             }
 
             try
