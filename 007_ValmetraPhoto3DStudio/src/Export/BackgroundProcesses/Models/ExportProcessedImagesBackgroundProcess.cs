@@ -86,9 +86,10 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
                 {
                     var row = PhotoSet.Rows[rowIndex];
 
-                    // Read once per row, so every row numbers its frames from the same base; the
+                    // Each row continues numbering after the images of the previous rows; the
                     // stored counter advances only after the whole export.
-                    int singleFrameNumber = _applicationConfigurationProviderService.Configuration.Application.SingleFrameNumber;
+                    int singleFrameNumber = _applicationConfigurationProviderService.Configuration.Application.SingleFrameNumber
+                        + PhotoSet.Rows.Take(rowIndex).Sum(r => r.Images.Count());
 
                     // Images of a row are processed concurrently, so the order of finished reports
                     // and file writes is not the row order.
