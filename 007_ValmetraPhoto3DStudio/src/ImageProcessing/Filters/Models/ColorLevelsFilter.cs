@@ -188,8 +188,8 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.Models
         private double CalculateGrayPointGamma(byte value, int inputLevel, int outputLevel, double lightness)
         {
             var a = outputLevel / 255.0 - inputLevel / 255.0; // 0-1
-            var x = value / 255.0 / a;
-            var y = lightness / a;
+            var x = (value / 255.0 - inputLevel / 255.0) / a;
+            var y = lightness;
             var gamma = Math.Log(x) / Math.Log(y);
 
             return gamma > 10.0 ? 10.0 : gamma;
