@@ -59,7 +59,7 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.ViewModels
             }
             else if ( _isLivePreviewUnderrun )
             {
-                _liveViewUpdateTask = null;
+                _isLivePreviewUnderrun = true; // Another pass is already pending after the running one
             }
             else
             {
@@ -89,11 +89,11 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.ViewModels
             _photoSetViewModel.PropertyChanged -= PhotoSetViewModelOnPropertyChanged;
             _filter.PropertyChanged            -= OnFilterPropertyChanged;
 
-            CurrentLivePreviewMatSource?.Dispose();
-
             // Waits for a running pass, which stops at the disposed check.
             _liveViewUpdateTask?.Wait();
             _liveViewUpdateTask?.Dispose();
+
+            CurrentLivePreviewMatSource?.Dispose();
         }
 
         private void UpdateLivePreviewTask()
@@ -116,7 +116,18 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.ViewModels
             // Crop filters and an empty selection only get the source loaded and published, with
             // no filtered preview.
             if (_filter is CropFilter || selectedImage == null)
+            {
+                if ( _isLivePreviewUnderrun && !_isDisposed )
+                {
+                    _isLivePreviewUnderrun = false;
+                    _liveViewUpdateTask = Task.Run( UpdateLivePreviewTask );
+                }
+                else
+                {
+                    _liveViewUpdateTask = null;
+                }
                 return;
+            }
 
             // ReSharper disable once PossibleNullReferenceException
             using ( var scaledPreview = CurrentLivePreviewMatSource.Clone() )
@@ -128,6 +139,13 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.ViewModels
 
                 // After Dispose, this pass publishes nothing and starts no further pass.
                 if ( _isDisposed ) return;
+
+                // While the effect is hidden, this pass publishes nothing; ShowEffect(true) requests a fresh update.
+                if ( !_isShowingEffect )
+                {
+                    _liveViewUpdateTask = null;
+                    return;
+                }
 
                 _photoSetPreviewManagerService.OverridePreviewForImage( selectedImage, scaledPreview );
 
