@@ -157,6 +157,7 @@ internal class ImportProjectBackgroundProcess : BackgroundProcessBase
         // Disposed at method exit, after all frame tasks have been awaited, so no task reads from
         // a released capture.
         using var capture = new VideoCapture(_files[0,0]!.FullName ?? throw new ArgumentException("Input file"));
+        var frameCount = capture.FrameCount;
         var orderingId = 0;
 
         while (true)
@@ -202,11 +203,12 @@ internal class ImportProjectBackgroundProcess : BackgroundProcessBase
                     await _dispatcherService.InvokeAsync(() =>
                     {
                         importedCount++;
-                        // _files.Length is 1 for a video, so this count and the progress can
-                        // exceed 1 as more frames are imported.
-                        CurrentStatus = _languageService.CurrentCatalog.GetString("Imported {0}/{1} images", importedCount, _files.Length);
+                        // The total is the reported frame count, never less than the frames
+                        // imported so far, as some containers report it inexactly.
+                        var totalFrames = Math.Max(frameCount, importedCount);
+                        CurrentStatus = _languageService.CurrentCatalog.GetString("Imported {0}/{1} images", importedCount, totalFrames);
 
-                            Progress = importedCount / (double)_files.Length;
+                            Progress = importedCount / (double)totalFrames;
                         }).ConfigureAwait(false);
                 }
                 finally
