@@ -25,6 +25,7 @@ namespace Valmetra.Photo3DStudio.Localization.ViewModels
 		protected override async Task InitializeAsync()
 		{
             await base.InitializeAsync();
+            LanguageService.LanguageUpdated -= LanguageServiceOnLanguageUpdated;
             LanguageService.LanguageUpdated += LanguageServiceOnLanguageUpdated;
 		}
 
