@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Catel.Services;
@@ -132,17 +133,23 @@ namespace Valmetra.Photo3DStudio.Services.BackgroundProcesses
                 Progress = 0.5;
                 CurrentStatus = _languageService.GetString("Taking frame");
 
-                // Old images are removed from every row before shooting, keyed by OrderingId;
-                // First throws if any row lacks that frame.
+                // Old images are looked up in every row before shooting, keyed by OrderingId;
+                // First throws if any row lacks that frame. They are removed only once the new
+                // frames are shot.
+                List<PhotoSetImage> imagesToRemove = new List<PhotoSetImage>();
                 foreach (PhotoSetRow setRow in _imageToReshoot.PhotoSet.Rows)
                 {
-                    PhotoSetImage imageToRemove = setRow.Images.First(i => i.OrderingId == _imageToReshoot.OrderingId);
-                    await _photoSetContentManagerService.RemoveSingleImageAsync(imageToRemove, false).ConfigureAwait(false);
+                    imagesToRemove.Add(setRow.Images.First(i => i.OrderingId == _imageToReshoot.OrderingId));
                 }
 
                 // All cameras shoot concurrently; results keep camera order, so frames[i] goes to
                 // row i.
                 CameraImageSet[] frames = await Task.WhenAll(cameras.Select(c => c.CameraApi.GetComponent<IPhotoShootingProvider>().ShootPhotos())).ConfigureAwait(false);
+
+                foreach (PhotoSetImage imageToRemove in imagesToRemove)
+                {
+                    await _photoSetContentManagerService.RemoveSingleImageAsync(imageToRemove, false).ConfigureAwait(false);
+                }
 
                 for (int i = 0; i < frames.Length; i++)
                 {
