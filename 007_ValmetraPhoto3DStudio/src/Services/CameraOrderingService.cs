@@ -48,7 +48,7 @@ namespace Valmetra.Photo3DStudio.Services
                 var savedCameraOrdering = applicationConfigurationProviderService.Configuration.Application.CameraOrdering;
                 // A null setting or an invalid JSON value ends up as an empty list in the catch
                 // below.
-                AllSortedCameraIds = JsonSerializer.Deserialize<List<string>>(savedCameraOrdering);
+                AllSortedCameraIds = JsonSerializer.Deserialize<List<string>>(savedCameraOrdering) ?? new List<string>();
             }
             catch (Exception e)
             {
