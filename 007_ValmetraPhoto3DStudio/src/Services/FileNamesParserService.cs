@@ -175,9 +175,10 @@ namespace Valmetra.Photo3DStudio.Services
                     .Select(i => i.Item2)
                     .ToArray();
 
-                // Each row must have as many columns as there are distinct columns and the same
-                // minimum and maximum; duplicate row and column pairs can still pass this test.
+                // Each row must have as many distinct columns as there are distinct columns and the
+                // same minimum and maximum.
                 if (rowSeq.Length != columnsNumberSequence.Length ||
+                    rowSeq.Distinct().Count() != rowSeq.Length ||
                     rowSeq.Min() != columnsNumberSequence.Min() ||
                     rowSeq.Max() != columnsNumberSequence.Max())
                 {
