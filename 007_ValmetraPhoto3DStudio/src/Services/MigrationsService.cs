@@ -165,7 +165,7 @@ namespace Valmetra.Photo3DStudio.Services
                                 doc.Load(s);
                                 // no need to convert if new structure elements already exist
                                 if (doc.GetElementsByTagName("PhotoSetRow").Count != 0)
-                                    return;
+                                    continue;
 
                                 // Takes the first ProjectContent element and treats its first
                                 // child as the old photo-set list.
