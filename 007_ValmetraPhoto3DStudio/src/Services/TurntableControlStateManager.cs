@@ -89,7 +89,14 @@ internal class TurntableControlStateManager : ITurntableControlStateManager
 
             .OnEntryFrom(
                 TurntableControlTrigger.RequestedStartManualRotate,
-                StartingRotation_OnEntryFrom_RequestedStartManualRotate,
+                transition =>
+                {
+                    // Returning from WantCancel in the same direction: the rotate command is already running
+                    if (transition.Source != TurntableControlState.StartingRotation_WantCancel)
+                    {
+                        StartingRotation_OnEntryFrom_RequestedStartManualRotate();
+                    }
+                },
                 "Start manual rotation")
 
             .OnEntryFrom(
@@ -112,7 +119,7 @@ internal class TurntableControlStateManager : ITurntableControlStateManager
             .SubstateOf(TurntableControlState.Connected)
 
             .Permit(TurntableControlTrigger.RequestedStopManualRotate, TurntableControlState.StartingRotation_WantCancel)
-            .Permit(TurntableControlTrigger.TurntableCommandAcceptedOrFinished, TurntableControlState.StartingCancellingRotation);
+            .Permit(TurntableControlTrigger.TurntableCommandAcceptedOrFinished, TurntableControlState.StartingCancellingRotation_WantStartNew);
 
         _stateMachine.Configure(TurntableControlState.Rotating)
             .SubstateOf(TurntableControlState.Connected)
@@ -139,6 +146,11 @@ internal class TurntableControlStateManager : ITurntableControlStateManager
         // rotation starts again in StartingRotation.
         _stateMachine.Configure(TurntableControlState.StartingCancellingRotation_WantStartNew)
             .SubstateOf(TurntableControlState.Connected)
+
+            .OnEntryFrom(
+                TurntableControlTrigger.TurntableCommandAcceptedOrFinished,
+                StartingCancellingRotation_OnEntry,
+                "Start cancel before starting new rotation")
 
             .Permit(TurntableControlTrigger.RequestedStopManualRotate, TurntableControlState.StartingCancellingRotation)
             .Permit(TurntableControlTrigger.TurntableCommandAcceptedOrFinished, TurntableControlState.CancellingRotation_WantStartNew);
