@@ -79,9 +79,15 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
                 throw new InvalidOperationException("Cannot stop video: recording is not active");
             }
 
+            if (_activeCommand == null || _activeCommand.IsFinished())
+            {
+                // Recording may have been started elsewhere, so no command awaits this video yet.
+                _activeCommand = new RecordVideoCommand();
+            }
+
             await Camera.StopRecordingVideo().ConfigureAwait(false);
-            // Waits until CameraOnDownloadReady signals the downloaded video; the status check
-            // above only passes after BeginRecordingVideo has set the command.
+            // Waits until CameraOnDownloadReady signals the downloaded video; the command is
+            // ensured above before recording stops.
             var video = await _activeCommand!.WaitFinishAsync().ConfigureAwait(false);
             return video;
         }
