@@ -123,26 +123,33 @@ namespace Valmetra.Photo3DStudio.CameraControl.LegacyCanon
             // The event's own parameter is not used; the current value is read again from the
             // camera so subscribers get a wrapped value. Property IDs other than these three are
             // ignored.
-            switch (propid)
+            try
             {
-                case SDK.PropertyID.Tv:
+                switch (propid)
                 {
-                    var shutterSpeedValue = await GetShutterSpeed().ConfigureAwait(false);
-                    ShutterSpeedChanged?.Invoke(this, shutterSpeedValue);
-                    break;
+                    case SDK.PropertyID.Tv:
+                    {
+                        var shutterSpeedValue = await GetShutterSpeed().ConfigureAwait(false);
+                        ShutterSpeedChanged?.Invoke(this, shutterSpeedValue);
+                        break;
+                    }
+                    case SDK.PropertyID.Av:
+                    {
+                        var apertureValue = await GetAperture().ConfigureAwait(false);
+                        ApertureChanged?.Invoke(this, apertureValue);
+                        break;
+                    }
+                    case SDK.PropertyID.ISOSpeed:
+                    {
+                        var isoValue = await GetIso().ConfigureAwait(false);
+                        IsoChanged?.Invoke(this, isoValue);
+                        break;
+                    }
                 }
-                case SDK.PropertyID.Av:
-                {
-                    var apertureValue = await GetAperture().ConfigureAwait(false);
-                    ApertureChanged?.Invoke(this, apertureValue);
-                    break;
-                }
-                case SDK.PropertyID.ISOSpeed:
-                {
-                    var isoValue = await GetIso().ConfigureAwait(false);
-                    IsoChanged?.Invoke(this, isoValue);
-                    break;
-                }
+            }
+            catch
+            {
+                // The camera may be busy or disconnecting; the change event is skipped.
             }
         }
     }
