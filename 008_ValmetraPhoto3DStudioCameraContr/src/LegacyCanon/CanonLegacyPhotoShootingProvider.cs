@@ -188,8 +188,15 @@ internal class CanonLegacyPhotoShootingProvider : CanonLegacyCameraApiComponentB
         switch (propid)
         {
             case PropertyID.ImageQuality:
-                var imageSetFormat = await GetImageSetFormat().ConfigureAwait(false);
-                ImageSetFormatChanged?.Invoke(this, imageSetFormat);
+                try
+                {
+                    var imageSetFormat = await GetImageSetFormat().ConfigureAwait(false);
+                    ImageSetFormatChanged?.Invoke(this, imageSetFormat);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "Failed to read image quality after change {CameraId}", sender.ID);
+                }
 
                 break;
             // A FocusInfo change is taken as the shutter having closed, in addition to the signal
@@ -202,18 +209,23 @@ internal class CanonLegacyPhotoShootingProvider : CanonLegacyCameraApiComponentB
     }
     
     /// <summary>
-    /// This needs _activeCommand to be set. A download with no shot started here throws
-    /// NullReferenceException.
+    /// This uses _activeCommand when it is set. A download with no shot started here is
+    /// downloaded and not kept.
     /// </summary>
     private void CameraOnDownloadReady(Camera sender, DownloadInfo info)
     {
-        _activeCommand.SignalShutterClosed();
+        _activeCommand?.SignalShutterClosed();
         
         var stream = sender.DownloadFile(info);
 
         // RAW files are tagged as Canon CR2 and everything else as JPEG. A RAW+JPEG quality raises
         // this handler once per file.
         IImageFormat format = info.IsRAW ? RawImageFormat.CanonCR2 : GeneralImageFormat.Jpeg;
+        if (_activeCommand == null)
+        {
+            return;
+        }
+
         _activeCommand.ImageNameFromCamera = info.FileName;
         _activeCommand.AddCameraImage(new CameraImage(stream, format));
     }
