@@ -27,6 +27,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.LegacyCanon.Components
 
         public void Dispose()
         {
+            Camera.LiveViewUpdated -= CameraOnLiveViewUpdated;
             _liveViewSubject?.Dispose();
         }
 
