@@ -143,18 +143,23 @@ namespace Valmetra.Photo3DStudio.CameraControl.Models
         }
 
         /// <summary>
-        /// If ShootPhotos throws, FinishedShootSinglePhoto is never fired and the machine stays in
-        /// ShootingSinglePhoto.
+        /// FinishedShootSinglePhoto is fired even if ShootPhotos throws, so the machine returns to
+        /// Ready.
         /// </summary>
         public async Task<CameraImageSet> ExecuteShootSinglePhoto()
         {
             await _stateMachine.FireAsync(CameraControlTrigger.RequestedShootSinglePhoto);
 
-            var photoShootingProvider = CameraApi.GetComponent<IPhotoShootingProvider>();
-            var result = await photoShootingProvider.ShootPhotos();
-
-            await _stateMachine.FireAsync(CameraControlTrigger.FinishedShootSinglePhoto);
-            return result;
+            try
+            {
+                var photoShootingProvider = CameraApi.GetComponent<IPhotoShootingProvider>();
+                var result = await photoShootingProvider.ShootPhotos();
+                return result;
+            }
+            finally
+            {
+                await _stateMachine.FireAsync(CameraControlTrigger.FinishedShootSinglePhoto);
+            }
         }
 
         public async Task EnterPhotoShootingStateAsync()
