@@ -66,7 +66,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Models
         {
             ResultImages.Add(cameraImage);
 
-            if (ResultImages.Count == _imageSetFormat.ImagesCount && !(_imageSetFormat is NikonCameraImageSetFormat))
+            if (ResultImages.Count == _imageSetFormat.ImagesCount && !(_imageSetFormat is NikonCameraImageSetFormat) && !this.IsFinished())
                 Status = ShootPhotosCommandStatus.Success;
         }
 
@@ -115,7 +115,8 @@ namespace Valmetra.Photo3DStudio.CameraControl.Models
 
         internal void SignalFinish()
         {
-            Status = ShootPhotosCommandStatus.Success;
+            if (!this.IsFinished())
+                Status = ShootPhotosCommandStatus.Success;
         }
 
         private void Abort()
