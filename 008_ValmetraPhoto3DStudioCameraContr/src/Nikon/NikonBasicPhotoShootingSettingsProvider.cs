@@ -122,20 +122,31 @@ namespace Valmetra.Photo3DStudio.CameraControl.Nikon
         /// </summary>
         private async void DeviceOnCapabilityValueChanged(NikonDevice sender, eNkMAIDCapability capability)
         {
-            switch (capability)
+            try
             {
-                case eNkMAIDCapability.kNkMAIDCapability_ShutterSpeed:
-                    var shutter = await GetShutterSpeed().ConfigureAwait(false);
-                    ShutterSpeedChanged?.Invoke(this, shutter);
-                    break;
-                case eNkMAIDCapability.kNkMAIDCapability_Aperture:
-                    var aperture = await GetAperture().ConfigureAwait(false);
-                    ApertureChanged?.Invoke(this, aperture);
-                    break;
-                case eNkMAIDCapability.kNkMAIDCapability_Sensitivity:
-                    var iso = await GetIso().ConfigureAwait(false);
-                    IsoChanged?.Invoke(this, iso);
-                    break;
+                switch (capability)
+                {
+                    case eNkMAIDCapability.kNkMAIDCapability_ShutterSpeed:
+                        var shutter = await GetShutterSpeed().ConfigureAwait(false);
+                        ShutterSpeedChanged?.Invoke(this, shutter);
+                        break;
+                    case eNkMAIDCapability.kNkMAIDCapability_Aperture:
+                        var aperture = await GetAperture().ConfigureAwait(false);
+                        ApertureChanged?.Invoke(this, aperture);
+                        break;
+                    case eNkMAIDCapability.kNkMAIDCapability_Sensitivity:
+                        var iso = await GetIso().ConfigureAwait(false);
+                        IsoChanged?.Invoke(this, iso);
+                        break;
+                }
+            }
+            catch (System.ArgumentNullException)
+            {
+                // Value lists not initialized yet; no change is reported.
+            }
+            catch (System.InvalidOperationException)
+            {
+                // Current index not in the cached list; no change is reported.
             }
         }
 
