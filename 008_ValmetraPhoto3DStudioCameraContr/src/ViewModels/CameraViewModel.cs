@@ -82,8 +82,8 @@ namespace Valmetra.Photo3DStudio.CameraControl.ViewModels
 
         protected override Task CloseAsync()
         {
-            // Ends the camera-list and ordering subscriptions so they stop calling into this view
-            // model after it closes.
+            // Ends the camera-list, ordering and camera event subscriptions so they stop calling
+            // into this view model after it closes.
             _subscriptions.Dispose();
             return base.CloseAsync();
         }
@@ -117,13 +117,37 @@ namespace Valmetra.Photo3DStudio.CameraControl.ViewModels
 
             // The camera events are attached only after the initial read, so a change reported
             // during loading does not race with the values being assigned above.
-            photoShootingProvider.ImageSetFormatChanged += (_, value) => PropertyChangeAction(() => SelectedFormat = value);
-            basicPhotoShootingSettingsProvider.ShutterSpeedChanged +=
-                (_, value) => PropertyChangeAction(() => SelectedShutterSpeedValue = value);
-            basicPhotoShootingSettingsProvider.ApertureChanged +=
-                (_, value) => PropertyChangeAction(() => SelectedApertureValue = value);
-            basicPhotoShootingSettingsProvider.IsoChanged +=
-                (_, value) => PropertyChangeAction(() => SelectedIsoValue = value);
+            photoShootingProvider.ImageSetFormatChanged += OnCameraImageSetFormatChanged;
+            basicPhotoShootingSettingsProvider.ShutterSpeedChanged += OnCameraShutterSpeedChanged;
+            basicPhotoShootingSettingsProvider.ApertureChanged += OnCameraApertureChanged;
+            basicPhotoShootingSettingsProvider.IsoChanged += OnCameraIsoChanged;
+            _subscriptions.Add(Disposable.Create(() =>
+            {
+                photoShootingProvider.ImageSetFormatChanged -= OnCameraImageSetFormatChanged;
+                basicPhotoShootingSettingsProvider.ShutterSpeedChanged -= OnCameraShutterSpeedChanged;
+                basicPhotoShootingSettingsProvider.ApertureChanged -= OnCameraApertureChanged;
+                basicPhotoShootingSettingsProvider.IsoChanged -= OnCameraIsoChanged;
+            }));
+        }
+
+        private void OnCameraImageSetFormatChanged(object sender, ICameraImageSetFormat value)
+        {
+            PropertyChangeAction(() => SelectedFormat = value);
+        }
+
+        private void OnCameraShutterSpeedChanged(object sender, ICameraPropertyValue value)
+        {
+            PropertyChangeAction(() => SelectedShutterSpeedValue = value);
+        }
+
+        private void OnCameraApertureChanged(object sender, ICameraPropertyValue value)
+        {
+            PropertyChangeAction(() => SelectedApertureValue = value);
+        }
+
+        private void OnCameraIsoChanged(object sender, ICameraPropertyValue value)
+        {
+            PropertyChangeAction(() => SelectedIsoValue = value);
         }
 
         private void OnCamerasCollectionChanged(IChangeSet<CameraController, CameraController> c)
