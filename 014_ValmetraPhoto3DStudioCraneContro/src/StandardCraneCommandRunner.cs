@@ -135,13 +135,13 @@ namespace Valmetra.Photo3DStudio.CraneControl.StandardCrane
             else if (minPositionMatch.Success)
             {
                 _processingCommands.OfType<GetCraneInfoCommand>()
-                    .Single()
+                    .SingleOrDefault()
                     ?.HandleCustomMessage(minPositionMatch.Groups["minPosition"].Value);
             }
             else if (maxPositionMatch.Success)
             {
                 _processingCommands.OfType<GetCraneInfoCommand>()
-                    .Single()
+                    .SingleOrDefault()
                     ?.HandleCustomMessage(maxPositionMatch.Groups["maxPosition"].Value);
             }
             else if (commandExtractionMatch.Success)
@@ -164,7 +164,7 @@ namespace Valmetra.Photo3DStudio.CraneControl.StandardCrane
                 var position = currentPositionMatch.Groups["position"].Value;
                 var commandStatus = currentPositionMatch.Groups["commandStatus"].Value;
 
-                var command = _processingCommands.OfType<GetCurrentPositionCommand>().Single();
+                var command = _processingCommands.OfType<GetCurrentPositionCommand>().FirstOrDefault();
                 command?.HandleCustomMessage(position);
                 _processingCommands.Remove(command);
                 command?.SetStatus(commandStatus.Equals("SUCCESS")
