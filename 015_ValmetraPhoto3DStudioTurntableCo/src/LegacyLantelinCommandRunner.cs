@@ -186,14 +186,14 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
                     ArduinoDetected?.Invoke(this);
                 }
 
-                // Normalises the status text. "Fail" and "F" become "Failed" and "S" becomes
-                // "Success"; "FAIL", "SUCCESS" and an empty status pass through and later throw in
+                // Normalises the status text. "Fail", "FAIL" and "F" become "Failed" and "S" and
+                // "SUCCESS" become "Success"; an empty status passes through and later throws in
                 // the handlers.
-                commandStatus = commandStatus == "Fail"
+                commandStatus = commandStatus == "Fail" || commandStatus == "FAIL"
                     ? @"Failed"
                     : commandStatus == "F"
                         ? @"Failed"
-                        : commandStatus == "S"
+                        : commandStatus == "S" || commandStatus == "SUCCESS"
                             ? @"Success"
                             : commandStatus;
 
@@ -256,12 +256,15 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
 
             if (cancelCommand.IsFinished())
             {
-                // A finished cancel also completes any remaining rotate commands, since the device
+                // A successful cancel also completes any remaining rotate commands, since the device
                 // may not report them separately.
                 _processingCommands.Remove(cancelCommand);
-                // 2 additional commands are needed due sone use cases, where others are not handled
-                HandleRotateStepsCommandStatus(@"Success");
-                HandleRotateInfiniteCommandStatus(@"Success");
+                if (cancelCommand.Status == TurntableCommandStatus.Success)
+                {
+                    // 2 additional commands are needed due sone use cases, where others are not handled
+                    HandleRotateStepsCommandStatus(@"Success");
+                    HandleRotateInfiniteCommandStatus(@"Success");
+                }
             }
         }
 
