@@ -89,7 +89,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
                     while (_firstBytesFilterStopwatch.Elapsed <= FirstBytesTimeout);
 
                     FilterOutFirstBytesTaskCompletionSource.SetResult(false);
-                }, _cancellationTokenSource.Token);
+                }, _cancellationTokenSource.Token).ContinueWith(_ => FilterOutFirstBytesTaskCompletionSource.TrySetCanceled());
             }
 
             Task.Factory
