@@ -85,7 +85,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
             // Normalises into 0..1 over the speed range, then the power curve with a +0.4 lift is
             // clamped to 0..1 before mapping.
             double newValue = (degreesPerSecondSquared - MinDegreesPerSecond) / (MaxDegreesPerSecond - MinDegreesPerSecond);
-            newValue = Math.Pow(newValue, 0.3) + 0.4;
+            newValue = Math.Pow(Math.Max(0, newValue), 0.3) + 0.4;
 
             if (newValue < 0)
             {
