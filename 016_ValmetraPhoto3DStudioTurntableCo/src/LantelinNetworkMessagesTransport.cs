@@ -72,12 +72,11 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin
                         var bytesRead = await _networkStream.ReadAsync(bytesBuffer, 0, bytesBuffer.Length, _cancellationTokenSource.Token).ConfigureAwait(false);
                         _cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
-                        // A zero-byte read normally means the peer closed the connection; the
-                        // short delay keeps that case from spinning the loop at full speed.
+                        // A zero-byte read means the peer closed the connection; the loop
+                        // ends so the transport is disposed.
                         if (bytesRead == 0)
                         {
-                            await Task.Delay(TimeSpan.FromMilliseconds(10)).ConfigureAwait(false);
-                            continue;
+                            break;
                         }
 
                         // NOTE: for non-ASCII, would have to use Encoding.GetDecoder
