@@ -59,7 +59,7 @@ namespace Valmetra.Photo3DStudio.CameraControl
             string prevDir = Directory.GetCurrentDirectory();
             // The working directory is process-wide, so other threads resolving relative paths
             // during this window see the SDK folder instead.
-            Directory.SetCurrentDirectory(Path.Combine(prevDir, _dllDirectory));
+            Directory.SetCurrentDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _dllDirectory));
 
             // A failed load is not checked here; the handle is then zero and nothing is freed on
             // disposal. kernel32 is Windows' own: elsewhere nothing is loaded (the SDK stand-ins

@@ -24,7 +24,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Nikon
             var currenDir = Directory.GetCurrentDirectory();
             // The current directory is switched because each module is opened by file name only,
             // relative to this folder. It is restored after loading.
-            Directory.SetCurrentDirectory(@"Resources\NikonLibs");
+            Directory.SetCurrentDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\NikonLibs"));
             var dirInfo = new DirectoryInfo(Directory.GetCurrentDirectory());
             var managers = new List<NikonManager>();
             foreach (var file in dirInfo.EnumerateFiles("*.md3"))

@@ -70,8 +70,8 @@ namespace Photo3DStudio.Tests.Export
         [Fact]
         public async Task VideoIsMadeByFfmpeg()
         {
-            // The program runs Resources/ffmpeg.exe of its working directory; here that is Debian's ffmpeg.
-            var ffmpeg = Path.Combine(Directory.GetCurrentDirectory(), "Resources", "ffmpeg.exe");
+            // The program runs Resources/ffmpeg.exe of its folder; here that is Debian's ffmpeg.
+            var ffmpeg = Path.Combine(AppContext.BaseDirectory, "Resources", "ffmpeg.exe");
             Directory.CreateDirectory(Path.GetDirectoryName(ffmpeg));
             if (!File.Exists(ffmpeg))
             {

@@ -299,7 +299,7 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
         }
 
         /// <summary>
-        /// Runs ffmpeg from the Resources folder under the current directory and waits for it to
+        /// Runs ffmpeg from the Resources folder under the application's base directory and waits for it to
         /// exit; with the temp folder as working directory, the two-pass log file is written there.
         /// </summary>
         private async Task RunFFMpeg(string ffmpegArgs)
@@ -307,8 +307,7 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
             // Check can export
             if (CancellationToken.IsCancellationRequested) return;
             
-            var currentDirectory = _fileSystem.Directory.GetCurrentDirectory();
-            var ffmpegPath = _fileSystem.Path.Combine(currentDirectory, "Resources", "ffmpeg.exe");
+            var ffmpegPath = _fileSystem.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "ffmpeg.exe");
             var tcs = new TaskCompletionSource<object>();
             
             _ffmpegProcess = new Process
