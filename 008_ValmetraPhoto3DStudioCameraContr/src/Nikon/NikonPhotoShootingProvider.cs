@@ -163,8 +163,19 @@ namespace Valmetra.Photo3DStudio.CameraControl.Nikon
                 return;
             }
 
-            var imageSetFormat = await GetImageSetFormat().ConfigureAwait(false);
-            ImageSetFormatChanged?.Invoke(this, imageSetFormat);
+            try
+            {
+                var imageSetFormat = await GetImageSetFormat().ConfigureAwait(false);
+                ImageSetFormatChanged?.Invoke(this, imageSetFormat);
+            }
+            catch (ArgumentNullException)
+            {
+                // Format list not initialized yet; no change is reported.
+            }
+            catch (InvalidOperationException)
+            {
+                // Current format not in the cached list; no change is reported.
+            }
         }
 
         private void CameraOnImageReady(NikonDevice sender, NikonImage image)
