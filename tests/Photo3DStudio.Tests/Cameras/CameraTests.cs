@@ -134,5 +134,17 @@ namespace Photo3DStudio.Tests.Cameras
 
             await Assert.ThrowsAsync<CameraCommandFailedException>(() => refused.WaitFinishAsync().WaitAsync(CameraRig.Timeout));
         }
+
+        [CameraFact]
+        public async Task AFailedSingleShotLeavesTheCameraReady()
+        {
+            using var rig = await CameraRig.Start("canon");
+            // Canon cannot hand over photos kept on the card only, so the shot throws.
+            rig.Camera.CameraApi.GetComponent<IPhotoShootingProvider>().SaveMedia = CameraSaveMedia.Camera;
+
+            await Assert.ThrowsAsync<System.ArgumentException>(() => rig.Camera.ExecuteShootSinglePhoto());
+
+            Assert.Equal(CameraControlState.Ready, rig.Camera.State);
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Catel.Services;
 using OpenCvSharp;
+using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
 using Valmetra.Photo3DStudio.Export.Profiles.Models;
 using Valmetra.Photo3DStudio.ImageProcessing.Filters.Models;
 using Xunit;
@@ -51,6 +52,27 @@ namespace Photo3DStudio.Tests.Export
                 Assert.Equal(new Size(20, 15), image.Size());
                 Assert.Equal(new Vec3b((byte)(40 * i + 10), 110, 210), image.At<Vec3b>(7, 10));
             }
+        }
+
+        [Fact]
+        public async Task SingleFrameNumbersRunOnAcrossRows()
+        {
+            var photoSet = (PhotoSet)_host.Project.ProjectContent;
+            foreach (var image in photoSet.Rows[0].Images.ToArray())
+            {
+                photoSet.AddImage(new PhotoSetImage
+                {
+                    PhotoSet = photoSet, Id = $"1_{image.Id}", OrderingId = image.OrderingId, SourceName = image.SourceName,
+                    OriginalFileName = image.OriginalFileName, ResolutionX = 40, ResolutionY = 30
+                }, 1, false);
+            }
+
+            await _host.RunExport(new OriginalImagesExportProfile { FrameNameTemplate = "{{ SingleFrameNumber }}" }, "originals");
+            await _host.RunExport(new ProcessedImagesExportProfile { FrameNameTemplate = "{{ SingleFrameNumber }}", ImageFormat = ImageExportFormat.Png, ResolutionX = 20, ResolutionY = 15 }, "processed");
+
+            AssertNoMessages();
+            Assert.Equal(8, Directory.GetFiles(Path.Combine(_host.ExportDirectory, "originals", "P1")).Length);
+            Assert.Equal(8, Directory.GetFiles(Path.Combine(_host.ExportDirectory, "processed", "P1")).Length);
         }
 
         [Fact]
