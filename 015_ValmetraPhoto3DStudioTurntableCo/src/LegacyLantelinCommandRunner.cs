@@ -151,7 +151,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
             {
                 var command = _processingCommands.OfType<RotateStepsCommand>().SingleOrDefault();
 
-                // Trac #318227 - at least in one case there are no running rotate steps commands
+                // At least in one case there are no running rotate steps commands
                 // on the queue, but we still get a notification from the device.
                 if (command == null)
                 {
@@ -229,7 +229,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
             var cancelCommand = _processingCommands.OfType<CancelRotationCommand>().SingleOrDefault();
             if (cancelCommand == null)
             {
-                // Trac #319229 - there were some cases when there's no command cancel running
+                // There were some cases when there is no command cancel running
                 Log.Information("{Handler}: no running command of corresponding type found, probably already handled along with some other command", nameof(HandleCancellationCommandStatus));
                 return;
             }
