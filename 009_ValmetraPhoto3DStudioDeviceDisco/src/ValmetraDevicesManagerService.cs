@@ -251,7 +251,7 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
                 using (SerilogExtensions.SuppressLogging())
                 {
                     api = apiFactoryMethod();
-                    await ((IComponentBasedDeviceApi)api).Initialize().ConfigureAwait(false);
+                    await api.Initialize().ConfigureAwait(false);
                 }
 
                 // Initialize may end with the API already disposed instead of throwing, for
@@ -352,7 +352,7 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
                         master.Transport.Retries = 5;
                         return
                             new RD300TurntableApi(
-                                new ModbusCommandRunner((IModbusListener)new ModbusListener(master)));
+                                new ModbusCommandRunner(new ModbusListener(master)));
                     };
                 }
 
@@ -368,7 +368,7 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
                 using (SerilogExtensions.SuppressLogging())
                 {
                     api = apiFactoryMethod();
-                    await ((IComponentBasedDeviceApi)api).Initialize().ConfigureAwait(false);
+                    await api.Initialize().ConfigureAwait(false);
                 }
 
                 if (api.IsDisposed)

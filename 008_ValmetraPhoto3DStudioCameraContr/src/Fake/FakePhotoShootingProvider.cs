@@ -172,7 +172,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Fake
 
         public Task<ICameraImageSetFormat> GetImageSetFormat()
         {
-            return Task.FromResult((ICameraImageSetFormat)_currentFormat);
+            return Task.FromResult<ICameraImageSetFormat>(_currentFormat);
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Services
             // The flag is read only here, so changing it takes effect on the next reload.
             _canonCameraProvider = !IsUsingLegacyCanonWrapper
                 ? new CanonCameraProvider(edsdkVersion)
-                : (CameraProviderBase)new CanonLegacyCameraProvider(edsdkVersion);
+                : new CanonLegacyCameraProvider(edsdkVersion);
 
             // Handlers are attached to each new provider instance; the old instance is disposed,
             // not reused.

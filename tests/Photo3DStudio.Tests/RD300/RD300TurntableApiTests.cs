@@ -30,7 +30,7 @@ namespace Photo3DStudio.Tests.RD300
             tcpClient.Connect(new IPEndPoint(IPAddress.Loopback, _device.Port));
             var master = new ModbusFactory().CreateMaster(tcpClient);
             master.Transport.Retries = 5;
-            _api = new RD300TurntableApi(new ModbusCommandRunner((IModbusListener)new ModbusListener(master)));
+            _api = new RD300TurntableApi(new ModbusCommandRunner(new ModbusListener(master)));
             await _api.Initialize().WaitAsync(Timeout);
             return _api;
         }

@@ -203,8 +203,8 @@ namespace Valmetra.Photo3DStudio.Core.Models
                 // Angles are converted to turntable steps once, up front, so every later position
                 // sums and wraps in the same step units as StepsPerRound.
                 _parameters = new PhotoShootingBackgroundProcessParameters { ShouldInverseRotation = _photoShootingSettings.ReverseRotation, StepsPerRound = await turnTableApi.GetComponent<IRotationProvider>().GetStepsPerRound().ConfigureAwait(false),
-                    FirstPhotoPositionSteps = await turnTableApi.GetComponent<IRotationProvider>().GetSteps((double)_photoShootingSettings.FirstPhotoPositionDegrees).ConfigureAwait(false),
-                    LastPhotoPositionSteps = await turnTableApi.GetComponent<IRotationProvider>().GetSteps((double)_photoShootingSettings.LastPhotoPositionDegrees).ConfigureAwait(false),
+                    FirstPhotoPositionSteps = await turnTableApi.GetComponent<IRotationProvider>().GetSteps(_photoShootingSettings.FirstPhotoPositionDegrees).ConfigureAwait(false),
+                    LastPhotoPositionSteps = await turnTableApi.GetComponent<IRotationProvider>().GetSteps(_photoShootingSettings.LastPhotoPositionDegrees).ConfigureAwait(false),
                     LowCranePositionDegrees = _photoShootingSettings.LowCranePositionDegrees,
                     HighCranePositionDegrees = _photoShootingSettings.HighCranePositionDegrees,
                     RowFramesCountOriginal = _photoShootingSettings.PhotosCount,

@@ -29,6 +29,6 @@ namespace Valmetra.Photo3DStudio.Core.Models
         /// <summary>
         /// Register the Releases property so it is known in the class.
         /// </summary>
-        public static readonly PropertyData ReleasesProperty = RegisterProperty(nameof(Releases), typeof(IReadOnlyCollection<ReleaseInfo>), (Func<object>)null, null, true, true);
+        public static readonly PropertyData ReleasesProperty = RegisterProperty(nameof(Releases), typeof(IReadOnlyCollection<ReleaseInfo>), null, null, true, true);
     }
 }

@@ -276,7 +276,7 @@ namespace Catel.IoC
     {
         public static DependencyResolverManager Default { get; } = new DependencyResolverManager();
 
-        public IDependencyResolver DefaultDependencyResolver => (IDependencyResolver)ServiceLocator.Default;
+        public IDependencyResolver DefaultDependencyResolver => ServiceLocator.Default;
 
         public IDependencyResolver GetDependencyResolverForInstance(object instance) => DefaultDependencyResolver;
 

@@ -24,7 +24,7 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
         public BackgroundProcessBase StartNew(PhotoSet photoSet, TExportProfile profile)
         {
             var process = _typeFactory.CreateInstanceWithParametersAndAutoCompletion<TProcess>(photoSet, profile);
-            ((BackgroundProcessBase) process).Start();
+            process.Start();
             return process;
         }
 

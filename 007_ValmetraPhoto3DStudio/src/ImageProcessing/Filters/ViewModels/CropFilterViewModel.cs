@@ -109,7 +109,7 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.ViewModels
         /// Toggling this sends the current ratio and the flag to the adorner.
         /// </summary>
         public static readonly PropertyData ShouldPreserveAspectRatioProperty = RegisterProperty(
-            nameof(ShouldPreserveAspectRatio), typeof(bool), (Func<object>)null,
+            nameof(ShouldPreserveAspectRatio), typeof(bool), null,
             (sender, e) => ((CropFilterViewModel)sender).OnShouldPreserveAspectRatioChanged());
 
         public bool ShouldPreserveAspectRatio
@@ -119,7 +119,7 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.ViewModels
         }
 
         public static readonly PropertyData RatioWProperty = RegisterProperty(
-            nameof(RatioW), typeof(int), (Func<object>)null,
+            nameof(RatioW), typeof(int), null,
             (sender, e) => ((CropFilterViewModel)sender).OnRatioWChanged());
 
         public int RatioW
@@ -129,7 +129,7 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.ViewModels
         }
 
         public static readonly PropertyData RatioHProperty = RegisterProperty(
-            nameof(RatioH), typeof(int), (Func<object>)null,
+            nameof(RatioH), typeof(int), null,
             (sender, e) => ((CropFilterViewModel)sender).OnRatioHChanged());
 
         public int RatioH
@@ -199,7 +199,7 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.ViewModels
         }
 
         public static readonly PropertyData ModelProperty = RegisterProperty(
-            nameof(Model), typeof(CropFilter), (Func<object>)null);
+            nameof(Model), typeof(CropFilter), null);
 
         /// <summary>
         /// SupportIEditableObject is false, so Catel does not call BeginEdit, EndEdit or CancelEdit
