@@ -272,7 +272,7 @@ namespace Valmetra.Photo3DStudio.Core.Models
                 await rotationFeedbackProvider.SetDegreesPerNotify(1.0).ConfigureAwait(false);
 
                 CurrentStatus = _languageService.GetString("Recording video");
-                Progress = 0.25;
+                Progress = StartingProgressPart;
 
                 // The handler is attached only for the recording sweep, and the finally block
                 // detaches it even if the rotation fails. This keeps later rotations from starting
@@ -299,7 +299,7 @@ namespace Valmetra.Photo3DStudio.Core.Models
                 }
 
                 CurrentStatus = _languageService.GetString("Finishing");
-                Progress = 0.75;
+                Progress = StartingProgressPart + RecordingProgressPart;
                 // The return rotation runs while the video downloads and imports, and it is
                 // awaited only after the import. The % 360 keeps the turn under one full
                 // revolution.
@@ -397,7 +397,7 @@ namespace Valmetra.Photo3DStudio.Core.Models
                 case Status.Recording:
                     // This maps the angle into the 0.25 to 0.75 range. For example, 170 out of a
                     // 340 span gives 0.25 + 0.5 × 0.5 = 0.5.
-                    Progress = 0.25 + RecordingProgressPart * currentAngle / _deltaAngle;
+                    Progress = StartingProgressPart + RecordingProgressPart * currentAngle / _deltaAngle;
                     
                     if (currentAngle + _photoShootingSettings.VideoEndCompensationAngle > _deltaAngle)
                     {
