@@ -1,5 +1,5 @@
 // Stand-in for Canon's EDSDK (the camera maker's SDK, a native library that cannot be had here), in
-// the .NET form that 011 (CanonCameraLowLevelApi, CanonLowLevelApi) and 008 call. It presents one
+// the .NET form that CameraControl.EDSDK.Wrapper (CanonCameraLowLevelApi, CanonLowLevelApi) and CameraControl call. It presents one
 // attached camera (Stubs.CanonEdsdkCamera) that keeps its settings, takes a picture on a full press of
 // the shutter button and offers its files for download, shows live view while the output device is the
 // PC and records a movie; it answers through the event handlers that are registered, on a thread of

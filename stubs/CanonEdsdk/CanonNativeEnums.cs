@@ -1,5 +1,5 @@
 // Stand-in for Canon's EDSDK (the camera maker's SDK, which cannot be had here): the SDK's constants
-// as 008 and 011 name them, with the conversions of raw callback values. The numbers are this
+// as CameraControl and CameraControl.EDSDK.Wrapper name them, with the conversions of raw callback values. The numbers are this
 // stand-in's own.
 namespace Valmetra.Photo3DStudio.CameraControl.EDSDK.Wrapper
 {

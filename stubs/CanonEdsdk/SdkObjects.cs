@@ -1,4 +1,4 @@
-// Stand-in for Canon's EDSDK: the objects that 008 and 011 take from it — a file offered for
+// Stand-in for Canon's EDSDK: the objects that CameraControl and CameraControl.EDSDK.Wrapper take from it — a file offered for
 // download (DownloadInfo), the SDK's memory stream (SDKStream) that downloads and live-view frames are
 // written into, the result checks (Helpers.ReturnValueHandler, Helpers.GetIndexes) and the SDK's error
 // (Exceptions.CanonException). Written from their callers.

@@ -1,4 +1,4 @@
-// Stand-in for Canon's EDSDK as the older .NET wrapper that 008's LegacyCanon uses presents it
+// Stand-in for Canon's EDSDK as the older .NET wrapper that CameraControl's LegacyCanon uses presents it
 // (CanonAPI, Camera, DownloadInfo; the camera maker's SDK cannot be had here). It presents one attached
 // camera (Stubs.CanonLegacyCamera) that keeps its settings, exposes for as long as its shutter speed
 // says and refuses a shot while it is still exposing, offers the shot's files for download in the set

@@ -1,4 +1,4 @@
-// Stand-in for Canon's EDSDK as the older .NET wrapper that 008's LegacyCanon uses presents it (the
+// Stand-in for Canon's EDSDK as the older .NET wrapper that CameraControl's LegacyCanon uses presents it (the
 // camera maker's SDK, which cannot be had here): its constants and value tables, written from their
 // callers. The numbers are this stand-in's own (Tv, Av and ISO take the codes of the program's tables).
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the crane device: the vertical drive that 014 talks to over a serial line at 9600 baud.
+// Stand-in for the crane device: the vertical drive that CraneControl.StandardCrane talks to over a serial line at 9600 baud.
 // It runs on one end of a pseudo-terminal pair made by socat; the program opens the other end (PortName).
 // Commands come as "#<cmd>." (leading extra '#' ignored): i = info, q = position, p<N> = move to N
 // (answered when the move ends), c = stop. Positions are in 1/100 degree and change over time.

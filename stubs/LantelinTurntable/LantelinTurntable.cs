@@ -1,5 +1,5 @@
 // Stand-in for the Lantelin turntable, a device that cannot be had here. It speaks the device's text
-// protocol as folder 016 uses it ("#Command:arg." in; "[#Command.reply]" out, a status word or a value;
+// protocol as TurntableControl.Lantelin uses it ("#Command:arg." in; "[#Command.reply]" out, a status word or a value;
 // "[#.CurrentSteps:n]" pushed while turning, n the steps of the current rotation counted up whichever way
 // it turns; the "#l." handshake), keeps the device's state, turns the table in time, and serves it over
 // TCP on 127.0.0.1 (the Wi-Fi table) or a pseudo-terminal (the serial one).

@@ -1,4 +1,4 @@
-// Stand-in for a legacy Lantelin turntable (the device behind 015's serial protocol). It sits on
+// Stand-in for a legacy Lantelin turntable (the device behind TurntableControl.Legacy.Lantelin's serial protocol). It sits on
 // one end of a pseudo-terminal pair made by socat; the program opens the other end (PortName) as
 // a serial port. It keeps real state (position, speed, acceleration, engine) and computes every
 // answer from the commands it gets: "#<cmd>." in, "\r\n"-ended lines out.

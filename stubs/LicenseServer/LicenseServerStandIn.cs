@@ -1,4 +1,4 @@
-// Stands in for the vendor's licence server (the activation web service of 010's ActivationServiceClient)
+// Stands in for the vendor's licence server (the activation web service of Activation.Common's ActivationServiceClient)
 // and ALWAYS REFUSES: it holds no users, codes or signing key and never issues a licence token.
 // It listens on 127.0.0.1 only and answers every endpoint of the client in its JSON format;
 // its Releases answer lists the releases of the JSON file it is started with.

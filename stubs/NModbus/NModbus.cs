@@ -1,5 +1,5 @@
-// Stand-in for the NModbus library (not served here): only the members 006 (RD300) and 009 (device
-// discovery) call. A Modbus TCP master: MBAP header, function codes 03, 06 and 16, exception replies
+// Stand-in for the NModbus library (not served here): only the members TurntableControl.RD300 and DeviceDiscovery
+// call. A Modbus TCP master: MBAP header, function codes 03, 06 and 16, exception replies
 // raised as SlaveException.
 using System;
 using System.IO;
@@ -181,7 +181,7 @@ namespace NModbus.IO
         void Write(byte[] buffer, int offset, int count);
     }
 
-    /// <summary>The TcpClient is kept in the private field <c>_tcpClient</c>, where 006 reads it for its connection text.</summary>
+    /// <summary>The TcpClient is kept in the private field <c>_tcpClient</c>, where TurntableControl.RD300 reads it for its connection text.</summary>
     public class TcpClientAdapter : IStreamResource
     {
         private readonly TcpClient _tcpClient;

@@ -14,7 +14,7 @@ namespace Photo3DStudio.Tests.Crane
 {
     public class CraneTests
     {
-        /// <summary>Joined as 009's crane search joins it, on the stand-in's pseudo-terminal.</summary>
+        /// <summary>Joined as DeviceDiscovery's crane search joins it, on the stand-in's pseudo-terminal.</summary>
         private static async Task<StandardCraneApi> ConnectAsync(StandInCrane crane)
         {
             var serialPort = new SerialPort(crane.PortName) { WriteTimeout = 500, BaudRate = 9600 };

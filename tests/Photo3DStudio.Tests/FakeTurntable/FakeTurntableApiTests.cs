@@ -12,7 +12,7 @@ namespace Photo3DStudio.Tests.FakeTurntable
     {
         static readonly TimeSpan Bound = TimeSpan.FromSeconds(10);
 
-        /// <summary>Creates the API the way the fake devices manager (009) does.</summary>
+        /// <summary>Creates the API the way the fake devices manager (DeviceDiscovery) does.</summary>
         static async Task<FakeTurntableApi> Connect()
         {
             var api = new FakeTurntableApi();

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Photo3DStudio.Tests.Lantelin
 {
-    /// <summary>LantelinApi against the stand-in turntable, built on each transport as 009's device search builds it.</summary>
+    /// <summary>LantelinApi against the stand-in turntable, built on each transport as DeviceDiscovery's device search builds it.</summary>
     public sealed class LantelinApiTests : IDisposable
     {
         private LantelinTurntable _device = new LantelinTurntable();

@@ -17,7 +17,7 @@ namespace Photo3DStudio.Tests.LegacyLantelin
     {
         static readonly TimeSpan Bound = TimeSpan.FromSeconds(10);
 
-        /// <summary>Opens the port and initialises the API the way the devices manager (009) does.</summary>
+        /// <summary>Opens the port and initialises the API the way the devices manager (DeviceDiscovery) does.</summary>
         static async Task<LegacyLantelinApi> Connect(LegacyLantelinTurntable device)
         {
             var serialPort = new SerialPort(device.PortName) { WriteTimeout = 500, BaudRate = 57600 };

@@ -14,7 +14,7 @@ using Xunit;
 namespace Photo3DStudio.Tests.RD300
 {
     /// <summary>
-    /// RD300TurntableApi against the stand-in device, created as 009 creates it, with its endpoint
+    /// RD300TurntableApi against the stand-in device, created as DeviceDiscovery creates it, with its endpoint
     /// (RD300EndPoint) pointed at 127.0.0.1 and the stand-in's port.
     /// </summary>
     public sealed class RD300TurntableApiTests : IDisposable

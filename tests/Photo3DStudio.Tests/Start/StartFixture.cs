@@ -19,7 +19,7 @@ namespace Photo3DStudio.Tests.Start
     /// <summary>
     /// Runs the program's start-up hooks once, as Orchestra's shell service does, with the services
     /// the program registers when its assembly loads, on the shared program host. Since no WPF or
-    /// device runs here, the fake devices manager of 009 stands in for the device search, and while
+    /// device runs here, the fake devices manager of DeviceDiscovery stands in for the device search, and while
     /// the start runs the view model factory records the dialog asked for and stops the start there.
     /// The start sees an installation of an older version, with no licence and camera discovery off,
     /// and a video project left open.
