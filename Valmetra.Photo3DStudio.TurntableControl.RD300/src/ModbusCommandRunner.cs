@@ -164,8 +164,8 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300
             lock (_processingCommands)
             foreach (ModbusCommandBase command in _processingCommands)
             {
-                if (command is CancelRotationCommand rotateStepsCommand)
-                    rotateStepsCommand.OnIsCancellationRequestedChanged(IsCancellationRequestedRegister.IsTrue);
+                if (command is CancelRotationCommand cancelRotationCommand)
+                    cancelRotationCommand.OnIsCancellationRequestedChanged(IsCancellationRequestedRegister.IsTrue);
 
                 if (command.IsFinished())
                     commandsToBeRemoved.Add(command);

@@ -10,7 +10,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin.Commands
     /// </summary>
     public sealed class GetInitialSpeedCommand : LantelinCommandBase
     {
-        private int _maxAllowedSpeed;
+        private int _initialStepsPerSecond;
 
         public GetInitialSpeedCommand()
             : base("GetInitialSpeed")
@@ -24,11 +24,11 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin.Commands
                 // The stored value is only readable after a successful finish, so a failed or
                 // pending command throws here.
                 this.ThrowIfNotFinishedSuccessfully();
-                return _maxAllowedSpeed;
+                return _initialStepsPerSecond;
             }
             private set
             {
-                _maxAllowedSpeed = value;
+                _initialStepsPerSecond = value;
             }
         }
 

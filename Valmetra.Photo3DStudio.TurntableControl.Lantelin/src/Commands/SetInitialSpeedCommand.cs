@@ -7,8 +7,8 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin.Commands
     /// </summary>
     public sealed class SetInitialSpeedCommand : LantelinCommandBase
     {
-        public SetInitialSpeedCommand(int maxSpeed)
-            : base($"SetInitialSpeed:{maxSpeed}")
+        public SetInitialSpeedCommand(int initialSpeed)
+            : base($"SetInitialSpeed:{initialSpeed}")
         {
         }
 

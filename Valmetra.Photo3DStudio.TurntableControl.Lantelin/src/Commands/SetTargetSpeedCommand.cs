@@ -7,8 +7,8 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin.Commands
     /// </summary>
     public sealed class SetTargetSpeedCommand : LantelinCommandBase
     {
-        public SetTargetSpeedCommand(int maxSpeed)
-            : base($"SetTargetSpeed:{maxSpeed}")
+        public SetTargetSpeedCommand(int targetSpeed)
+            : base($"SetTargetSpeed:{targetSpeed}")
         {
         }
 

@@ -10,7 +10,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin.Commands
     /// </summary>
     public sealed class GetStepsPerRoundCommand : LegacyLantelinCommandBase
     {
-        private int _currentSteps;
+        private int _stepsPerRound;
 
         public GetStepsPerRoundCommand() : base("n1")
         {
@@ -25,9 +25,9 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin.Commands
             get
             {
                 this.ThrowIfNotFinishedSuccessfully();
-                return _currentSteps;
+                return _stepsPerRound;
             }
-            private set { _currentSteps = value; }
+            private set { _stepsPerRound = value; }
         }
 
         /// <summary>
