@@ -21,8 +21,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.FakeImplementation
 
         public Task<int> GetStepsPerRound()
         {
-            int? overriddenStepsPerRound = (this._overriddenStepsPerRound);
-            return Task.FromResult(overriddenStepsPerRound ?? DefaultStepsPerRound);
+            return Task.FromResult(this._overriddenStepsPerRound ?? DefaultStepsPerRound);
         }
 
         /// <summary>
@@ -119,8 +118,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.FakeImplementation
         public async Task<ITurntableCommand> StartRotateStepsCommand(int steps)
         {
             double degrees = await this.GetDegrees(steps).ConfigureAwait(false);
-            var command = new FakeTurntableCommand(Convert.ToInt32(Math.Abs(degrees / this._currentSpeed * 1000)));
-            return command;
+            return new FakeTurntableCommand(Convert.ToInt32(Math.Abs(degrees / this._currentSpeed * 1000)));
         }
 
         public Task<ITurntableCommand> StartRotateInfiniteCommand(bool clockwise)

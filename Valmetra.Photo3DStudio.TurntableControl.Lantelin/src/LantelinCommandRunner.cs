@@ -120,11 +120,9 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin
 		{
 			Transport.SendCommand("l");
 
-			Task task = Transport is LantelinNetworkMessagesTransport
+			return Transport is LantelinNetworkMessagesTransport
 				? _disableLegacyModeResetEvent.AsTask(DisableLegacyModeTimeoutNetwork)
 				: _disableLegacyModeResetEvent.AsTask(DisableLegacyModeTimeoutDefault);
-
-			return task;
 		}
 
 		/// <summary>

@@ -69,8 +69,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Lantelin
         {
             var steps = await this.GetSteps(degrees).ConfigureAwait(false);
             // Not disposed here, because the caller receives the running command and owns it.
-            var command = CommandRunner.RunCommand(new RotateStepsCommand(steps));
-            return command;
+            return CommandRunner.RunCommand(new RotateStepsCommand(steps));
         }
 
         public Task<ITurntableCommand> StartRotateStepsCommand(int steps)

@@ -192,7 +192,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.Legacy.Lantelin
         public override void SendCommand(string command)
         {
             ThrowIfDisposed();
-            SerialPort.Write($"{'#'}{command}{'.'}");
+            SerialPort.Write($"{CommandBegin}{command}{CommandEnd}");
         }
 
         protected override void Dispose(bool disposing)

@@ -60,9 +60,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300
             {
                 await CommandRunner.RunCommand(command).WaitFinishAsync().ConfigureAwait(false);
 
-                var stepsPerRound = command.StepsPerRound;
-
-                return stepsPerRound;
+                return command.StepsPerRound;
             }
         }
 

@@ -27,9 +27,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.BitField
                 .GetTypes()
                 .Where(t => bitFieldInterfaceType.IsAssignableFrom(t) && t != bitFieldInterfaceType)
                 .ToArray();
-            Type[] bitFieldTypesNonNull = bitFieldTypes
-                .ToArray();
-            foreach (Type bitFieldType in bitFieldTypesNonNull)
+            foreach (Type bitFieldType in bitFieldTypes)
             {
                 // Every public property is cached, including those without BitFieldInfo; their
                 // attribute entry holds null and callers skip them.
