@@ -121,9 +121,9 @@ namespace Valmetra.Photo3DStudio.Configuration.ViewModels
         {
             _applicationConfigurationProviderService.Configuration.Application.PreferredCulture = SelectedLanguage.CultureInfo;
 
-            var endpoint = new IPAddress(new byte[] { RD300IpEndPointOctet1, RD300IpEndPointOctet2, RD300IpEndPointOctet3, RD300IpEndPointOctet4 });
+            var address = new IPAddress(new byte[] { RD300IpEndPointOctet1, RD300IpEndPointOctet2, RD300IpEndPointOctet3, RD300IpEndPointOctet4 });
 
-            _applicationConfigurationProviderService.Configuration.Turntable.RD300Ip   = endpoint.ToString();
+            _applicationConfigurationProviderService.Configuration.Turntable.RD300Ip   = address.ToString();
             _applicationConfigurationProviderService.Configuration.Turntable.RD300Port = RD300IpEndPointPort;
 
             // The configuration is written before the base save runs.

@@ -29,21 +29,21 @@ namespace Valmetra.Photo3DStudio.Utility.Extensions
         /// </summary>
         public IObservable<IChangeSet<TDestination, TKey>> Run()
         {
-            var observable = Observable.Create<IChangeSet<TDestination, TKey>>(observer =>
+            return Observable.Create<IChangeSet<TDestination, TKey>>(observer =>
             {
                 // One lock serialises the per-item inner notifications and the outer removal
                 // handling, so the observer never receives two change sets at once.
                 var syncRoot = new object();
 
-                void NewItemConsumer(IChangeSet<TValue, TKey> changeSet)
+                void ForwardRemovals(IChangeSet<TValue, TKey> changeSet)
                 {
                     // Only removals are forwarded from the source; additions produce output only
                     // when the item's own observable emits.
-                    foreach (var obj in changeSet.Where(c => c.Reason == ChangeReason.Remove))
+                    foreach (var removal in changeSet.Where(c => c.Reason == ChangeReason.Remove))
                     {
                         var changes = new ChangeSet<TDestination, TKey>
                         {
-                            new(ChangeReason.Remove, obj.Key, default!)
+                            new(ChangeReason.Remove, removal.Key, default!)
                         };
                         observer.OnNext(changes);
                     }
@@ -64,9 +64,8 @@ namespace Valmetra.Photo3DStudio.Utility.Extensions
                         });
                     })
                     .Synchronize(syncRoot)
-                    .Subscribe(NewItemConsumer, observer.OnError);
+                    .Subscribe(ForwardRemovals, observer.OnError);
             });
-            return observable;
         }
     }
 }

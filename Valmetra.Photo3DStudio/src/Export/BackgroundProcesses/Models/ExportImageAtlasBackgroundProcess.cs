@@ -128,7 +128,7 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
                     await _notificationService.ShowExportCompleted(exportFile.FullName).ConfigureAwait(false);
                 }
             }
-            catch (Exception ex1)
+            catch (Exception e)
             {
                 // Any failure deletes the target file. If the deletion also fails, both exceptions
                 // are thrown together. Otherwise the original exception is rethrown with its stack
@@ -137,9 +137,9 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
                 {
                     CleanupAlreadyExistingItem();
                 }
-                catch (Exception ex2)
+                catch (Exception eCleanup)
                 {
-                    throw new AggregateException(ex1, ex2);
+                    throw new AggregateException(e, eCleanup);
                 }
 
                 throw;
@@ -167,11 +167,11 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
                 imageFilter.ApplyInPlace(mat);
             }
 
-            using var atlasRowImage = ImageHelper.GetResizedImageKeepAspectRatio(mat, ExportProfile.ResolutionX, ExportProfile.ResolutionY);
+            using var cellImage = ImageHelper.GetResizedImageKeepAspectRatio(mat, ExportProfile.ResolutionX, ExportProfile.ResolutionY);
             // The resized frame must exactly fill the cell, or CopyTo would not write into the
             // view. This assertion throws on a mismatch and triggers the cleanup above.
-            target.Size().Should().Be(atlasRowImage.Size());
-            atlasRowImage.CopyTo(target);
+            target.Size().Should().Be(cellImage.Size());
+            cellImage.CopyTo(target);
 
             if (CancellationToken.IsCancellationRequested)
             {
@@ -185,14 +185,12 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
 
         protected override bool CheckExportedItemAlreadyExists()
         {
-            var file = GetTargetFile();
-            return file.Exists;
+            return GetTargetFile().Exists;
         }
 
         protected override void CleanupAlreadyExistingItem()
         {
-            var file = GetTargetFile();
-            file.Delete();
+            GetTargetFile().Delete();
         }
 
         private IFileInfo GetTargetFile()

@@ -135,10 +135,10 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
         {
             for (int row = 0; row < PhotoSet.Rows.Count; row++)
             {
-                var r = PhotoSet.Rows[row];
-                for (int col = 0; col < r.Images.Count; col++)
+                var photoSetRow = PhotoSet.Rows[row];
+                for (int col = 0; col < photoSetRow.Images.Count; col++)
                 {
-                    yield return (r.Images[col], row, col);
+                    yield return (photoSetRow.Images[col], row, col);
                 }
             }
         }

@@ -151,28 +151,28 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
                         {
                             // VP9 with -b:v 0 runs in constant-quality mode, so the CRF alone sets
                             // quality.
-                            var lveCrfValue = MathExtensions.LerpRounded(63, 0, ExportProfile.Quality, MidpointRounding.ToEven);
+                            var crfValue = MathExtensions.LerpRounded(63, 0, ExportProfile.Quality, MidpointRounding.ToEven);
                             
                             ReportFirstPass();
                             // The first pass only writes encoder statistics, so output goes to the
                             // NUL device; -y lets ffmpeg overwrite without prompting.
-                            await RunFFMpeg($"{ffmpegArgsPreamble} -c:v vp9 -y -b:v 0 -crf {lveCrfValue} -pix_fmt yuv420p -pass 1 -f webm NUL");
+                            await RunFFMpeg($"{ffmpegArgsPreamble} -c:v vp9 -y -b:v 0 -crf {crfValue} -pix_fmt yuv420p -pass 1 -f webm NUL");
                             
                             ReportSecondPass();
-                            await RunFFMpeg($"{ffmpegArgsPreamble} -c:v vp9    -b:v 0 -crf {lveCrfValue} -pix_fmt yuv420p -pass 2 \"{outputFilePath}\"");
+                            await RunFFMpeg($"{ffmpegArgsPreamble} -c:v vp9    -b:v 0 -crf {crfValue} -pix_fmt yuv420p -pass 2 \"{outputFilePath}\"");
                             break;
                         }
                     case ExportVideoFormat.WEBM_VP8:
                         {
                             // VP8 treats -b:v 10M as a bitrate ceiling, and the CRF bottom is kept
                             // at 4 rather than 0.
-                            var highCrfValue = MathExtensions.LerpRounded(63, 4, ExportProfile.Quality, MidpointRounding.ToEven);
+                            var crfValue = MathExtensions.LerpRounded(63, 4, ExportProfile.Quality, MidpointRounding.ToEven);
                             
                             ReportFirstPass();
-                            await RunFFMpeg($"{ffmpegArgsPreamble} -c:v vp8 -y -b:v 10M -crf {highCrfValue} -pix_fmt yuv420p -pass 1 -f webm NUL");
+                            await RunFFMpeg($"{ffmpegArgsPreamble} -c:v vp8 -y -b:v 10M -crf {crfValue} -pix_fmt yuv420p -pass 1 -f webm NUL");
                             
                             ReportSecondPass();
-                            await RunFFMpeg($"{ffmpegArgsPreamble} -c:v vp8    -b:v 10M -crf {highCrfValue} -pix_fmt yuv420p -pass 2 \"{outputFilePath}\"");
+                            await RunFFMpeg($"{ffmpegArgsPreamble} -c:v vp8    -b:v 10M -crf {crfValue} -pix_fmt yuv420p -pass 2 \"{outputFilePath}\"");
                             break;
                         }
                     case ExportVideoFormat.MP4_H264:

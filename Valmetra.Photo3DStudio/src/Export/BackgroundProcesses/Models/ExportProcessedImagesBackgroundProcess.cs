@@ -114,9 +114,7 @@ namespace Valmetra.Photo3DStudio.Export.BackgroundProcesses.Models
 
                             // The format name is appended lower-cased after the dot, e.g. WebP
                             // gives ".webp".
-                            var extension = ".";
-
-                            var exportFileName = $@"{templatedName}{extension}{ExportProfile.ImageFormat.ToString().ToLower()}";
+                            var exportFileName = $@"{templatedName}.{ExportProfile.ImageFormat.ToString().ToLower()}";
 
                             var inputFileInfo = _projectsLocationProviderService.GetProjectFile(PhotoSet.Project.Location, originalFileName);
                             var outputFileInfo = _fileSystem.FileInfo.FromFileName(_fileSystem.Path.Combine(targetDir.FullName, exportFileName));

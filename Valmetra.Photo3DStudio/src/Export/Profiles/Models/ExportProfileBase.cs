@@ -105,8 +105,7 @@ namespace Valmetra.Photo3DStudio.Export.Profiles.Models
 
                 // Hash.FromAnonymousObject exposes the model's public properties by name, so the
                 // template refers to them as written, for example ProductCode.
-                var imageName = liquidTemplate.Render(DotLiquid.Hash.FromAnonymousObject(templateModel));
-                return imageName;
+                return liquidTemplate.Render(DotLiquid.Hash.FromAnonymousObject(templateModel));
             }
             catch (Exception)
             {

@@ -60,8 +60,7 @@ namespace Valmetra.Photo3DStudio.Export.Profiles.Models
             var liquidTemplate = Template.Parse(FrameNameTemplate);
             // Only members of templateModel that the Hash exposes can be used in the template;
             // unknown names render as empty text.
-            var frameName = liquidTemplate.Render(Hash.FromAnonymousObject(templateModel));
-            return frameName;
+            return liquidTemplate.Render(Hash.FromAnonymousObject(templateModel));
         }
     }
 }

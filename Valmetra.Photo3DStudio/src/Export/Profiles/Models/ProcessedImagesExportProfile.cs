@@ -84,8 +84,7 @@ namespace Valmetra.Photo3DStudio.Export.Profiles.Models
         public string GetFrameName(ExportFrameNameTemplateModel templateModel)
         {
             var liquidTemplate = Template.Parse(FrameNameTemplate);
-            var frameName = liquidTemplate.Render(Hash.FromAnonymousObject(templateModel));
-            return frameName;
+            return liquidTemplate.Render(Hash.FromAnonymousObject(templateModel));
         }
     }
 }

@@ -189,8 +189,7 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.Models
         {
             var a = outputLevel / 255.0 - inputLevel / 255.0; // 0-1
             var x = (value / 255.0 - inputLevel / 255.0) / a;
-            var y = lightness;
-            var gamma = Math.Log(x) / Math.Log(y);
+            var gamma = Math.Log(x) / Math.Log(lightness);
 
             return gamma > 10.0 ? 10.0 : gamma;
         }
@@ -202,8 +201,8 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.Models
         /// </summary>
         internal static (byte, byte) GetInputOutputValues(IReadOnlyList<float> histogram)
         {
-            byte i = 0;
-            byte o = byte.MaxValue;
+            byte inputLevel = 0;
+            byte outputLevel = byte.MaxValue;
 
             // left side
             if (Math.Abs(histogram[0]) < Threshold)
@@ -212,7 +211,7 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.Models
                 {
                     if (histogram[h] > Threshold)
                     {
-                        i = h;
+                        inputLevel = h;
                         break;
                     }
                 }
@@ -225,13 +224,13 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.Models
                 {
                     if (histogram[h] > Threshold)
                     {
-                        o = h;
+                        outputLevel = h;
                         break;
                     }
                 }
             }
 
-            return (i, o);
+            return (inputLevel, outputLevel);
         }
 
         public override IEnumerable<MatType> SupportedMatTypes { get; } = new[] { MatType.CV_8UC3 };

@@ -49,9 +49,9 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.Models
             var rect = src.Size() == OriginalImageSize ? CropRectAbsolute : new Rect(new Point(Math.Round(CropRectRelative.TopLeft.X * src.Width), Math.Round(CropRectRelative.TopLeft.Y * src.Height)), new Size(Math.Round(CropRectRelative.Width * src.Width), Math.Round(CropRectRelative.Height * src.Height)));
             // SubMat shares memory with src. CopyTo gives dst its own data before the view is
             // disposed.
-            using (var faceMat = src.SubMat(rect))
+            using (var croppedMat = src.SubMat(rect))
             {
-                faceMat.CopyTo(dst);
+                croppedMat.CopyTo(dst);
             }
         }
 

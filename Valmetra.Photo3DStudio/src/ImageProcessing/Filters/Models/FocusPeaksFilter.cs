@@ -12,7 +12,7 @@ public class FocusPeaksFilter : FilterBase
     {
         using var greyscale = new Mat();
         using var laplacian = new Mat();
-        var rgbSplitted = Cv2.Split(src);
+        var bgrChannels = Cv2.Split(src);
         Cv2.Laplacian(src, laplacian, src.Type());
         Cv2.ConvertScaleAbs(laplacian, laplacian);
         Cv2.CvtColor(laplacian, laplacian, ColorConversionCodes.BGR2GRAY);
@@ -24,17 +24,17 @@ public class FocusPeaksFilter : FilterBase
         {
             // Subtracting the edge strength from blue and green and adding it to red tints sharp
             // edges red; saturating arithmetic clamps each channel to 0..255.
-            Cv2.Subtract(rgbSplitted[0], laplacian, rgbSplitted[0]);
-            Cv2.Subtract(rgbSplitted[1], laplacian, rgbSplitted[1]);
-            Cv2.Add(rgbSplitted[2], laplacian, rgbSplitted[2]);
+            Cv2.Subtract(bgrChannels[0], laplacian, bgrChannels[0]);
+            Cv2.Subtract(bgrChannels[1], laplacian, bgrChannels[1]);
+            Cv2.Add(bgrChannels[2], laplacian, bgrChannels[2]);
 
-            Cv2.Merge(rgbSplitted, dst);
+            Cv2.Merge(bgrChannels, dst);
         }
         finally
         {
             // Cv2.Split allocates a new Mat per channel, so each one is disposed here even if the
             // subtract or merge throws.
-            foreach (var matrix in rgbSplitted)
+            foreach (var matrix in bgrChannels)
             {
                 matrix.Dispose();
             }

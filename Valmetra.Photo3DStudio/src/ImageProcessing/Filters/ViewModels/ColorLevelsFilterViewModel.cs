@@ -107,11 +107,11 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.ViewModels
         public void PickPixel(double relativeX, double relativeY)
         {
             var liveMat = this._filterEditorViewModel.CurrentLivePreviewMatSource;
-            var mouseX = Math.Min(Convert.ToInt32(liveMat.Width * relativeX), liveMat.Width - 1);
-            var mouseY = Math.Min(Convert.ToInt32(liveMat.Height * relativeY), liveMat.Height - 1);
+            var pixelX = Math.Min(Convert.ToInt32(liveMat.Width * relativeX), liveMat.Width - 1);
+            var pixelY = Math.Min(Convert.ToInt32(liveMat.Height * relativeY), liveMat.Height - 1);
             // The row comes first, and the pixel is BGR, so Item2 is red and both the swatch and
             // the model get R, G, B.
-            var color = liveMat.Get<OpenCvSharp.Vec3b>(mouseY, mouseX);
+            var color = liveMat.Get<OpenCvSharp.Vec3b>(pixelY, pixelX);
             this.GrayPointColor = new SolidColorBrush(System.Windows.Media.Color.FromRgb(color.Item2, color.Item1, color.Item0));
             this.Model.SetGrayPoint(color.Item2, color.Item1, color.Item0);
         }

@@ -298,7 +298,7 @@ namespace Valmetra.Photo3DStudio.ImageProcessing.Filters.ViewModels
         }
 
 
-        private void OnCroppingAdorderLoaded(object sender, System.Windows.RoutedEventArgs e)
+        private void OnCroppingAdornerLoaded(object sender, System.Windows.RoutedEventArgs e)
         {
             Left = _applicationConfigurationProvider.Configuration.Filter.CropLeft;
             Top = _applicationConfigurationProvider.Configuration.Filter.CropTop;
