@@ -510,17 +510,17 @@ namespace Valmetra.Photo3DStudio.CameraControl.EDSDK.Wrapper
             this.ThrowIfDisposed();
             var sw = new System.Diagnostics.Stopwatch();
             sw.Start();
-            uint property = 0;
+            uint value = 0;
             await _cameraDispatcher.InvokeAsync(() =>
             {
                 ReturnValueHandler.CheckReturnValue(
-                    CanonNative.EdsGetPropertyData(CameraPtr, (uint)propertyType, inParam, out property),
+                    CanonNative.EdsGetPropertyData(CameraPtr, (uint)propertyType, inParam, out value),
                     nameof(GetUInt32Setting));
             }).ConfigureAwait(false);
             Log.Information(
                 "Getting value of property {PropertyType} took {Ms}, value is {Value:x8}",
-                propertyType, sw.ElapsedMilliseconds, property);
-            return property;
+                propertyType, sw.ElapsedMilliseconds, value);
+            return value;
         }
 
         public event TypedEventHandler<IDisposableExtended> Disposed;

@@ -152,8 +152,8 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
                         {
                             while (!_cancellationTokenSource.IsCancellationRequested)
                             {
-                                var remoteEndpoint = await udpClient.ReceiveAsync(_cancellationTokenSource.Token);
-                                var announcement = Encoding.ASCII.GetString(remoteEndpoint.Buffer);
+                                var receiveResult = await udpClient.ReceiveAsync(_cancellationTokenSource.Token);
+                                var announcement = Encoding.ASCII.GetString(receiveResult.Buffer);
                                 // Datagrams whose payload is not exactly this ASCII text are
                                 // ignored, so other broadcast traffic on the port is skipped.
                                 if (announcement != "ValmetraWiFiTurntable")
@@ -162,11 +162,11 @@ namespace Valmetra.Photo3DStudio.DeviceDiscovery.Services
                                 }
 
                                 Log.Information("Detected turntable UDP announcement packet on endpoint {0}",
-                                                remoteEndpoint.RemoteEndPoint);
+                                                receiveResult.RemoteEndPoint);
                                 // Only the most recent announcing endpoint is kept. Its address is
                                 // used on the next turntable search, and the announcement's source
                                 // port is ignored in favour of TCP port 4242.
-                                _detectedTurntableEndpoint = remoteEndpoint.RemoteEndPoint;
+                                _detectedTurntableEndpoint = receiveResult.RemoteEndPoint;
                             }
                         }
                     }

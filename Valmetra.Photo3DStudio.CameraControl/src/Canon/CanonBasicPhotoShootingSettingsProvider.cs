@@ -46,8 +46,8 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
             // The camera reports raw indexes; values whose text maps to "unknown" are dropped, so
             // a list can be shorter than what the camera offered, or empty.
             AvailableShutterSpeedValues = availableShutterSpeedValues.GetIndexes().Select(CanonShutterSpeedCameraPropertyValue.GetCameraPropertyValue).Where(tv => tv.ToString() != "unknown").ToArray();
-            AvailableApertureValues = availableApertureValues.GetIndexes().Select(CanonApertureCameraPropertyValue.GetCameraPropertyValue).Where(tv => tv.ToString() != "unknown").ToArray();
-            AvailableIsoValues = availableIsoValues.GetIndexes().Select(CanonIsoCameraPropertyValue.GetCameraPropertyValue).Where(tv => tv.ToString() != "unknown").ToArray();
+            AvailableApertureValues = availableApertureValues.GetIndexes().Select(CanonApertureCameraPropertyValue.GetCameraPropertyValue).Where(av => av.ToString() != "unknown").ToArray();
+            AvailableIsoValues = availableIsoValues.GetIndexes().Select(CanonIsoCameraPropertyValue.GetCameraPropertyValue).Where(iso => iso.ToString() != "unknown").ToArray();
         }
 
         /// <summary>

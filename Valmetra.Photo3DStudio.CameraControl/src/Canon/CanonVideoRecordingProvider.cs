@@ -88,8 +88,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
             await Camera.StopRecordingVideo().ConfigureAwait(false);
             // Waits until CameraOnDownloadReady signals the downloaded video; the command is
             // ensured above before recording stops.
-            var video = await _activeCommand!.WaitFinishAsync().ConfigureAwait(false);
-            return video;
+            return await _activeCommand!.WaitFinishAsync().ConfigureAwait(false);
         }
 
         private async Task CameraOnPropertyChanged(CanonCameraLowLevelApi sender, CanonNativeEnums.PropertyType propertyType)

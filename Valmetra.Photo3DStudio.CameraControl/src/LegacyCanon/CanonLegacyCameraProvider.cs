@@ -115,14 +115,14 @@ namespace Valmetra.Photo3DStudio.CameraControl.LegacyCanon
             cameraController.CameraApi.Dispose();
         }
 
-        private void ErrorHandlerOnNonSevereErrorHappened(object sender, ErrorCode ex)
+        private void ErrorHandlerOnNonSevereErrorHappened(object sender, ErrorCode errorCode)
         {
             if (!(sender is Camera senderCamera))
             {
                 throw new ArgumentException("Expected sender to be EDSDK Camera");
             }
 
-            Log.Error("Non-severe error {ErrorCode} occured on camera {Camera}, disposing", ex, senderCamera.DeviceName);
+            Log.Error("Non-severe error {ErrorCode} occured on camera {Camera}, disposing", errorCode, senderCamera.DeviceName);
 
             Models.CameraController? cameraController = _cameras.FirstOrDefault(controller => controller.CameraApi.CameraIdentifier == senderCamera.ID.ToString());
 

@@ -153,10 +153,10 @@ internal class CanonLegacyPhotoShootingProvider : CanonLegacyCameraApiComponentB
 
     public Task SetImageSetFormat(ICameraImageSetFormat format)
     {
-        if (format is CanonLegacyCameraImageSetFormat cn)
+        if (format is CanonLegacyCameraImageSetFormat canonFormat)
         {
             // The setting value is the numeric ImageQuality of the format.
-            var imageQuality = (int)cn.ImageQuality;
+            var imageQuality = (int)canonFormat.ImageQuality;
 
             return Camera.SetSettingAsync(PropertyID.ImageQuality, imageQuality);
         }
@@ -170,11 +170,11 @@ internal class CanonLegacyPhotoShootingProvider : CanonLegacyCameraApiComponentB
 
     public async Task<ICameraImageSetFormat> GetImageSetFormat()
     {
-        var imageFormat = await Camera.GetInt32SettingAsync(PropertyID.ImageQuality).ConfigureAwait(false);
+        var imageQuality = await Camera.GetInt32SettingAsync(PropertyID.ImageQuality).ConfigureAwait(false);
         
         // The raw setting is cast to ImageQuality unchecked, so a value outside the enum still
         // reaches GetFormat.
-        return CanonLegacyCameraImageSetFormat.GetFormat((ImageQuality)imageFormat);
+        return CanonLegacyCameraImageSetFormat.GetFormat((ImageQuality)imageQuality);
     }
 
     /// <summary>

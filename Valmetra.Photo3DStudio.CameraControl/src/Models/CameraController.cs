@@ -153,8 +153,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Models
             try
             {
                 var photoShootingProvider = CameraApi.GetComponent<IPhotoShootingProvider>();
-                var result = await photoShootingProvider.ShootPhotos();
-                return result;
+                return await photoShootingProvider.ShootPhotos();
             }
             finally
             {

@@ -21,7 +21,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Nikon
         public NikonCameraProvider()
         {
             _cameras = new ConcurrentDictionary<string, CameraController>();
-            var currenDir = Directory.GetCurrentDirectory();
+            var previousDirectory = Directory.GetCurrentDirectory();
             // The current directory is switched because each module is opened by file name only,
             // relative to this folder. It is restored after loading.
             Directory.SetCurrentDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\NikonLibs"));
@@ -46,7 +46,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Nikon
             _managers = managers;
             // Not reached if enumerating the folder itself throws, in which case the process stays
             // in the libraries folder.
-            Directory.SetCurrentDirectory(currenDir);
+            Directory.SetCurrentDirectory(previousDirectory);
         }
 
         public event TypedEventHandler<NikonCameraProvider,CameraController> CameraAdded;

@@ -40,7 +40,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Nikon
 
         public async Task InitializeAvailableImageSetFormats()
         {
-            var enumerable = await Camera.GetEnumAsync(eNkMAIDCapability.kNkMAIDCapability_CompressionLevel)
+            await Camera.GetEnumAsync(eNkMAIDCapability.kNkMAIDCapability_CompressionLevel)
                 .ConfigureAwait(false);
             var nikEnum = Camera.GetEnum(eNkMAIDCapability.kNkMAIDCapability_CompressionLevel);
             for (int i = 0; i < nikEnum.Length; i++)
@@ -191,21 +191,21 @@ namespace Valmetra.Photo3DStudio.CameraControl.Nikon
 
             // Convert to result
             var stream = new MemoryStream(image.Buffer);
-            IImageFormat ifmt;
+            IImageFormat imageFormat;
             if (image.Type != NikonImageType.Raw)
             {
                 // Non-raw output is typed from the current format name. A name containing "tiff"
                 // means TIFF, anything else means JPEG.
-                ifmt = _currentImageSetFormat.ValueName.ToLowerInvariant().Contains("tiff")
+                imageFormat = _currentImageSetFormat.ValueName.ToLowerInvariant().Contains("tiff")
                     ? GeneralImageFormat.Tiff
                     : GeneralImageFormat.Jpeg;
             }
             else
             {
-                ifmt = RawImageFormat.Nikon;
+                imageFormat = RawImageFormat.Nikon;
             }
             _activeCommand.ImageNameFromCamera = "NIKON_NOT_SUPPORTED";
-            _activeCommand.AddCameraImage(new CameraImage(stream, ifmt));
+            _activeCommand.AddCameraImage(new CameraImage(stream, imageFormat));
         }
 
         private void CameraOnCaptureComplete(NikonDevice sender, int data)

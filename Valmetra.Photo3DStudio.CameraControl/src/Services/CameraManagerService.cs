@@ -113,7 +113,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Services
         {
             // The event hands over the interface; only CameraControllers subscribe, so the cast
             // holds.
-            var cameraController = (CameraController)(object)sender;
+            var cameraController = (CameraController)sender;
             _cameras.RemoveKey(cameraController);
 
             // While the Nikon provider is disposing a camera itself, skip the reload so it does
