@@ -151,24 +151,24 @@ namespace Valmetra.Photo3DStudio.Services
             {
                 // The camera that currently holds the target id; it trades places with the given
                 // camera.
-                string cameraId = ActiveSortedCameraIds[newOrderingId];
+                string otherCameraId = ActiveSortedCameraIds[newOrderingId];
 
                 // Swap cameras using same orderings
-                int oldOrderingId = AllSortedCameraIds.IndexOf(camera.CameraIdentifier);
-                int newOrderingIdForCamera = AllSortedCameraIds.IndexOf(cameraId);
+                int cameraIndex = AllSortedCameraIds.IndexOf(camera.CameraIdentifier);
+                int otherCameraIndex = AllSortedCameraIds.IndexOf(otherCameraId);
 
                 // These assertions throw if either camera is not in the full list.
-                oldOrderingId.Should().BeGreaterOrEqualTo(0);
-                newOrderingIdForCamera.Should().BeGreaterOrEqualTo(0);
+                cameraIndex.Should().BeGreaterOrEqualTo(0);
+                otherCameraIndex.Should().BeGreaterOrEqualTo(0);
                 
                 Log.Information(
                     "Changing ordering id of camera {CameraId} from {OldOrderingId} to {NewOrderingId}",
                     camera.CameraIdentifier,
-                    oldOrderingId,
-                    newOrderingIdForCamera);
+                    cameraIndex,
+                    otherCameraIndex);
 
-                (AllSortedCameraIds[oldOrderingId], AllSortedCameraIds[newOrderingIdForCamera]) = (
-                    AllSortedCameraIds[newOrderingIdForCamera], AllSortedCameraIds[oldOrderingId]);
+                (AllSortedCameraIds[cameraIndex], AllSortedCameraIds[otherCameraIndex]) = (
+                    AllSortedCameraIds[otherCameraIndex], AllSortedCameraIds[cameraIndex]);
 
                 RegenerateSorting();
             }

@@ -12,7 +12,7 @@ namespace Valmetra.Photo3DStudio.Services
 {
     internal class FileNamesParserService : IFileNamesParserService
     {
-        private readonly Regex _re = new Regex(@"\d+", RegexOptions.Compiled);
+        private readonly Regex _numbersRegex = new Regex(@"\d+", RegexOptions.Compiled);
         private readonly IFileSystem _fileSystem;
         private readonly IApplicationConfigurationProviderService _applicationConfigurationProviderService;
 
@@ -125,7 +125,7 @@ namespace Valmetra.Photo3DStudio.Services
             // Groups files by how many digit runs their names contain; the grid is built only when
             // every name has the same count.
             List<IGrouping<int, string>> numbersNumberGroup =
-                        filePaths.GroupBy(path => _re.Matches(Path.GetFileName(path)).Count).ToList();
+                        filePaths.GroupBy(path => _numbersRegex.Matches(Path.GetFileName(path)).Count).ToList();
             
             if (numbersNumberGroup.Count > 1)
             {
@@ -150,7 +150,7 @@ namespace Valmetra.Photo3DStudio.Services
             List<Tuple<int, int, string>> numbersTuplesList = new List<Tuple<int, int, string>>();
             foreach (string file in filePaths)
             {
-                MatchCollection numbersMatches = _re.Matches(Path.GetFileName(file));
+                MatchCollection numbersMatches = _numbersRegex.Matches(Path.GetFileName(file));
                 // Only the last two numbers count, e.g. "set2_cam3_05.jpg" gives row 3 and column
                 // 5.
                 int row = int.Parse(numbersMatches[numbersMatches.Count - 2].Value);
@@ -186,7 +186,7 @@ namespace Valmetra.Photo3DStudio.Services
                 }
             }
 
-            bool rowsArraysLengthIsBigger = false;
+            bool isRowsSequenceShorter = false;
             int[] rowsIndexes;
             int[] colsIndexes;
             // The shorter dimension becomes the grid rows, so the result is never taller than it
@@ -200,7 +200,7 @@ namespace Valmetra.Photo3DStudio.Services
             {
                 rowsIndexes = rowsNumberSequence;
                 colsIndexes = columnsNumberSequence;
-                rowsArraysLengthIsBigger = true;
+                isRowsSequenceShorter = true;
             }
 
             Array.Sort(rowsIndexes);
@@ -211,7 +211,7 @@ namespace Valmetra.Photo3DStudio.Services
             {
                 for (var j = 0; j < colsIndexes.Length; j++)
                 {
-                    groupedFiles[i, j] = rowsArraysLengthIsBigger
+                    groupedFiles[i, j] = isRowsSequenceShorter
                         ? numbersTuplesList.Find(tuple => tuple.Item1 == rowsIndexes[i] && tuple.Item2 == colsIndexes[j])
                             .Item3
                         : numbersTuplesList.Find(tuple => tuple.Item2 == rowsIndexes[i] && tuple.Item1 == colsIndexes[j])
@@ -245,7 +245,7 @@ namespace Valmetra.Photo3DStudio.Services
             List<Tuple<int, string>> numbersTuplesList = new List<Tuple<int, string>>();
             foreach (string file in fileNames)
             {
-                MatchCollection numbersMatches = _re.Matches(Path.GetFileName(file));
+                MatchCollection numbersMatches = _numbersRegex.Matches(Path.GetFileName(file));
                 int row = firstIsConstant ? int.Parse(numbersMatches[numbersMatches.Count - 1].Value) : int.Parse(numbersMatches[numbersMatches.Count - 2].Value);
                 
                 numbersTuplesList.Add(Tuple.Create(row, file));

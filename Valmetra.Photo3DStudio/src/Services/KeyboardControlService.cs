@@ -274,7 +274,7 @@ namespace Valmetra.Photo3DStudio.Services
             // model, a PhotoSetViewModel. A null project, a different project type, or zero or
             // several view models throws here.
             var project = (Project)_projectManager.ActiveProject!;
-            var photoSet =
+            var photoSetViewModel =
                 _viewModelManager
                     .GetViewModelsOfModel(project.ProjectContent)
                     .Cast<PhotoSetViewModel>()
@@ -286,16 +286,16 @@ namespace Valmetra.Photo3DStudio.Services
                 // The key is reported as handled even when there is no next frame, so it never
                 // reaches other controls while the editor is open.
                 case Key.Right:
-                    if (photoSet.SelectNextFrame.CanExecute())
+                    if (photoSetViewModel.SelectNextFrame.CanExecute())
                     {
-                        photoSet.SelectNextFrame.Execute();
+                        photoSetViewModel.SelectNextFrame.Execute();
                     }
 
                     return true;
                 case Key.Left:
-                    if (photoSet.SelectPreviousFrame.CanExecute())
+                    if (photoSetViewModel.SelectPreviousFrame.CanExecute())
                     {
-                        photoSet.SelectPreviousFrame.Execute();
+                        photoSetViewModel.SelectPreviousFrame.Execute();
                     }
 
                     return true;

@@ -102,8 +102,8 @@ namespace Valmetra.Photo3DStudio.Services
             // queue. A failed update never leaves the task field set.
             try
             {
-                var lcp = _devices.TurnTableApi?.GetComponent<ILightControlProvider>();
-                if (lcp is null)
+                var lightControlProvider = _devices.TurnTableApi?.GetComponent<ILightControlProvider>();
+                if (lightControlProvider is null)
                 {
                     Log.Error("Unable to get ILightControlProvider component while executing {ServiceName} brightness update runner",
                         nameof(LightsControlService));
@@ -115,7 +115,7 @@ namespace Valmetra.Photo3DStudio.Services
                     byte converted = Convert.ToByte(brightness * 255);
                     // A channel number sets one lamp, and All sets the shared brightness of all
                     // lamps.
-                    await channel.Match(i => lcp.SetLampBrightness(i, converted), all => lcp.SetCommonBrightness(converted))
+                    await channel.Match(i => lightControlProvider.SetLampBrightness(i, converted), all => lightControlProvider.SetCommonBrightness(converted))
                         .ConfigureAwait(false);
                 }
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -321,13 +320,13 @@ namespace Valmetra.Photo3DStudio.Services
                     .Select(file => file.Name)
                     .ToArray();
 
-                var stringEnumerable = _projectsLocationProviderService
+                var existingFileNames = _projectsLocationProviderService
                     .GetProjectDataDirectory(project.Location)
                     .EnumerateFiles()
                     .Select(file => file.Name);
                 // Except compares names exactly and case-sensitively, so a name differing only in
                 // case from a kept file is deleted.
-                foreach (var file in stringEnumerable   
+                foreach (var file in existingFileNames   
                     .Except(filesLeftPostCleaning))
                 {
                     // A failed deletion is logged and skipped so one locked file does not stop
@@ -459,9 +458,8 @@ namespace Valmetra.Photo3DStudio.Services
 
             // With a null format the name ends in a bare dot, but such a name is never used
             // because no file is created for it.
-            var img = imageId.ToString(CultureInfo.InvariantCulture);
-            var originalFileName = img + "." + originalImageFormat?.Extension;
-            var rawFileName = img + "." + rawImageFormat?.Extension;
+            var originalFileName = imageId + "." + originalImageFormat?.Extension;
+            var rawFileName = imageId + "." + rawImageFormat?.Extension;
             
             var originalFile = originalImageFormat == null ? null : GetFile(originalFileName);
             var rawFile = rawImageFormat == null ? null : GetFile(rawFileName);

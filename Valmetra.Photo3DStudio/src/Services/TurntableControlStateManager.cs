@@ -426,13 +426,13 @@ internal class TurntableControlStateManager : ITurntableControlStateManager
     /// and the turntable API is disposed, since the awaited trigger will then never come and the
     /// state would otherwise stay stuck.
     /// </summary>
-    private void FireAndForgetTaskExceptionHandlerWrapper(Task action, [System.Runtime.CompilerServices.CallerMemberName] string callerName = "")
+    private void FireAndForgetTaskExceptionHandlerWrapper(Task task, [System.Runtime.CompilerServices.CallerMemberName] string callerName = "")
     {
         async Task TaskExceptionHandler()
         {
             try
             {
-                await action;
+                await task;
             }
             catch (Exception exception)
             {

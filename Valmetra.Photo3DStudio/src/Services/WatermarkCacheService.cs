@@ -31,20 +31,16 @@ namespace Valmetra.Photo3DStudio.Services
         {
             // The factory may run more than once for the same path under contention, but it only
             // builds a lazy wrapper, so the file is read at most once per stored entry.
-            var result = _entries.GetOrAdd(path, k =>
+            return _entries.GetOrAdd(path, k =>
             {
                 return CreateValue(path);
             });
-
-            return result;
         }
 
         private WatermarkImageCacheEntry CreateValue(string path)
         {
-            var watermark = new WatermarkImageCacheEntry(
+            return new WatermarkImageCacheEntry(
                 new Lazy<OpenCvSharp.Mat>(() => LoadMat(path), LazyThreadSafetyMode.PublicationOnly));
-
-            return watermark;
         }
 
         private OpenCvSharp.Mat LoadMat(string path)

@@ -125,10 +125,9 @@ namespace Valmetra.Photo3DStudio.Core.Commands
         /// <inheritdoc />
         protected override async Task ExecuteAsync(object? parameter)
         {
-            var openFileService = _openFileService;
             // Formats are split on bare commas, so any spaces in the configured list become part
             // of the extensions.
-            var openFileDialogResult = await openFileService.DetermineFileAsync(new DetermineOpenFileContext() 
+            var openFileDialogResult = await _openFileService.DetermineFileAsync(new DetermineOpenFileContext() 
                     { AllowMultiSelect = true, Filter = GetOpenFileDialogString(_applicationConfigurationProviderService.Configuration.CommaSeparatedVideoAndImageFormats.Split(new[] { ',' }))}).ConfigureAwait(false);
             if (openFileDialogResult.Result && openFileDialogResult.FileNames?.Length > 0)
             {
@@ -190,13 +189,13 @@ namespace Valmetra.Photo3DStudio.Core.Commands
 
                     // The remaining results are grouped by folder, with one multi-row photo set
                     // per directory.
-                    var multiRowPhotoSetsViewModels = fileNamesParsingResults
+                    var multiRowPhotoSets = fileNamesParsingResults
                         .Except(timeIntervalFileNamesParsingResultGroups)
                         .GroupBy(x => x.Directory!.FullName)
                         .ToArray();
 
                     IFileInfo[,] matrix = ImportProjectHelper.BuildMatrix(timeIntervalFileNamesParsingResultGroups);
-                    var projectInfo = new ProjectInfo(matrix, multiRowPhotoSetsViewModels);
+                    var projectInfo = new ProjectInfo(matrix, multiRowPhotoSets);
                     await _projectFactoryService.InitializeExistingPhotoSetFilesProjectFromStructureAsync(projectInfo).ConfigureAwait(false);
                 }
             }

@@ -74,10 +74,8 @@ namespace Valmetra.Photo3DStudio.Core.Commands
 
                 if (image is null)
                 {
-                    var projectManager = _projectManager;
-                    var project = (Project)projectManager.ActiveProject;
-                    var viewModelManager = _viewModelManager;
-                    var viewModels = viewModelManager.GetViewModelsOfModel(project.ProjectContent).Cast<PhotoSetViewModel>();
+                    var project = (Project)_projectManager.ActiveProject;
+                    var viewModels = _viewModelManager.GetViewModelsOfModel(project.ProjectContent).Cast<PhotoSetViewModel>();
 
                     image = viewModels.Single().SelectedImage;
                 }

@@ -73,10 +73,10 @@ namespace Valmetra.Photo3DStudio.Core.Commands
             if (cameras == null) return false;
             // An empty camera list does not block the command, so a session can run with the
             // turntable alone; a turntable is always required.
-            var hasCameras = cameras.Length == 0 || cameras.All(c => c.CanEnterPhotoShootingState());
+            var camerasCanEnterShooting = cameras.Length == 0 || cameras.All(c => c.CanEnterPhotoShootingState());
             var hasTurntable = _tableControl?.CanEnterPhotoShootingState() ?? false;
 
-            return isPhotoSetProject && hasTurntable && hasCameras;
+            return isPhotoSetProject && hasTurntable && camerasCanEnterShooting;
         }
 
         protected override async Task ExecuteAsync(object parameter)

@@ -209,8 +209,7 @@ public class CompositeCameraShutter : IDisposable
             return null;
         }
 
-        var commands = results.Select(r => r.command!).ToArray();
-        return commands;
+        return results.Select(r => r.command!).ToArray();
     }
 
     public async Task<CameraImageSet[]> WaitFinishAsync()

@@ -176,11 +176,11 @@ namespace Valmetra.Photo3DStudio.Core.Models
                         PhotoShootingSteps = _photoShootingSteps,
                         PhotosCount = _photosCountX
                     });
-                    var accelerationOffset = await rotationProvider.GetSteps(3).ConfigureAwait(false);
+                    var overrunSteps = await rotationProvider.GetSteps(3).ConfigureAwait(false);
                     // Rotates through the back-off, up to the first photo position, the whole arc and a few more steps, so the
                     // table is still moving at constant speed when it passes the last photo
                     // position.
-                    await RotateStepsWithSettings(offsetPositionSteps + firstPhotoPositionSteps + _photoShootingSteps + accelerationOffset).ConfigureAwait(false);
+                    await RotateStepsWithSettings(offsetPositionSteps + firstPhotoPositionSteps + _photoShootingSteps + overrunSteps).ConfigureAwait(false);
 
                     await Finish().ConfigureAwait(false);
                     // Exits the turntable state on success; the finally block only exits again if
@@ -303,9 +303,7 @@ namespace Valmetra.Photo3DStudio.Core.Models
 
             // SingleOrDefault throws if several cameras are present, which the reload handler logs
             // and ignores.
-            var camera = _cameraManagerService.Cameras.Items.SingleOrDefault();
-
-            _cameraController = camera;
+            _cameraController = _cameraManagerService.Cameras.Items.SingleOrDefault();
             if (_cameraController != null)
             {
                 await _cameraController.EnterPhotoShootingStateAsync().ConfigureAwait(false);

@@ -457,18 +457,18 @@ namespace Valmetra.Photo3DStudio.Core.Models
                     // For a multi-row shoot each camera image set must hold exactly one image.
                     // Otherwise extra sets would be imported with row indices beyond the current
                     // row.
-                    var cameraImageSet = await _cameraShutter!.WaitFinishAsync().ConfigureAwait(false);
+                    var cameraImageSets = await _cameraShutter!.WaitFinishAsync().ConfigureAwait(false);
                     if (_parameters!.RowsCount > 1)
                     {
                         // we have single image per image set
-                        cameraImageSet.Length.Should().Be(1);
+                        cameraImageSets.Length.Should().Be(1);
                     }
 
                     // Image sets after the first are imported with a row index offset by their
                     // position in the array. Empty sets are skipped.
-                    for (var imageSetI = 0; imageSetI < cameraImageSet.Length; imageSetI++)
+                    for (var imageSetIndex = 0; imageSetIndex < cameraImageSets.Length; imageSetIndex++)
                     {
-                        var set = cameraImageSet[imageSetI];
+                        var set = cameraImageSets[imageSetIndex];
                         if (set.Images.Count > 0)
                         {
                             // Import tasks are not awaited here, so the next frame can start while
@@ -478,7 +478,7 @@ namespace Valmetra.Photo3DStudio.Core.Models
                                 PhotoSet,
                                 // NoRotationFramesTakenCount should be included so row alignment is kept
                                 _data!.FramesTakenCount + _data.NoRotationFramesTakenCount,
-                                _data.RowIndex + imageSetI,
+                                _data.RowIndex + imageSetIndex,
                                 _data.LastFrameTurntablePosition,
                                 _data.CranePositionDegrees,
                                 false,
@@ -721,9 +721,9 @@ namespace Valmetra.Photo3DStudio.Core.Models
         {
             // Only CannotFocus is retried. An unknown error shows a message and stops at once.
             // Either way the row continues to shoot, since failures here are only reported.
-            const int _defaultRetriesCount = 3;
+            const int maxAfAttempts = 3;
 
-            for (var i = 0; i < _defaultRetriesCount; i++)
+            for (var i = 0; i < maxAfAttempts; i++)
             {
                 var result = await TriggerAf().ConfigureAwait(false);
                 switch (result)

@@ -203,10 +203,10 @@ namespace Valmetra.Photo3DStudio.Core.ViewModels
                 if (profile.ProjectContentType != ActiveProject.ProjectContent.GetType())
                     continue;
 
-                string s = profileFile.Name;
-                _availableSettingsProfilesDictionary.Add(s, new ProjectSettingsProfileEntry(profile, profileFile));
+                string profileName = profileFile.Name;
+                _availableSettingsProfilesDictionary.Add(profileName, new ProjectSettingsProfileEntry(profile, profileFile));
 
-                AvailableProfileNames.Add(s);
+                AvailableProfileNames.Add(profileName);
             }
 
             // The default entry is always first, so after every refresh the selection resets to

@@ -403,11 +403,11 @@ namespace Valmetra.Photo3DStudio.Core.ViewModels
                     break;
                 case TurntableControlState.Connected:
                 case TurntableControlState.Ready:
-                    var turntableApi = _devicesManagerService.TurnTableApi
-                                                             .GetComponent<IVersionInfoProvider>();
+                    var versionInfoProvider = _devicesManagerService.TurnTableApi
+                                                                    .GetComponent<IVersionInfoProvider>();
                     // This blocks on .Result inside an event handler until the device returns its
                     // version info.
-                    var versionInfo = turntableApi.GetVersionInfo().Result;
+                    var versionInfo = versionInfoProvider.GetVersionInfo().Result;
                     TurntableStatus = _languageService.GetString("is ready");
                     TurntableStatusBrush = OkBrush;
                     var sb = new StringBuilder(256);

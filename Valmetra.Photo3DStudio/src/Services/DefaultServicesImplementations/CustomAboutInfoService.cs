@@ -12,7 +12,7 @@ namespace Valmetra.Photo3DStudio.Services.DefaultServicesImplementations
         public AboutInfo GetAboutInfo()
         {
             // The arguments are positional, so their order must follow the AboutInfo constructor.
-            var result = new AboutInfo(
+            return new AboutInfo(
                 new Uri("pack://application:,,,/Resources/Images/CompanyLogo.png", UriKind.RelativeOrAbsolute),
                 null,
                 null,
@@ -29,8 +29,6 @@ namespace Valmetra.Photo3DStudio.Services.DefaultServicesImplementations
                 "Photo3D Studio 2 Light",
                 "Photo3D Studio 2 Light",
                 null);
-
-            return result;
         }
     }
 }

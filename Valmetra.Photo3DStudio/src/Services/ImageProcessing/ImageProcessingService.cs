@@ -71,19 +71,19 @@ namespace Valmetra.Photo3DStudio.Services.ImageProcessing
       {
          if (_activeFilter != null)
          {
-            var alreadyFinishedTask = _activeFilter.WaitFilterFinished();
+            var previousFilterFinishedTask = _activeFilter.WaitFilterFinished();
             RequestFilterClosing(false);
-            var currentFilterEditorProcess =
+            var regeneratePreviewsProcess =
                _backgroundProcessManagerService
                   .BackgroundProcesses
                   .OfType<RegeneratePreviewsBackgroundProcess>()
                   .FirstOrDefault();
-            if (currentFilterEditorProcess != null)
+            if (regeneratePreviewsProcess != null)
             {
-               await currentFilterEditorProcess.CancelAsync().ConfigureAwait(false);
+               await regeneratePreviewsProcess.CancelAsync().ConfigureAwait(false);
             }
 
-            await alreadyFinishedTask.ConfigureAwait(false);
+            await previousFilterFinishedTask.ConfigureAwait(false);
          }
       }
 

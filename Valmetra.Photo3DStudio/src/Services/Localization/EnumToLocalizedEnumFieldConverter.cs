@@ -22,9 +22,7 @@ namespace Valmetra.Photo3DStudio.Services.Localization
 
             var localizedEnumValues = EnumLocalization.GetLocalizedEnumFields(value.GetType());
 
-            var result = localizedEnumValues.First(lef => Equals(lef.Value, value));
-
-            return result;
+            return localizedEnumValues.First(lef => Equals(lef.Value, value));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -85,8 +85,7 @@ namespace Valmetra.Photo3DStudio.Services.Localization
                 // The catalog domain is Photo3DStudio, read relative to the working directory. A
                 // load failure is logged and rethrown, so the culture change fails partway after
                 // the wrapped service was already updated.
-                var catalog = new Catalog("Photo3DStudio", "./Resources/Localization", cultureInfo);
-                return catalog;
+                return new Catalog("Photo3DStudio", "./Resources/Localization", cultureInfo);
             }
             catch (Exception ex)
             {

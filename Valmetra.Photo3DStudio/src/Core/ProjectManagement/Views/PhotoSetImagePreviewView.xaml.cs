@@ -49,8 +49,7 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Views
             }
 
             var previewManagerService = this.GetDependencyResolver().Resolve<IPhotoSetPreviewManagerService>();
-            var cacheEntry = previewManagerService.GetPreview(photoSetImage);
-            _cacheEntry = cacheEntry;
+            _cacheEntry = previewManagerService.GetPreview(photoSetImage);
             try
             {
                 // Blocks the UI thread until the bitmap is loaded. A failed load is logged and

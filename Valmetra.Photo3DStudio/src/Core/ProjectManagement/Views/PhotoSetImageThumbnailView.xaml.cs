@@ -22,11 +22,11 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Views
         {
             DataContextChanged += (sender, args) => OnDataContextChanged();
             Unloaded += OnUnloaded;
-            _cmd = this.GetDependencyResolver().Resolve<ICommandManager>().GetCommand("PhotoSetActions.DeleteFrame");
+            _deleteFrameCommand = this.GetDependencyResolver().Resolve<ICommandManager>().GetCommand("PhotoSetActions.DeleteFrame");
         }
 
         private WpfImageCacheEntryBase<Image> _cacheEntry;
-        private readonly System.Windows.Input.ICommand _cmd;
+        private readonly System.Windows.Input.ICommand _deleteFrameCommand;
 
         private void OnDataContextChanged()
         {
@@ -57,7 +57,7 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Views
                             Content = "x",
                             HorizontalAlignment = HorizontalAlignment.Right,
                             VerticalAlignment = VerticalAlignment.Top,
-                            Command = _cmd,
+                            Command = _deleteFrameCommand,
                             CommandParameter = cacheEntry.PhotoSetImage
                         };
                         var grid = new Grid();

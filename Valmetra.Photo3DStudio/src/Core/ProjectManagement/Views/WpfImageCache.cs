@@ -35,26 +35,26 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Views
         /// The bitmap is read on a worker thread, but the Image control is created on the
         /// dispatcher because WPF controls belong to the thread that made them.
         /// </summary>
-        private Task<Image> LoadImage(PhotoSetImage key)
+        private Task<Image> LoadImage(PhotoSetImage image)
         {
             return Task.Run(async () =>
             {
                 try
                 {
-                    var img = LoadBitmap(key);
+                    var bitmap = LoadBitmap(image);
                     Image control = null;
                     await Application.Current.Dispatcher.InvokeAsync(() =>
                     {
                         control = new Image
                         {
-                            Source = img
+                            Source = bitmap
                         };
                     }, DispatcherPriority.Background);
                     return control;
                 }
                 catch (Exception e)
                 {
-                    Log.Error(e, "Error during loading of image with key {Key}", GetKey(key));
+                    Log.Error(e, "Error during loading of image with key {Key}", GetKey(image));
                     // A failed load resolves to null rather than faulting the task.
                     return null;
                 }

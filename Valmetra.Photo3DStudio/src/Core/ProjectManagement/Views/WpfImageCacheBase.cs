@@ -70,9 +70,9 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.Views
             return entry;
         }
 
-        public void InvalidateEntry(PhotoSetImage key)
+        public void InvalidateEntry(PhotoSetImage image)
         {
-            InvalidateEntry(GetKey(key));
+            InvalidateEntry(GetKey(image));
         }
 
         public void InvalidateEntry(string key)

@@ -45,12 +45,12 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.ViewMode
         {
             // Profiles export one after another; each export is awaited before the next starts, so
             // a failure stops the remaining profiles.
-            foreach (var ep in ExportProfiles)
+            foreach (var exportProfile in ExportProfiles)
             {
                 // The active project is re-read for each profile. It is null when no project is
                 // open or when the active project is not this Project type.
-                var p = _projectManager.ActiveProject as Project;
-                await _exportBackgroundProcessRunnerService.RunExport(p, ep).ConfigureAwait(false);
+                var activeProject = _projectManager.ActiveProject as Project;
+                await _exportBackgroundProcessRunnerService.RunExport(activeProject, exportProfile).ConfigureAwait(false);
             }
         }
     }

@@ -92,16 +92,16 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.ViewMode
             {
                 // Null when there is no turntable API or the device exposes no rotation component;
                 // the display then shows zero.
-                var maybeRotationAction = (Api as IComponentBasedDeviceApi)?.GetComponent<IRotationProvider>();
-                if (maybeRotationAction == null)
+                var rotationProvider = (Api as IComponentBasedDeviceApi)?.GetComponent<IRotationProvider>();
+                if (rotationProvider == null)
                 {
                     return 0.ToString();
                 }
 
                 // Blocks on the device calls because a property getter cannot await. This runs on
                 // every refresh of the displayed value.
-                var minSpeed = maybeRotationAction.GetInitialSpeed().Result;
-                var maxSpeed = maybeRotationAction.GetMaxAllowedSpeed().Result;
+                var minSpeed = rotationProvider.GetInitialSpeed().Result;
+                var maxSpeed = rotationProvider.GetMaxAllowedSpeed().Result;
 
                 // The relative value is a fraction that maps onto the device's speed range. For
                 // example, min 2, max 10 and relative 0.5 show "6.0".
@@ -118,14 +118,14 @@ namespace Valmetra.Photo3DStudio.Core.ProjectManagement.ProjectSettings.ViewMode
         {
             get
             {
-                var maybeRotationAction = (Api as IComponentBasedDeviceApi)?.GetComponent<IRotationProvider>();
-                if (maybeRotationAction == null)
+                var rotationProvider = (Api as IComponentBasedDeviceApi)?.GetComponent<IRotationProvider>();
+                if (rotationProvider == null)
                 {
                     return 0.ToString();
                 }
 
-                var minSpeed = maybeRotationAction.GetInitialSpeed().Result;
-                var maxSpeed = maybeRotationAction.GetMaxAllowedSpeed().Result;
+                var minSpeed = rotationProvider.GetInitialSpeed().Result;
+                var maxSpeed = rotationProvider.GetMaxAllowedSpeed().Result;
 
                 // Acceleration is mapped onto the same speed range as the target speed, not onto a
                 // range of its own.
