@@ -82,10 +82,10 @@ namespace Valmetra.Photo3DStudio.Services.Localization
         {
             try
             {
-                // The catalog domain is Photo3DStudio, read relative to the working directory. A
+                // The catalog domain is Photo3DStudio, read from the application's base directory. A
                 // load failure is logged and rethrown, so the culture change fails partway after
                 // the wrapped service was already updated.
-                return new Catalog("Photo3DStudio", "./Resources/Localization", cultureInfo);
+                return new Catalog("Photo3DStudio", System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Localization"), cultureInfo);
             }
             catch (Exception ex)
             {
