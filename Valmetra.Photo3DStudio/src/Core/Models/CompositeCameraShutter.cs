@@ -68,7 +68,7 @@ public class CompositeCameraShutter : IDisposable
 
     public IObservable<CameraShutterState> StateChanged { get; }
     public CameraShutterState CurrentState { get; private set; }
-    public int TargetCamerasCount { get; private set; }
+    public int TargetCamerasCount => _targetCountChanged.Value;
     public bool ShouldUseCamera => TargetCamerasCount > 0;
 
     public async Task Initialize()
@@ -78,8 +78,7 @@ public class CompositeCameraShutter : IDisposable
         {
             // The target is fixed at the count present now; cameras that later disappear keep the
             // state at WaitingForReconnect until the count matches again.
-            TargetCamerasCount = _cameraManagerService.Cameras.Count;
-            _targetCountChanged.OnNext(TargetCamerasCount);
+            _targetCountChanged.OnNext(_cameraManagerService.Cameras.Count);
             // OnItemAdded also fires for cameras already in the set when connecting, so every
             // current and future camera is entered into photo shooting state.
             _subscriptions.Add(_cameraManagerService.Cameras.Connect()
