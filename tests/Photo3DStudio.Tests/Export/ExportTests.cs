@@ -6,6 +6,7 @@ using Catel.Services;
 using OpenCvSharp;
 using Valmetra.Photo3DStudio.Core.ProjectManagement.Models;
 using Valmetra.Photo3DStudio.Export.Profiles.Models;
+using Valmetra.Photo3DStudio.Export.Profiles.ViewModels;
 using Valmetra.Photo3DStudio.ImageProcessing.Filters.Models;
 using Xunit;
 
@@ -140,6 +141,18 @@ namespace Photo3DStudio.Tests.Export
 
             AssertNoMessages();
             Assert.NotEqual("old", File.ReadAllText(atlas));
+        }
+
+        [Fact]
+        public void ResolutionPickerKeepsTheFramesAspectRatio()
+        {
+            var picker = new ExportResolutionPickerViewModel(new ExportResolutionPicker(1200, 800, 1200, 800, false), ProgramHost.Resolve<ILanguageService>());
+            var entry = picker.SelectedResolution;
+            Assert.Equal((1200, 800), (entry.ResolutionX, entry.ResolutionY));
+
+            entry.ResolutionX = 600;
+
+            Assert.Equal(400, entry.ResolutionY);
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Valmetra.Photo3DStudio.Export.Profiles.ViewModels
 
             // For example, 1200x800 gives 1.5. The ratio is never recomputed, so even with
             // preserving off, later edits do not change it.
-            AspectRatio = resolutionX / resolutionY;
+            AspectRatio = (double) resolutionX / resolutionY;
             ResolutionX = resolutionX;
             ResolutionY = resolutionY;
             // Set last because preserving starts false, so the two assignments above do not
