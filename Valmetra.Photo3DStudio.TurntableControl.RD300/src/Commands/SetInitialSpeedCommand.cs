@@ -23,8 +23,7 @@ namespace Valmetra.Photo3DStudio.TurntableControl.RD300.Commands
                 return;
             }
 
-            // The initial speed is written to the acceleration register.
-            await commandRunner.WriteRegistersAsync((commandRunner.AccelerationRegister, _initialSpeed)).ConfigureAwait(false);
+            await commandRunner.WriteRegistersAsync((commandRunner.InitialSpeedRegister, _initialSpeed)).ConfigureAwait(false);
 
             Status = TurntableCommandStatus.Success;
         }

@@ -107,8 +107,9 @@ namespace Photo3DStudio.Tests.RD300
             await _api.GetComponent<IExtendedRotationProvider>().SetInitialSpeed(90).WaitAsync(Timeout);
 
             Assert.Equal(4800, _device[6]);
-            // The code writes the initial speed to the acceleration register.
-            Assert.Equal(2400, _device[7]);
+            Assert.Equal(2400, _device[3]);
+            Assert.Equal(100, _device[7]);
+            Assert.Equal(90, await Rotation.GetInitialSpeed().WaitAsync(Timeout));
         }
 
         [Fact]
