@@ -120,6 +120,25 @@ namespace Photo3DStudio.Tests.Shooting
         }
 
         [Fact]
+        public async Task ReshootWithTheCraneReplacesTheFrameInItsRowOnly()
+        {
+            using var studio = await Studio.StartAsync(crane: new FakeCraneApi());
+            var settings = Settings(studio, 2, rows: 2);
+            settings.LowCranePositionDegrees = 10;
+            settings.HighCranePositionDegrees = 60;
+            await ShootAsync(studio);
+            var untouched = studio.PhotoSet.Rows[0].Images.Select(i => i.OriginalFileName).ToArray();
+            var old = studio.PhotoSet.Rows[1].Images[1];
+
+            await ProgramHost.Resolve<ReshootFrameBackgroundProcess.Factory>().StartNew(old).Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+            Assert.Equal(untouched, studio.PhotoSet.Rows[0].Images.Select(i => i.OriginalFileName));
+            var image = studio.PhotoSet.Rows[1].Images[1];
+            Assert.NotEqual(old.OriginalFileName, image.OriginalFileName);
+            Assert.Equal((1800, 60), (image.TurntablePositionWhenImageWasTaken, image.CranePositionWhenImageWasTaken));
+        }
+
+        [Fact]
         public async Task DeleteFrameRemovesOneImage()
         {
             using var studio = await Studio.StartAsync();

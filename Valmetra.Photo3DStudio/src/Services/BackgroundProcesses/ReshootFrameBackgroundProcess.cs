@@ -95,9 +95,8 @@ namespace Valmetra.Photo3DStudio.Services.BackgroundProcesses
                     throw new InvalidOperationException("Crane not connected");
                 }
             }
-            // Each row maps to one camera by index, so counts must match; with one camera this
-            // also rejects a multi-row set, since 1 never equals a larger row count.
-            if (cameras.Length != _imageToReshoot.PhotoSet.Rows.Count)
+            // Without the crane each row maps to one camera by index, so counts must match.
+            if (!useCrane && cameras.Length != _imageToReshoot.PhotoSet.Rows.Count)
             {
                 throw new InvalidOperationException("Connected cameras count does not correspond with vertical images count for multicam reshoot");
             }
@@ -133,17 +132,18 @@ namespace Valmetra.Photo3DStudio.Services.BackgroundProcesses
                 Progress = 0.5;
                 CurrentStatus = _languageService.GetString("Taking frame");
 
-                // Old images are looked up in every row before shooting, keyed by OrderingId;
-                // First throws if any row lacks that frame. They are removed only once the new
-                // frames are shot.
+                // Old images are looked up in every row before shooting (with the crane, in the
+                // image's own row only), keyed by OrderingId; First throws if any row lacks that
+                // frame. They are removed only once the new frames are shot.
+                List<int> rowIndexes = Enumerable.Range(0, _imageToReshoot.PhotoSet.Rows.Count).Where(r => !useCrane || _imageToReshoot.PhotoSet.Rows[r].Images.Contains(_imageToReshoot)).ToList();
                 List<PhotoSetImage> imagesToRemove = new List<PhotoSetImage>();
-                foreach (PhotoSetRow setRow in _imageToReshoot.PhotoSet.Rows)
+                foreach (PhotoSetRow setRow in rowIndexes.Select(r => _imageToReshoot.PhotoSet.Rows[r]))
                 {
                     imagesToRemove.Add(setRow.Images.First(i => i.OrderingId == _imageToReshoot.OrderingId));
                 }
 
                 // All cameras shoot concurrently; results keep camera order, so frames[i] goes to
-                // row i.
+                // row rowIndexes[i].
                 CameraImageSet[] frames = await Task.WhenAll(cameras.Select(c => c.CameraApi.GetComponent<IPhotoShootingProvider>().ShootPhotos())).ConfigureAwait(false);
 
                 foreach (PhotoSetImage imageToRemove in imagesToRemove)
@@ -155,7 +155,7 @@ namespace Valmetra.Photo3DStudio.Services.BackgroundProcesses
                 {
                     // The new image reuses the original OrderingId and stored positions so it
                     // takes the old frame's slot.
-                    await _photoSetContentManagerService.ImportCameraImageSetAsync(frames[i], _imageToReshoot.PhotoSet, _imageToReshoot.OrderingId, i, _imageToReshoot.TurntablePositionWhenImageWasTaken, _imageToReshoot.CranePositionWhenImageWasTaken, true, _photoShootingSettings).ConfigureAwait(false);
+                    await _photoSetContentManagerService.ImportCameraImageSetAsync(frames[i], _imageToReshoot.PhotoSet, _imageToReshoot.OrderingId, rowIndexes[i], _imageToReshoot.TurntablePositionWhenImageWasTaken, _imageToReshoot.CranePositionWhenImageWasTaken, true, _photoShootingSettings).ConfigureAwait(false);
                 }
                 await _projectsSavePointService.SaveAllProjects().ConfigureAwait(false);
             }
