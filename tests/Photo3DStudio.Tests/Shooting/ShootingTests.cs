@@ -93,6 +93,23 @@ namespace Photo3DStudio.Tests.Shooting
         }
 
         [Fact]
+        public async Task CancelWhileTheLastFrameDownloadsStillEndsTheShooting()
+        {
+            using var studio = await Studio.StartAsync();
+            Settings(studio, 1);
+            var process = ProgramHost.Resolve<PhotoShootingBackgroundProcess.Factory>().StartNew(studio.PhotoSet);
+            while (process.ProcessState != PhotoShootingState.WaitingFinishShootingFrame && !process.Task.IsCompleted)
+            {
+                await Task.Yield();
+            }
+
+            await process.CancelAsync().WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.True(process.Task.IsCompletedSuccessfully);
+            Assert.Equal(0, studio.Table.CurrentSteps % studio.Table.StepsPerRound);
+        }
+
+        [Fact]
         public async Task SingleShootAddsOneImagePerCamera()
         {
             using var studio = await Studio.StartAsync(cameras: 2);

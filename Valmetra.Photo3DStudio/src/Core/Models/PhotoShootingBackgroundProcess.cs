@@ -660,7 +660,8 @@ namespace Valmetra.Photo3DStudio.Core.Models
 
         /// <summary>
         /// Every state entry goes through this wrapper. When cancellation is requested, the state's
-        /// action is skipped and the machine is moved to Cancelling where that is permitted. Any
+        /// action is skipped and the machine is moved to Cancelling where that is permitted; a
+        /// state without that transition runs its action, so the machine moves on. Any
         /// exception faults _processFinishTcs, which ends the session instead of leaving the
         /// machine stuck.
         /// </summary>
@@ -669,13 +670,11 @@ namespace Valmetra.Photo3DStudio.Core.Models
             try
             {
                 UpdateStatus();
-                if (CancellationToken.IsCancellationRequested && _stateMachine.State != PhotoShootingState.Cancelling)
+                if (CancellationToken.IsCancellationRequested && _stateMachine.State != PhotoShootingState.Cancelling
+                    && _stateMachine.CanFire(PhotoShootingTrigger.StartingCancellation))
                 {
-                    if (_stateMachine.CanFire(PhotoShootingTrigger.StartingCancellation))
-                    {
-                        await _stateMachine.FireAsync(PhotoShootingTrigger.StartingCancellation);
-                        return;
-                    }
+                    await _stateMachine.FireAsync(PhotoShootingTrigger.StartingCancellation);
+                    return;
                 }
                 else
                 {
