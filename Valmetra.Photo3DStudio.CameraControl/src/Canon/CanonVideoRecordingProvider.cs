@@ -114,11 +114,18 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
             }
 
             // Signalled before the download so that waiters can see the Downloading state while
-            // the file transfers.
+            // the file transfers. A failed download fails the command, so the waiter gets the error.
             _activeCommand.SignalStartedDownloading();
-            var stream = await sender.DownloadFile(info).ConfigureAwait(false);
-            var video = new CameraVideo(stream, info.FileName);
-            _activeCommand.SignalFinish(video);
+            try
+            {
+                var stream = await sender.DownloadFile(info).ConfigureAwait(false);
+                var video = new CameraVideo(stream, info.FileName);
+                _activeCommand.SignalFinish(video);
+            }
+            catch (Exception e)
+            {
+                _activeCommand.Abort(e);
+            }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using Valmetra.Photo3DStudio.CameraControl.Exceptions;
 using Valmetra.Photo3DStudio.CameraControl.Interfaces;
@@ -68,10 +69,10 @@ namespace Valmetra.Photo3DStudio.CameraControl.Models
             _finishTcs.SetResult(video);
         }
 
-        private void Abort()
+        internal void Abort(Exception? innerException = null)
         {
             Status = RecordVideoCommandStatus.Aborted;
-            var ex = new CameraCommandFailedException("Camera command failed");
+            var ex = new CameraCommandFailedException("Camera command failed", innerException);
             Log.Error(ex, "Camera command {Command} failed", this);
             _finishTcs.SetException(ex);
         }
