@@ -147,20 +147,20 @@ namespace Valmetra.Photo3DStudio.Services
                 return new FileNamesParsingResult(CreateOneRow(filePaths, true), FileNamesParsingStatus.Success);
             }
             
-            List<Tuple<int, int, string>> numbersTuplesList = new List<Tuple<int, int, string>>();
+            List<Tuple<long, long, string>> numbersTuplesList = new List<Tuple<long, long, string>>();
             foreach (string file in filePaths)
             {
                 MatchCollection numbersMatches = _numbersRegex.Matches(Path.GetFileName(file));
                 // Only the last two numbers count, e.g. "set2_cam3_05.jpg" gives row 3 and column
                 // 5.
-                int row = int.Parse(numbersMatches[numbersMatches.Count - 2].Value);
-                int col = int.Parse(numbersMatches[numbersMatches.Count - 1].Value);
+                long row = long.Parse(numbersMatches[numbersMatches.Count - 2].Value);
+                long col = long.Parse(numbersMatches[numbersMatches.Count - 1].Value);
                 
                 numbersTuplesList.Add(Tuple.Create(row, col, file));
             }
 
-            int[] rowsNumberSequence = numbersTuplesList.Select(t => t.Item1).Distinct().ToArray();
-            int[] columnsNumberSequence = numbersTuplesList.Select(t => t.Item2).Distinct().ToArray();
+            long[] rowsNumberSequence = numbersTuplesList.Select(t => t.Item1).Distinct().ToArray();
+            long[] columnsNumberSequence = numbersTuplesList.Select(t => t.Item2).Distinct().ToArray();
 
             // A single distinct row or column falls back to one row ordered by the number that
             // varies.
@@ -169,9 +169,9 @@ namespace Valmetra.Photo3DStudio.Services
                 return new FileNamesParsingResult(CreateOneRow(filePaths, rowsNumberSequence.Length <= 1), FileNamesParsingStatus.Success);
             }
 
-            foreach (int r in rowsNumberSequence)
+            foreach (long r in rowsNumberSequence)
             {
-                int[] rowSeq = numbersTuplesList.Where(i => i.Item1 == r)
+                long[] rowSeq = numbersTuplesList.Where(i => i.Item1 == r)
                     .Select(i => i.Item2)
                     .ToArray();
 
@@ -187,8 +187,8 @@ namespace Valmetra.Photo3DStudio.Services
             }
 
             bool isRowsSequenceShorter = false;
-            int[] rowsIndexes;
-            int[] colsIndexes;
+            long[] rowsIndexes;
+            long[] colsIndexes;
             // The shorter dimension becomes the grid rows, so the result is never taller than it
             // is wide; for example, 4 row numbers and 2 column numbers give a 2x4 grid.
             if (rowsNumberSequence.Length >= columnsNumberSequence.Length)
@@ -242,11 +242,11 @@ namespace Valmetra.Photo3DStudio.Services
         {
             var result = new string[1, fileNames.Length];
 
-            List<Tuple<int, string>> numbersTuplesList = new List<Tuple<int, string>>();
+            List<Tuple<long, string>> numbersTuplesList = new List<Tuple<long, string>>();
             foreach (string file in fileNames)
             {
                 MatchCollection numbersMatches = _numbersRegex.Matches(Path.GetFileName(file));
-                int row = firstIsConstant ? int.Parse(numbersMatches[numbersMatches.Count - 1].Value) : int.Parse(numbersMatches[numbersMatches.Count - 2].Value);
+                long row = firstIsConstant ? long.Parse(numbersMatches[numbersMatches.Count - 1].Value) : long.Parse(numbersMatches[numbersMatches.Count - 2].Value);
                 
                 numbersTuplesList.Add(Tuple.Create(row, file));
             }

@@ -33,6 +33,20 @@ namespace Photo3DStudio.Tests.Import
         }
 
         [Fact]
+        public async Task ASeriesNumberedByMillisecondTimestampsImportsInTheirOrder()
+        {
+            foreach (var name in new[] { "shot_1702834568090", "shot_1702834567890", "shot_1702834567990" })
+            {
+                WriteImage(name);
+            }
+
+            var photoSet = Assert.Single(await _host.ImportAsync("shot_1702834567990.png"));
+
+            Assert.Equal("shot_1702834567890 shot_1702834567990 shot_1702834568090",
+                string.Join(" ", photoSet.Rows.Single().Images.Select(i => i.SourceName)));
+        }
+
+        [Fact]
         public async Task ASeriesWithAGapReportsTheParserStatus()
         {
             foreach (var name in new[] { "a_1_1", "a_1_2", "a_1_3", "a_2_1", "a_2_3" })
