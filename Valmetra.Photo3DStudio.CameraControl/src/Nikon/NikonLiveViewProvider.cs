@@ -97,9 +97,9 @@ internal class NikonLiveViewProvider : NikonCameraApiComponentBase, ILiveViewPro
                 }
                 catch (Exception ex)
                 {
-                    // On an exception the loop ends without setting _tcs, so a later WaitForExit
-                    // never completes.
+                    // The loop has ended, so a later WaitForExit completes as well.
                     Log.Error(ex, "Error in Nikon live view thread");
+                    _tcs.SetResult(default);
                 }
             });
         }
