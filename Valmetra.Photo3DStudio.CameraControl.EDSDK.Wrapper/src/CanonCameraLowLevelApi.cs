@@ -336,14 +336,14 @@ namespace Valmetra.Photo3DStudio.CameraControl.EDSDK.Wrapper
                         result = CanonNativeEnums.ConvertReturnValue(
                             CanonNative.EdsDownloadEvfImage(CameraPtr, evfImageRef));
                     }
-                    // ObjectNotReady ends this iteration quietly and skips the release call. Any
-                    // other failure is thrown from the dispatcher call and stops the worker.
+                    CanonNative.EdsRelease(evfImageRef);
+                    // ObjectNotReady ends this iteration quietly. Any other failure is thrown from
+                    // the dispatcher call and stops the worker.
                     if (result == CanonNativeEnums.ReturnValue.ObjectNotReady)
                     {
                         // If the camera is not yet ready to download the next frame, we will ignore the error
                         return;
                     }
-                    CanonNative.EdsRelease(evfImageRef);
                     ReturnValueHandler.CheckReturnValue(result,nameof(LiveViewWorker));
                     success = true;
                 }).ConfigureAwait(false);

@@ -115,18 +115,19 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
         private async Task InitializeCameraApi(IntPtr cameraPtr)
         {
             await _cameraInitializationSemaphore.WaitAsync().ConfigureAwait(false);
+            CanonCameraApi? camera = null;
             try
             {
                 var cameraApi = _canonApi.CreateCameraApi(cameraPtr);
-                var camera = new CanonCameraApi(cameraApi);
+                camera = new CanonCameraApi(cameraApi);
                 await camera.Initialize().ConfigureAwait(false);
                 var cameraController = new CameraController(camera);
                 // Removing the entry on disposal lets the same pointer be picked up and set up
                 // again on a later scan.
                 cameraController.Disposed += _ => _cameras.Remove(cameraPtr);
 
-                // Registered only after Initialize succeeds; if setup throws, nothing is added and
-                // the next scan retries that camera.
+                // Registered only after Initialize succeeds; if setup throws, the camera is
+                // disposed, nothing is added and the next scan retries that camera.
                 _cameras.Add(cameraPtr, cameraController);
                 OnCameraAdded(cameraController);
 
@@ -135,6 +136,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.Canon
             catch (Exception e)
             {
                 Log.Error(e, "Error during camera initialization");
+                camera?.Dispose();
             }
             finally
             {

@@ -186,6 +186,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.LegacyCanon
 
         private async Task InitializeCameraApi(Camera camera)
         {
+            CanonLegacyCameraApi? api = null;
             try
             {
                 // Serializes initialization so two passes cannot both see _cameras as empty and
@@ -195,11 +196,11 @@ namespace Valmetra.Photo3DStudio.CameraControl.LegacyCanon
                 // Non-severe errors raised during Initialize are not routed to the handler. In the
                 // normal path the handler is re-attached in finally.
                 ErrorHandler.NonSevereErrorHappened -= ErrorHandlerOnNonSevereErrorHappened;
-                var api = new CanonLegacyCameraApi(camera);
+                api = new CanonLegacyCameraApi(camera);
                 await api.Initialize().ConfigureAwait(false);
 
                 // The check comes after Initialize, so a second camera is opened first; the
-                // exception then leads to a full SDK restart.
+                // exception then disposes it and leads to a full SDK restart.
                 if (_cameras.Count > 0)
                 {
                     throw new InvalidOperationException("Multiple cameras are not supported currently");
@@ -214,6 +215,7 @@ namespace Valmetra.Photo3DStudio.CameraControl.LegacyCanon
             }
             catch (Exception ex)
             {
+                api?.Dispose();
                 ReinitializeLowLevelCanonApi(ex);
             }
             finally

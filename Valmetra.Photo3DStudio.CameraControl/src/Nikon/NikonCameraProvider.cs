@@ -76,10 +76,11 @@ namespace Valmetra.Photo3DStudio.CameraControl.Nikon
             // Blocks the SDK event thread until the camera API has read all capability lists.
             api.Initialize().ConfigureAwait(false).GetAwaiter().GetResult();
             // The count is checked only after initialization, so a second camera is fully
-            // initialized before it is rejected.
+            // initialized before it is rejected and disposed.
             if (_cameras.Count != 0)
             { 
                 // Temporary limitation - no manager is currently compatible with managing multiple cameras at a time
+                api.Dispose();
                 throw new InvalidOperationException("Multiple cameras are not supported currently");
             }
             var controller = new CameraController(api);
